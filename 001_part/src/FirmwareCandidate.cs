@@ -1,0 +1,3 @@
+namespace Jalsavo.FirmwareUpgrade.Devices;
+
+public record class FirmwareCandidate(string FilePath, string ExecutablePath);

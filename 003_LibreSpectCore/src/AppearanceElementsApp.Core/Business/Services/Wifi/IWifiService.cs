@@ -1,0 +1,7 @@
+namespace AppearanceElementsApp.Core.Business.Services.Wifi;
+
+public interface IWifiService
+{
+    void StartMonitoring();
+    void StopMonitoring();
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace AppearanceElementsApp.Core.Base.Attributes;
+
+[AttributeUsage(AttributeTargets.Class)]
+public class SingletonViewModelAttribute : Attribute
+{
+}

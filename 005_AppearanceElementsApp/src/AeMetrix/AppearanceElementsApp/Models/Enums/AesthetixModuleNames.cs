@@ -1,0 +1,18 @@
+namespace AppearanceElementsApp.Models.Enums;
+
+/// <summary>
+/// Identifiers for the Aesthetix sub-application modules.
+/// </summary>
+public enum AesthetixModuleNames
+{
+	Unknown,
+
+	CrossCutAdhesion,
+	EffectFinish,
+	LinearScratch,
+	PolishingQuality,
+	BoringThickness,
+	SurfaceBrilliance,
+	Texture,
+	VisualDemo
+}

@@ -1,0 +1,9 @@
+namespace AppearanceElementsApp.Models.Enums;
+
+public enum CalibrationStatus
+{
+	Unknown,
+
+	Expired,
+	Valid
+}

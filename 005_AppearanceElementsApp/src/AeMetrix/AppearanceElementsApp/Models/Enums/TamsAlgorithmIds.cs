@@ -1,0 +1,26 @@
+namespace AppearanceElementsApp.Models.Enums;
+
+public enum TamsAlgorithmIds
+{
+	CC_TAMS_STD,
+
+	CC_JALBEREX,
+	CC_WS_BANDS,
+	CC_O_ROUGH,
+	CC_CURVATURE_K,
+	CC_TEXTURE_T,
+	CC_TENSION,
+
+	EC_RM_TAMS_STD,
+	EC_RM_VW_STD,
+	EC_RM_GM_STD,
+	EC_RM_O_ROUGH,
+	EC_RM_WS_BANDS,
+	EC_RM_CURVATURE_K,
+	EC_RM_TEXTURE_T,
+	EC_RM_ORI_STD,
+	EC_RM_EVLELIX,
+
+	IN_TAMS_STD,
+    IN_VW_STD
+}

@@ -1,0 +1,8 @@
+namespace AppearanceElementsApp.Models.Enums;
+
+public enum TamsModuleNames
+{
+	HighGloss,
+	LowGloss,
+	VisualDemo
+}

@@ -1,0 +1,9 @@
+namespace AppearanceElementsApp.Models.Enums;
+
+public enum UpdateStatus
+{
+	RemoteStatusUnknown,
+
+	AppIsUpToDate,
+	UpdateAvailable
+}

@@ -1,0 +1,10 @@
+namespace AppearanceElementsApp.Models.Enums;
+
+public enum VaultLocationType
+{
+	Unknown,
+
+	Internal,
+	Local,
+	Remote,
+}

@@ -1,0 +1,9 @@
+namespace AppearanceElementsApp.UI.Windows.ExportWindow;
+
+public enum ConfigurationType
+{
+	Csv,
+	Xyz,
+	Pdf,
+	Raa,
+}

@@ -1,0 +1,37 @@
+using AppearanceElements.AppearanceElementsApp.App.Models.Entities;
+using AppearanceElementsApp.Models.Enums;
+using DevicesSdkTams.TamsAlgorithmModel;
+
+namespace AppearanceElementsApp.Models.Aesthetix
+{
+    public class AeshetixRecalculateScratchContainer
+    {
+
+        public AeshetixRecalculateScratchContainer(AesthetixCompositeResult aesthetix_Result, string deviceSn, double? scratchSelection)
+        {
+            Aesthetix_Result = aesthetix_Result;
+            ScratchSelection = scratchSelection;
+            DeviceSn = deviceSn;
+        }
+
+        public AesthetixCompositeResult Aesthetix_Result { get; set; }
+        public double? ScratchSelection { get; set; }
+        public string DeviceSn { get; set; }
+    }
+
+    public class AeshetixRecalculateWatershedContainer
+    {
+
+        public AeshetixRecalculateWatershedContainer(string deviceSn,  double? watershedMorphology, double? watershedSelectionPercent)
+        {
+            WatershedMorphology = watershedMorphology;
+            WatershedSelectionPercent = watershedSelectionPercent;
+            DeviceSn = deviceSn;
+        }
+
+        public double? WatershedMorphology { get; set; }
+        public double? WatershedSelectionPercent { get; set; }
+        public string DeviceSn { get; set; }
+    }
+
+}

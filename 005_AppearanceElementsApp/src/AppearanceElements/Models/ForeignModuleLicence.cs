@@ -1,0 +1,3 @@
+namespace AppearanceElementsApp.Models;
+
+public record ForeignModuleLicence(IReadOnlyList<string> IssuedFor, string ConnectedDevice);

@@ -1,0 +1,61 @@
+namespace AppearanceElementsApp.Business.Services.App;
+
+/// <summary>
+/// Decides how a given exception should be handled.
+///
+/// A <c>Terminate</c> decision should be rare — reserved for a fault that would
+/// leave the process in a genuinely unrecoverable state. The cost of a false
+/// terminate is high.
+///
+/// <c>Terminate</c> is returned only when the runtime itself reports that it is
+/// shutting down; every other non-ignored exception yields <c>MarkUnstable</c>.
+/// Fill <see cref="_ignoredExceptionMarkers"/> with markers (e.g. ".WebView2.") for
+/// exceptions that are clearly non-fatal, so <see cref="Decide"/> returns <c>Ignore</c>
+/// and no warning dialog is shown. Try/catch/finally keeps the semantics safe; only
+/// the UI/instability reaction is suppressed.
+/// </summary>
+public static class FailurePolicy
+{
+    private static readonly string[] _ignoredExceptionMarkers = [ ".WebView2." ];
+
+    /// <param name="runtimeIsTerminating">
+    /// True when the CLR itself reports it is shutting down after an unhandled
+    /// exception. Only in that case is <see cref="FailureResponse.Terminate"/>
+    /// the correct answer — a genuinely unrecoverable state.
+    /// </param>
+    public static FailureResponse Decide(FailureOrigin origin, Exception exception, bool runtimeIsTerminating = false)
+    {
+        if (IsIgnored(exception)) return FailureResponse.Ignore;
+
+        // Terminate only when the CLR is genuinely tearing the process
+        // down — never for an ordinary exception, however it originated.
+        return origin == FailureOrigin.Secondary && runtimeIsTerminating
+            ? FailureResponse.Terminate
+            : FailureResponse.MarkUnstable;
+    }
+
+    public static bool IsIgnored(Exception? exception)
+    {
+        if (exception == null) return false;
+        var sig = $"{exception.GetType()}{exception.StackTrace}{exception.InnerException?.GetType()}{exception.InnerException?.StackTrace}";
+        return _ignoredExceptionMarkers.Any(sig.Contains);
+    }
+}
+
+/// <summary>How a reported exception should be handled.</summary>
+public enum FailureResponse
+{
+    /// <summary>Log and feed the application error reporting system.</summary>
+    LogAndReport,
+
+    /// <summary>Mark the application as unstable and notify the user.</summary>
+    MarkUnstable,
+
+    /// <summary>
+    /// Shut down safely, for a process that is in a state it cannot recover from.
+    /// </summary>
+    Terminate,
+
+    /// <summary>Known-harmless exception (e.g. a WebView2 startup race) - do not surface it to the user.</summary>
+    Ignore
+}

@@ -1,0 +1,9 @@
+namespace AppearanceElementsApp.Models
+{
+    public class RequestClose2DManagerMessage
+    {
+        public RequestClose2DManagerMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace AppearanceElementsApp.Business.Services.App;
+
+public interface IShortcutService
+{
+    void Initialize();
+}

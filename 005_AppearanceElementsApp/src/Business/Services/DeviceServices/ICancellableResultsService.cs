@@ -1,0 +1,6 @@
+namespace AppearanceElementsApp.Business.Services.DeviceServices;
+
+public interface ICancellableResultsService
+{
+    void CancelRunningOperations();
+}

@@ -1,0 +1,35 @@
+using System;
+using PdfExport.Attributes;
+
+namespace AppearanceElementsApp.Models.Export;
+
+public record PdfInformation
+{
+    [PdfCover("General", "Report Date")]
+    public DateTime Date
+    {
+        get;
+        set;
+    }
+
+    [PdfCover("General", "Name")]
+    public string? Name
+    {
+        get;
+        set;
+    }
+    
+    [PdfCover("Company", "Name")]
+    public string? CompanyName
+    {
+        get;
+        set;
+    }
+    
+    [PdfCover("Company", "Address")]
+    public string? CompanyAddress
+    {
+        get;
+        set;
+    }
+}

@@ -1,0 +1,6 @@
+namespace Jalsavo.SeltaVex.Helpers;
+
+public static class IdHelpers
+{
+    public static string GetUniqueId() => Guid.NewGuid().ToString().Replace("-", "");
+}

@@ -1,0 +1,7 @@
+namespace Jalsavo.DataVault.Entities.Base
+{
+    public enum HashAlgorithms
+    {
+        Sha256
+    }
+}

@@ -1,0 +1,13 @@
+namespace Jalsavo.DataVault.Entities.Business.Measurements
+{
+    public enum MeasurementTypes
+    {
+        Single,
+        Composite,
+        Continuous,
+        Graph,
+        File,
+        FileReference,
+        Array
+    }
+}

@@ -1,0 +1,8 @@
+namespace Jalsavo.Vault.Database;
+
+public class EntryNotFoundException : Exception
+{
+    public EntryNotFoundException()
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Jalsavo.MeasurementDataTransferService.PublicApi.Entities;
+
+public enum DeviceType
+{
+    Unknown,
+    Tams,
+    Optimap
+}

@@ -1,0 +1,3 @@
+namespace PdfExport;
+
+public record PdfColorData(string Identifier, string Name) : PdfData(Identifier, Name);

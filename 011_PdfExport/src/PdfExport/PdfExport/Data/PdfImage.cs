@@ -1,0 +1,3 @@
+namespace PdfExport;
+
+public record PdfImage(string Identifier, string Name, string? SurfaceImage = null);

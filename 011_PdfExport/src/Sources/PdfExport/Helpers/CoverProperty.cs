@@ -1,0 +1,3 @@
+namespace PdfExport.Helpers;
+
+internal record CoverProperty(string Name, object Value);
