@@ -24,5 +24,8 @@ namespace Jalsavo.SeltaVex.Services.Ioc
         {
             return _instance!._serviceProvider!.GetRequiredService<TInterface>();
         }
+
+        // Resolve a type known only at run time
+        public static object Resolve(Type type) => _instance!._serviceProvider!.GetRequiredService(type);
     }
 }
