@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Jalsavo.MeasurementDataTransferService.Database.Schema.Generic;
 
 namespace Jalsavo.MeasurementDataTransferService.Database.Schema.Tams;
 
@@ -17,5 +18,13 @@ public class TamsDbContext : GenericDbContext<TamsDbContext>
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
+        // Each result row names its measurement by MEAS_ID, as in OptimapDbContext.
+        modelBuilder.Entity<EntityMeasurement>(entity =>
+        {
+            entity.HasOne(e => e.CcTextureTResult).WithOne().HasForeignKey<EntityCcTextureTResult>(e => e.MeasurementId);
+            entity.HasOne(e => e.CcWsBandsResult).WithOne().HasForeignKey<EntityCcWsBandsResult>(e => e.MeasurementId);
+            entity.HasOne(e => e.CcTamsStdResult).WithOne().HasForeignKey<EntityCcTamsStdResult>(e => e.MeasurementId);
+            entity.HasOne(e => e.EcRmWsBandsResult).WithOne().HasForeignKey<EntityEcRmWsBandsResult>(e => e.MeasurementId);
+        });
     }
 }
