@@ -94,6 +94,7 @@ public class GenericDtoMapperProfile : Profile
         CreateMap<Metadata<MeasurementComponent>, MetadataGenericDto<MeasurementComponentGenericDto>>()
             .ForMember(target => target.Unit, member => member.MapFrom(source => source.Unit))
             .ForMember(target => target.Accuracy, member => member.MapFrom(source => source.Accuracy))
+            .ForMember(target => target.Environment, member => member.Ignore())
             .AfterMap((source, target) =>
             {
                 if (source.Environment is MeasurementComponent measurementComponent)
@@ -103,6 +104,7 @@ public class GenericDtoMapperProfile : Profile
         CreateMap<MetadataGenericDto<MeasurementComponentGenericDto>, Metadata<MeasurementComponent>>()
             .ForMember(target => target.Unit, member => member.MapFrom(source => source.Unit))
             .ForMember(target => target.Accuracy, member => member.MapFrom(source => source.Accuracy))
+            .ForMember(target => target.Environment, member => member.Ignore())
             .AfterMap((source, target) =>
             {
                 if (source.Environment is MeasurementComponentGenericDto measurementComponent)
@@ -140,6 +142,7 @@ public class GenericDtoMapperProfile : Profile
             .ForMember(target => target.Components, opt => opt.NullSubstitute(null))
             .ForMember(target => target.SourceSignature, member => member.MapFrom(source => source.SourceSignature))
             .ForMember(target => target.Signature, member => member.MapFrom(source => source.Signature))
+            .ForMember(target => target.Metadata, member => member.Ignore())
             .AfterMap((source, target) =>
             {
                 if (source.Metadata is Metadata<MeasurementComponent> metadata)
@@ -170,6 +173,7 @@ public class GenericDtoMapperProfile : Profile
             .ForMember(target => target.Components, opt => opt.NullSubstitute(null))
             .ForMember(target => target.SourceSignature, member => member.MapFrom(source => source.SourceSignature))
             .ForMember(target => target.Signature, member => member.MapFrom(source => source.Signature))
+            .ForMember(target => target.Metadata, member => member.Ignore())
             .AfterMap((source, target) =>
             {
                 if (source.Metadata is MetadataGenericDto<MeasurementComponentGenericDto> metadata)

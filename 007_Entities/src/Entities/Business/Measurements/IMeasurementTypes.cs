@@ -8,6 +8,13 @@ namespace Jalsavo.DataVault.Entities.Business.Measurements
         Graph,
         File,
         FileReference,
-        Array
+        Array,
+        FileData,
+        Measurement,
+        Colour,
+        Component,
+        DoubleLabeled,
+        Image,
+        FileCollection
     }
 }
