@@ -69,7 +69,7 @@ public class DiskStorageService : IMeasurementsFileStorageService
             MimeType = mimeType,
             Hash = new HashData()
             {
-                Algorithm = HashAlgorithms.SHA_256,
+                Algorithm = HashAlgorithms.Sha256,
                 Hash = calculatedHash
             }        
         };
@@ -96,6 +96,11 @@ public class DiskStorageService : IMeasurementsFileStorageService
         try
         {
             byte[] data = await File.ReadAllBytesAsync(path);
+
+            if (hashCheck != null && hashCheck.Hash != HashHelpers.ComputeSha256Hash(data))
+            {
+                throw new VaultException($"The hash of {path} does not match the stored hash.");
+            }
 
             return data;
         }

@@ -199,7 +199,7 @@ public partial class MeasurementsLiteDbService : IMeasurementsDbService
                     case FileBinaryDataGenericDto binaryDto:
                         var saveResult = await _fileStorageService
                             .StoreFile(vaultId, binaryDto.BinaryData, binaryDto.MimeType ?? "application/octet-stream");
-                        var fileInfo = saveResult.PersistedFileInfo;
+                        var fileInfo = saveResult.Item1;
                         var replacementFileData = new FileReferenceData
                         {
                             FileIdentifier = fileInfo.Identifier, Filename = binaryDto.Filename, MimeType = fileInfo.MimeType
@@ -362,14 +362,14 @@ public partial class MeasurementsLiteDbService : IMeasurementsDbService
         return measurementLiteDto.ToGenericDto().ToEntity();
     }
 
-    public async Task<(MeasurementComponent Measurement, MeasurementMeta MeasurementMetaData)> GetMeasurementAndMeta(string vaultId, string measurementId, bool loadFiles)
+    public async Task<(MeasurementComponent, MeasurementMeta)> GetMeasurementAndMeta(string vaultId, string measurementId, bool loadFiles)
     {
         var measurement = await GetMeasurement(vaultId, measurementId, loadFiles);
         var meta = await GetMeasurementMeta(vaultId, measurementId);
         return (measurement, meta);
     }
 
-    public async Task<(MeasurementComponent Measurement, MeasurementMeta MeasurementMetaData)> GetMeasurementAndMetaBySourceIdentifier(
+    public async Task<(MeasurementComponent, MeasurementMeta)> GetMeasurementAndMetaBySourceIdentifier(
         string vaultId, string sourceIdentifier, bool loadFiles)
     {
         var meta = await GetMeasurementMetaBySourceIdentifier(vaultId, sourceIdentifier);
