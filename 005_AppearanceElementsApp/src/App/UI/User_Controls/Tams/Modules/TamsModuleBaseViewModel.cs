@@ -60,41 +60,21 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
         private readonly ITamsModuleService _tamsModuleService = Ioc.Resolve<ITamsModuleService>();
         #endregion
 
-        [ObservableProperty]
-        private BitmapSource _tamsImage;
         private TamsCommunication _sdkComms;
         private readonly string _currentBandTab = "Base";
         public UserConfiguredTamsModule CurrentUserConfiguredTamsModule;
 
         // --- Measurements preview
 
-        [ObservableProperty]
-        private bool _isPreviewVisible;
 
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(IsNotLoading))]
-        [NotifyCanExecuteChangedFor(nameof(ImportResultsCommand))]
-        private bool _isLoading;
 
-        [ObservableProperty]
-        private bool _isTableExternalDbImportShown;
 
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(IsNotSaving))]
-        [NotifyCanExecuteChangedFor(nameof(ExportResultsCommand))]
-        private bool _isSaving;
 
         private static bool _measuring;
         private static bool _multipleMeasurementsActive;
 
-        [ObservableProperty]
-        private static double _timerProgress;
 
-        [ObservableProperty]
-        private static int _userSetTimerInterval;
 
-        [ObservableProperty]
-        private TamsCompositeResult _previewResult;
 
         public TamsDeviceAdaptor TamsDevice => DeviceService.Instance.CurrentDevice as TamsDeviceAdaptor;
         public bool IsBusy => TamsDevice?.DeviceBusy ?? false;
