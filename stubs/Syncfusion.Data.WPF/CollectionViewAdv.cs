@@ -100,7 +100,7 @@ public class CollectionViewAdv : IEnumerable, INotifyCollectionChanged
         GroupDescription description = GroupDescriptions[level];
         foreach (IGrouping<object?, RecordEntry> grouping in records.GroupBy(record => description.GroupNameFromItem(record.Data, level, CultureInfo.CurrentCulture)))
         {
-            Group group = new(grouping.Key) { Level = level + 1 };
+            Group group = new(grouping.Key);
             ancestors.ForEach(ancestor => ancestor.Add(group));
             AddGroups([.. ancestors, group], grouping, level + 1);
         }

@@ -12,9 +12,6 @@ public abstract class NodeEntry
 
     /// <summary>Gets whether this entry is a record.</summary>
     public bool IsRecords => this is RecordEntry;
-
-    /// <summary>Gets the nesting level (0 for the top level).</summary>
-    public int Level { get; init; }
 }
 
 /// <summary>
