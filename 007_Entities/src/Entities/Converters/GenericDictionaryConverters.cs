@@ -105,6 +105,9 @@ public static class GenericDictionaryConverters
     {
         if (dict == null || targetType == null) return null;
 
+        // Interface-typed members (metadata, source, environment) are read into their generic DTOs.
+        targetType = GenericDtoTypeOf(targetType);
+
         var obj = Activator.CreateInstance(targetType);
         var properties = targetType.GetProperties();
 
@@ -130,7 +133,19 @@ public static class GenericDictionaryConverters
 
             if (value == null) continue;
 
-            var propertyType = property.PropertyType;
+            // Computed members (the data's class type) are not read back.
+            if (!property.CanWrite) continue;
+
+            var propertyType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+
+            // Arrays of plain values (tags) come back as lists.
+            if (propertyType.IsArray && value is List<object> items)
+            {
+                var typedArray = Array.CreateInstance(propertyType.GetElementType()!, items.Count);
+                for (var i = 0; i < items.Count; i++)
+                    typedArray.SetValue(Convert.ChangeType(items[i], propertyType.GetElementType()!), i);
+                value = typedArray;
+            }
 
             if (propertyType is { IsArray: true, IsGenericType: false })
             {
@@ -179,7 +194,7 @@ public static class GenericDictionaryConverters
                 property.SetValue(obj, measurementData);
             }
 
-            else if (property.PropertyType.IsEnum)
+            else if (propertyType.IsEnum)
             {
                 property.SetValue(obj, Enum.Parse(propertyType, value.ToString().ToUpperCamelCase()));
             }
@@ -221,5 +236,21 @@ public static class GenericDictionaryConverters
         }
 
         return obj;
+    }
+
+    /// <summary>
+    /// The generic DTO type to read an interface-typed member into: <see cref="MeasurementSourceGenericDto"/> for a
+    /// source, <see cref="MetadataGenericDto{TComponent}"/> for metadata and the component DTO for an environment.
+    /// Other types are returned as they are.
+    /// </summary>
+    private static Type GenericDtoTypeOf(Type type)
+    {
+        if (!type.IsInterface) return type;
+        if (type == typeof(IMeasurementSource)) return typeof(MeasurementSourceGenericDto);
+        if (!type.IsGenericType) return type;
+
+        var definition = type.GetGenericTypeDefinition();
+        if (definition == typeof(IMetadata<>)) return typeof(MetadataGenericDto<>).MakeGenericType(type.GetGenericArguments());
+        return definition == typeof(IMeasurementComponent<>) ? type.GetGenericArguments()[0] : type;
     }
 }

@@ -11,6 +11,6 @@ public class CborEnumToStringConverter<TEnum> : ICBORToFromConverter<TEnum> wher
 
     public CBORObject ToCBORObject(TEnum value)
     {
-        return CBORObject.FromString(value.ToString());
+        return CBORObject.FromObject(value.ToString());
     }
 }

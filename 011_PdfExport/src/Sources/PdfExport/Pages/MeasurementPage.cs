@@ -43,6 +43,7 @@ public static class MeasurementPage
             
             DataTable.Compose(column, data.Component, options);
             ImageSection.Compose(column, data.Component, options);
+            GeneratedImageSection.Compose(column, data, options);
         });
     }
 }

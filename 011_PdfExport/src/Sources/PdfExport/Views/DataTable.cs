@@ -1,10 +1,8 @@
 using PdfExport.Helpers;
-using Jalsavo.DataVault.Entities.Business.Common;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
 using Jalsavo.DataVault.Entities.Business.Measurements;
-using Jalsavo.DataVault.Entities.Business.Whiteness;
 
 namespace PdfExport.Views;
 
@@ -56,7 +54,7 @@ public static class DataTable
                 uint row = 1;
                 uint iterator = 0;
 
-                var components = data.GetAllWithType(MeasurementTypes.Colour).ToList();
+                var components = data.GetAllWithType(MeasurementTypes.Single).Concat(data.GetAllWithType(MeasurementTypes.Colour)).ToList();
             
                 foreach (var metric in options.Metrics)
                 {
