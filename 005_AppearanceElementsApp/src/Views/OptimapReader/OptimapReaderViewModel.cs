@@ -18,6 +18,7 @@ using System.IO;
 using Jalsavo.SeltaVex.Services.Ioc;
 using AppearanceElementsApp.UI.Helper.Result_Printing;
 using AppearanceElementsApp.Core.Base.Services.Dialog;
+using Jalsavo.SeltaVex.Services.Dialog;
 using Jalsavo.MeasurementDataTransferService.Database.Schema;
 using AppearanceElementsApp.UI.Views.HomeMenu;
 using Jalsavo.MeasurementDataTransferService.Database.Schema.Generic;

@@ -8,10 +8,10 @@ namespace AppearanceElementsApp.Core.Base.AttachedProperties;
 
 public static class SectionDisclosure
 {
-    public static readonly DependencyProperty IsEnabledProperty    = DependencyProperty.RegisterAttached(nameof(IsEnabled),    typeof(bool),             typeof(SectionDisclosure), new PropertyMetadata(false, OnIsEnabledChanged));
-    public static readonly DependencyProperty IsOpenProperty       = DependencyProperty.RegisterAttached(nameof(IsOpen),     typeof(bool),             typeof(SectionDisclosure), new PropertyMetadata(true));
-    public static readonly DependencyProperty TogglesProperty      = DependencyProperty.RegisterAttached(nameof(Toggles),    typeof(FrameworkElement), typeof(SectionDisclosure), new PropertyMetadata(null!, OnTogglesChanged));
-    public static readonly DependencyProperty ClosesOnPressOutsideProperty = DependencyProperty.RegisterAttached(nameof(ClosesOnPressOutside), typeof(bool), typeof(SectionDisclosure), new PropertyMetadata(true));
+    public static readonly DependencyProperty IsEnabledProperty    = DependencyProperty.RegisterAttached("IsEnabled", typeof(bool),             typeof(SectionDisclosure), new PropertyMetadata(false, OnIsEnabledChanged));
+    public static readonly DependencyProperty IsOpenProperty       = DependencyProperty.RegisterAttached("IsOpen",    typeof(bool),             typeof(SectionDisclosure), new PropertyMetadata(true));
+    public static readonly DependencyProperty TogglesProperty      = DependencyProperty.RegisterAttached("Toggles",   typeof(FrameworkElement), typeof(SectionDisclosure), new PropertyMetadata(null!, OnTogglesChanged));
+    public static readonly DependencyProperty ClosesOnPressOutsideProperty = DependencyProperty.RegisterAttached("ClosesOnPressOutside", typeof(bool), typeof(SectionDisclosure), new PropertyMetadata(true));
 
     public static void SetIsEnabled(DependencyObject element, bool value)            => element.SetValue(IsEnabledProperty, value);
     public static bool GetIsEnabled(DependencyObject element)                        => (bool)element.GetValue(IsEnabledProperty);

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Data;
 using AppearanceElementsApp.Business.Factories.Interfaces.Statics;
 using AppearanceElementsApp.Core.Business.Services.Localization;
+using Jalsavo.SeltaVex.Services.Localization;
 using AppearanceElementsApp.Models;
 using PdfExport;
 using Jalsavo.SeltaVex.Services.Ioc;

@@ -1,6 +1,7 @@
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Core.Base.Services.Dialog;
+using Jalsavo.SeltaVex.Services.Dialog;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.UI.Views.HomeMenu;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -9,10 +9,10 @@ public interface IDownloadService
 {
     string DownloadFallbackUrl { get; }
 
-    Task<(HttpStatusCode code, string message)> Download(
+    Task<(HttpStatusCode statusCode, string file)> Download(
         string product, string channel, string fullVersion, string downloadExtension,
         string destinationFolder, string destinationFilename, Action<double>? progress = null);
 
-    Task<(HttpStatusCode code, string message)> DownloadDirectUrl(
+    Task<(HttpStatusCode statusCode, string file)> DownloadDirectUrl(
         string url, string destinationFolder, Action<double>? progress = null, CancellationToken cancellationToken = default);
 }

@@ -1,6 +1,6 @@
 using System.CodeDom.Compiler;
 
-namespace AppearanceElementsApp.Core.Business.Services.Localization
+namespace Jalsavo.SeltaVex.Services.Localization
 {
 	[GeneratedCode("AutomaticInterface", "")]
 	public interface ILocalizationService
@@ -9,6 +9,6 @@ namespace AppearanceElementsApp.Core.Business.Services.Localization
 
 		string GetStringFromKey(string key, object argument);
 
-		string GetStringFromKey(string key, object[] arguments);
+		string GetStringFromKey(string key, params object[] arguments);
 	}
 }

@@ -9,7 +9,7 @@ namespace AppearanceElementsApp.Core.Base.Helpers;
 
 public static class ImageHelper
 {
-    public static ImageSource MergeToImageSource(IReadOnlyList<ImageSource> images)
+    public static ImageSource MergeToImageSource(this IReadOnlyList<ImageSource> images)
     {
         ArgumentNullException.ThrowIfNull(images);
         if (images.Count == 0) throw new ArgumentException("At least one image is required.", nameof(images));

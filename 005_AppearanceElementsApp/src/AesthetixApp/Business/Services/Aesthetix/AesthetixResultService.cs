@@ -19,6 +19,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using AppearanceElementsApp.Core.Base.Helpers;
 using AppearanceElementsApp.Core.Business.Services.Localization;
+using Jalsavo.SeltaVex.Services.Localization;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Ioc;
 using static AppearanceElementsApp.Backend.Data_Management.Graphing;

@@ -80,11 +80,11 @@ public class DialogService(ILocalizationService localizationService) : IDialogSe
             var msgBoxIcon = GetMessageBoxImage(icon) ?? MessageBoxImage.Error;
             var errorMessage = _localizationService.GetStringFromKey(messageKey, argument) + (errorCode != 0 ? $"\nCode: E{errorCode}" : string.Empty);
             CustomMessageBox.Show(_parentWindow, errorMessage, _localizationService.GetStringFromKey(titleKey) + (errorCode != 0 ? $" (E{errorCode})" : string.Empty) + " - " + _appVersion,
-                customButton: "Report Error",
-                customAction: () => OpenFeedbackWindow(errorMessage),
-                closeOnCustomAction: false,
-                customButton2: _localizationService.GetStringFromKey("LOC_Log_Files"),
-                customAction2: ShowLogs,
+                infoText1: "Report Error",
+                infoAction1: () => OpenFeedbackWindow(errorMessage),
+                closeOnInfoAction1: false,
+                infoText2: _localizationService.GetStringFromKey("LOC_Log_Files"),
+                infoAction2: ShowLogs,
                 icon: msgBoxIcon);
         });
     }
@@ -96,11 +96,11 @@ public class DialogService(ILocalizationService localizationService) : IDialogSe
             var msgBoxIcon = GetMessageBoxImage(icon) ?? MessageBoxImage.Error;
             var errorMessage = _localizationService.GetStringFromKey(messageKey, arguments) + (errorCode != 0 ? $"\nCode: E{errorCode}" : string.Empty);
             CustomMessageBox.Show(_parentWindow, errorMessage, _localizationService.GetStringFromKey(titleKey) + (errorCode != 0 ? $" (E{errorCode})" : string.Empty) + " - " + _appVersion,
-                customButton: "Report Error",
-                customAction: () => OpenFeedbackWindow(errorMessage),
-                closeOnCustomAction: false,
-                customButton2: _localizationService.GetStringFromKey("LOC_Log_Files"),
-                customAction2: ShowLogs,
+                infoText1: "Report Error",
+                infoAction1: () => OpenFeedbackWindow(errorMessage),
+                closeOnInfoAction1: false,
+                infoText2: _localizationService.GetStringFromKey("LOC_Log_Files"),
+                infoAction2: ShowLogs,
                 icon: msgBoxIcon);
         });
     }
@@ -112,7 +112,7 @@ public class DialogService(ILocalizationService localizationService) : IDialogSe
         var file = RLog.LogFilename;
         if (!string.IsNullOrEmpty(file))
         {
-            _ = AsyncHelper.RunAndForget(ShellHelper.StartProcess("explorer.exe", "/select,\"" + file + "\""));
+            AsyncHelper.RunAndForget(ShellHelper.StartProcess("explorer.exe", "/select,\"" + file + "\""));
         }
     }
 

@@ -19,9 +19,11 @@ using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.Settings;
 using AppearanceElementsApp.Business.Services.Vault;
 using AppearanceElementsApp.Core.Base.Services.Dialog;
+using Jalsavo.SeltaVex.Services.Dialog;
 using AppearanceElementsApp.Core.Base.Windows.ProcessProgressWindow;
 using AppearanceElementsApp.Core.Business.Extensions;
 using AppearanceElementsApp.Core.Business.Services.Localization;
+using Jalsavo.SeltaVex.Services.Localization;
 using AppearanceElementsApp.Model.Utility;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Aesthetix;
@@ -305,7 +307,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableCo
 		{
 			AsyncHelper.RunAndForget(Task.Run(async () =>
 			{
-				IProcessProgressWindowHandler progressWindow = _dialogService.ShowProgressWindow("LOC_Importing",
+				IProcessProgressHandler progressWindow = _dialogService.ShowProgressWindow("LOC_Importing",
 					new[] { "LOC_Importing_Measurement" });
 
 				await ResultsService.AddExternalResultToInternalDb(message.Value.Meta, message.Value.Component);
