@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Database.Models;
 
 namespace AppearanceElementsApp.Models
 {

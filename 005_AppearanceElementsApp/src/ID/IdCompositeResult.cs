@@ -1,11 +1,7 @@
 using System;
 using AppearanceElementsApp.Models.Enums;
 using AppearanceElementsApp.Business.Attributes;
-using AppearanceElementsApp.Business.BL.Automate;
-using AppearanceElementsApp.Business.Core;
 using AppearanceElementsApp.Business.Models;
-using AppearanceElementsApp.Dal.DalModels.ID;
-using AppearanceElementsApp.Utils.Converters;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CsvHelper.Configuration.Attributes;
 using CsvHelper;

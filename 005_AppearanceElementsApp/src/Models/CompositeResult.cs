@@ -4,14 +4,13 @@ using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Business;
 using AppearanceElementsApp.Business.Attributes;
 using AppearanceElementsApp.Business.Converters;
 using AppearanceElementsApp.Business.Converters.JsonConverters;
 using AppearanceElementsApp.Business.Factories;
 using AppearanceElementsApp.Models.Aesthetix;
-using AppearanceElementsApp.Models.Aesthetix.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CsvHelper.Configuration.Attributes;
 using Newtonsoft.Json;
@@ -510,7 +509,7 @@ public partial class CompositeResult : ObservableObject
     [ObservableProperty]
     [property: Ignore]
     [property: JsonProperty("COM")]
-    [property: JsonConverter(typeof(ConstructPointFromDictionaryConverter))]
+    [property: JsonConverter(typeof(ConstructPointFromJsonConverter))]
     [property: DbInfo(dbStringCode: "P0001", dbVarName: "comPixelCoord",isMainTable: false, tablePath: new []{"gloss"})]
     private Point _comPixelCoord;
     

@@ -5,6 +5,7 @@ using System.Text.Json;
 using Ometrix.Services;
 
 using Jalsavo.SeltaVex.Identity;
+using AppearanceElementsApp.Business.Services.App;
 
 namespace AppearanceElementsApp.Services;
 

@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Backend.Image_Manipulation;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Tams;

@@ -116,6 +116,8 @@ public enum SUBTYPE
     END_GRABBING,
     END_MEASUREMENT,
     END_SAMPLING,
+    ON,
+    OFF,
     CC_TAMS_STD = 100,
     CC_JALBEREX,
     CC_WS_BANDS,

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 
 namespace AppearanceElementsApp.Backend.Data_Management
 {
-    public abstract class Graphing
+    public abstract partial class Graphing
     {
         #region Orthographic Projection (Side View) of 3D Graph 
         

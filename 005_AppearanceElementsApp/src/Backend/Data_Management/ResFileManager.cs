@@ -1,4 +1,3 @@
-using AppearanceElementsApp.Utils.Enums; 
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Dialog;
 using Jalsavo.SeltaVex.Services.Ioc;

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows.Media;
 using AppearanceElementsApp.Models.Enums;
+using AppearanceElementsApp.Models;
 
 namespace AppearanceElementsApp.Business.Models;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AppearanceElementsApp.Business.Services.App;
-using AppearanceElementsApp.Core.Export;
 using Jalsavo.SeltaVex.Logger;
 
 namespace AppearanceElementsApp.Business.Services;

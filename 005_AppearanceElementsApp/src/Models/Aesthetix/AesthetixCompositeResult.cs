@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Business.Converters;
 using AppearanceElementsApp.Business.Models;
 using AppearanceElementsApp.Models.Enums;
-using AppearanceElementsApp.Models.Request;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CsvHelper.Configuration.Attributes;
 using Newtonsoft.Json;
@@ -18,42 +17,36 @@ namespace AppearanceElementsApp.Models.Aesthetix;
 public partial class AesthetixCompositeResult : ObservableObject, ICompositeResult
 {
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("gloss_roi")]
     [property: JsonConverter(typeof(ConstructPointArrayFromDictionaryConverter))]
     private Point[] glossRoiCoords = [];
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("haze_bottom_roi")]
     [property: JsonConverter(typeof(ConstructPointArrayFromDictionaryConverter))]
     private Point[] hazeBottomRoiCoords = [];
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("haze_top_roi")]
     [property: JsonConverter(typeof(ConstructPointArrayFromDictionaryConverter))]
     private Point[] hazeTopRoiCoords = [];
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("mc_bottom_roi")]
     [property: JsonConverter(typeof(ConstructPointArrayFromDictionaryConverter))]
     private Point[] mcHazeBottomRoiCoords = [];
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("mc_roi")]
     [property: JsonConverter(typeof(ConstructPointArrayFromDictionaryConverter))]
     private Point[] mcHazeCenterRoiCoords = [];
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("mc_top_roi")]
     [property: JsonConverter(typeof(ConstructPointArrayFromDictionaryConverter))]
@@ -62,31 +55,26 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
     #region 3D Plot and Direct Measurements
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonIgnore]
     private _3DPlotData? gloss3DPlotData = null;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonIgnore]
     private _3DPlotData? texture3DPlotData = null;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("bloom")]
     private BloomData? bloomData = null;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("drill")]
     private DrillData? drillData = null;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("micro_peak")]
     private MicroPeaksData? microPeaksData = null;
@@ -98,13 +86,11 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(HasError))]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("errors")]
     private List<ErrorData>? errorData = null;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     [property: JsonProperty("image_names")]
     private string[]? imageNames = null;
@@ -122,22 +108,18 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
     #region Observable Data
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private bool isSelected;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private DataPersistenceStatus persistenceStatus = DataPersistenceStatus.Clean;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private bool isDetailsOpen;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private bool filesLoaded;
 
@@ -145,12 +127,10 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
     /// Indicates whether a recalculation can be performed for this result.
     /// </summary>
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private bool isRecalculationAvailable = true;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private bool isSparkleOverlaysVisible = false;
 
@@ -160,22 +140,18 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
     #region Graphing Data
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private List<GraphCoord[]> ledHueHistogramData;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private List<GraphCoord[]> ledBrightnessHistogramData;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private List<GraphCoord[]> ledVisibilityHistogramData;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private List<GraphCoord[]> ledAreaHistogramData;
 
@@ -192,29 +168,24 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
     }
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private List<GraphCoord[]> ledBrightnessBellCurveData;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private List<GraphCoord[]> ledHueBellCurveData;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private List<GraphCoord[]> ledVisibilityBellCurveData;
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private List<GraphCoord[]> ledAreaBellCurveData;
 
     public List<GraphCoord[]> GlossBellCurveData { get; }
 
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     [property: Ignore]
     private GraphCoord[] scratchLengthHistogramData;
 

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace AppearanceElementsApp.Models.Updating;
 
 /// <summary>

@@ -6,7 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix;

@@ -3,7 +3,6 @@ using AppearanceElementsApp.Core.Base.Attributes;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Ometrix.Services;
-using Jalsavo.SeltaVex.Base.ViewModels;
 using Jalsavo.SeltaVex.Identity;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Ioc;

@@ -1,6 +1,4 @@
-using AppearanceElements.AppearanceElementsApp.App.Models.Entities;
 using AppearanceElementsApp.Models.Enums;
-using DevicesSdkTams.TamsAlgorithmModel;
 
 namespace AppearanceElementsApp.Models.Aesthetix
 {

@@ -202,7 +202,7 @@ namespace AppearanceElementsApp.Business.Factories
             double opacity = 0.7,
             System.Windows.Thickness? padding = null,
             TextAlignment textAlignment = TextAlignment.Center,
-            Models.Enums.LabelAnchor anchor = Models.Enums.LabelAnchor.Center,
+            AppearanceElementsApp.Models.Enums.LabelAnchor anchor = AppearanceElementsApp.Models.Enums.LabelAnchor.Center,
             System.Windows.Size? clampBounds = null)
         {
             foreground ??= System.Windows.Media.Brushes.Yellow;

@@ -15,6 +15,7 @@ using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Dialog;
 using Jalsavo.SeltaVex.Services.FeatureFlags;
 using Vault = Jalsavo.DataVault.Entities.Business.Vaults.Vault;
+using AppearanceElementsApp.Business.Services.DeviceServices;
 
 namespace AppearanceElementsApp.Business.Services.Ometrix;
 

@@ -2,7 +2,6 @@ using Jalsavo.DataVault.Entities.Business.Measurements;
 using Syncfusion.UI.Xaml.TreeView.Engine;
 using System.Windows;
 using System.Windows.Controls;
-using AppearanceElementsApp.Infrastructure.UI.Logging;
 using AppearanceElementsApp.UI.Resources.Shared;
 
 namespace AppearanceElementsApp.UI.User_Controls.DbResultViewer;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
-using RIL_Fireball_CommonDotNet.Objects;
 
 namespace AppearanceElementsApp.UI.User_Controls.ImageUserInteraction;
 

@@ -1,4 +1,3 @@
-using AppearanceElementsApp.Business.Helpers;
 using AppearanceElementsApp.Business.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CsvHelper.Configuration.Attributes;

@@ -1,4 +1,5 @@
 using AppearanceElementsApp.Models.Enums;
+using AppearanceElementsApp.Models.Updating;
 
 namespace AppearanceElementsApp.Business.Services.App;
 

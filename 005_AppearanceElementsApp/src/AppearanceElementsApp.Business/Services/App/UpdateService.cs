@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using AppearanceElementsApp.Core.Base.Helpers;
 using AppearanceElementsApp.Core.Business.Services.Download;
-using AppearanceElementsApp.Core.Models.Product;
 using AutomaticInterface;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Dialog;

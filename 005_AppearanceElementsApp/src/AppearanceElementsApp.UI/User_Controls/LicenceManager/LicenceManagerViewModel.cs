@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Models;
-using AppearanceElementsApp.UI.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Jalsavo.SeltaVex.Helpers;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.UI.Xaml.Grid.Cells;
 using Syncfusion.Windows.Shared;
 
 namespace AppearanceElementsApp.Business.Factories;

@@ -1,5 +1,4 @@
 using AppearanceElementsApp.UI.User_Controls.DbResultViewer;
-using AppearanceElementsApp.UI.User_Controls.DbResultViewer.Tools;
 using Microsoft.Xaml.Behaviors;
 using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.SeltaVex.Helpers;

@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Backend.Image_Manipulation;
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Attributes;

@@ -2,7 +2,6 @@ using System.Collections.Frozen;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Data;
-using AppearanceElementsApp.Business.Factories.Interfaces.Statics;
 using AppearanceElementsApp.Core.Business.Services.Localization;
 using Jalsavo.SeltaVex.Services.Localization;
 using AppearanceElementsApp.Models;
@@ -10,11 +9,12 @@ using PdfExport;
 using Jalsavo.SeltaVex.Services.Ioc;
 using Syncfusion.UI.Xaml.Grid;
 using Syncfusion.Windows.Shared;
+using Measurement = AppearanceElementsApp.Models.Aesthetix.AesthetixCompositeResult;
 
 namespace AppearanceElementsApp.Business.Factories
 {
     /// <summary>
-    /// Factory class to create instances of <see cref="Models.Module"/>.
+    /// Factory class to create instances of <see cref="Module"/>.
     /// </summary>
     public static class ModuleFactory
     {
@@ -24,9 +24,9 @@ namespace AppearanceElementsApp.Business.Factories
         /// <summary>
         /// Contains a list of available Modules for the application.
         /// </summary>
-        public static readonly List<Models.Module> AvailableModules = new()
+        public static readonly List<Module> AvailableModules = new()
         {
-            new Models.Module(
+            new Module(
                 ModuleIds.SurfaceBrilliance,
                 GetModuleName(ModuleNames.SurfaceBrilliance),
                 _localizationService.GetStringFromKey("LOC_Surface_Brilliance_Module_Name"),
@@ -38,7 +38,7 @@ namespace AppearanceElementsApp.Business.Factories
                 },
                 GetModuleColumns(ModuleNames.SurfaceBrilliance)
             ),
-            new Models.Module(
+            new Module(
                 ModuleIds.EffectFinish,
                 GetModuleName(ModuleNames.EffectFinish),
                 _localizationService.GetStringFromKey("LOC_Effect_Finish_Module_Name"),
@@ -48,7 +48,7 @@ namespace AppearanceElementsApp.Business.Factories
                 },
                 GetModuleColumns(ModuleNames.EffectFinish)
             ),
-            new Models.Module(
+            new Module(
                 ModuleIds.Texture,
                 GetModuleName(ModuleNames.Texture),
                 _localizationService.GetStringFromKey("LOC_Texture_Module_Name"),
@@ -58,7 +58,7 @@ namespace AppearanceElementsApp.Business.Factories
                 },
                 GetModuleColumns(ModuleNames.Texture)
             ),
-            new Models.Module(
+            new Module(
                 ModuleIds.CrossCutAdhesion,
                 GetModuleName(ModuleNames.CrossCutAdhesion),
                 _localizationService.GetStringFromKey("LOC_Cross_Cut_Adhesion_Module_Name"),
@@ -68,7 +68,7 @@ namespace AppearanceElementsApp.Business.Factories
                 },
                 GetModuleColumns(ModuleNames.CrossCutAdhesion)
             ),
-            new Models.Module(
+            new Module(
                 ModuleIds.LinearScratch,
                 GetModuleName(ModuleNames.LinearScratch),
                 _localizationService.GetStringFromKey("LOC_Linear_Scratch_Module_Name"),
@@ -78,7 +78,7 @@ namespace AppearanceElementsApp.Business.Factories
                 },
                 GetModuleColumns(ModuleNames.LinearScratch)
             ),
-            new Models.Module(
+            new Module(
                 ModuleIds.PolishingQuality,
                 GetModuleName(ModuleNames.PolishingQuality),
                 _localizationService.GetStringFromKey("LOC_Polishing_Quality_Module_Name"),
@@ -89,7 +89,7 @@ namespace AppearanceElementsApp.Business.Factories
                 },
                 GetModuleColumns(ModuleNames.PolishingQuality)
             ),
-            new Models.Module(
+            new Module(
                 ModuleIds.VisualDemo,
                 GetModuleName(ModuleNames.VisualDemo),
                 _localizationService.GetStringFromKey("LOC_Visual_Demo_Module_Name"),
@@ -102,27 +102,27 @@ namespace AppearanceElementsApp.Business.Factories
         };
 
         /// <summary>
-        /// Retrieves the <see cref="Models.Module"/> for the given <see cref="ModuleNames"/> id.
+        /// Retrieves the <see cref="Module"/> for the given <see cref="ModuleNames"/> id.
         /// </summary>
         /// <param name="moduleName">Name of the Module to be retrieved.</param>
-        /// <returns>The found <see cref="Models.Module"/> or null if not found.</returns>
-        public static Models.Module? GetModule(ModuleNames moduleName) =>
+        /// <returns>The found <see cref="Module"/> or null if not found.</returns>
+        public static Module? GetModule(ModuleNames moduleName) =>
             AvailableModules.Find(m => m.Name == moduleName.ToString());
 
         /// <summary>
-        /// Retrieves the <see cref="Models.Module"/> for the given module name.
+        /// Retrieves the <see cref="Module"/> for the given module name.
         /// </summary>
         /// <param name="moduleName">Name of the Module to be retrieved.</param>
-        /// <returns>The found <see cref="Models.Module"/> or null if not found.</returns>
-        public static Models.Module? GetModuleByName(string moduleName) =>
+        /// <returns>The found <see cref="Module"/> or null if not found.</returns>
+        public static Module? GetModuleByName(string moduleName) =>
             AvailableModules.Find(m => m.Name == moduleName);
 
         /// <summary>
-        /// Retrieves the <see cref="Models.Module"/> for the given module guid.
+        /// Retrieves the <see cref="Module"/> for the given module guid.
         /// </summary>
         /// <param name="moduleId">Guid of the Module to be retrieved.</param>
-        /// <returns>The found <see cref="Models.Module"/> or null if not found.</returns>
-        public static Models.Module? GetModuleById(Guid moduleId) =>
+        /// <returns>The found <see cref="Module"/> or null if not found.</returns>
+        public static Module? GetModuleById(Guid moduleId) =>
             AvailableModules.Find(m => m.Guid == moduleId);
 
 
@@ -136,7 +136,7 @@ namespace AppearanceElementsApp.Business.Factories
         /// <summary>
         /// Returns the column configurations that should be displayed in the Grid control.
         /// </summary>
-        /// <param name="moduleName">The <see cref="Models.Module"/> name which to generate columns for.</param>
+        /// <param name="moduleName">The <see cref="Module"/> name which to generate columns for.</param>
         /// <returns>A list of column configurations.</returns>
         /// <exception cref="ArgumentOutOfRangeException"></exception>
         private static Columns GetModuleColumns(ModuleNames moduleName)
@@ -546,7 +546,7 @@ namespace AppearanceElementsApp.Business.Factories
         /// <summary>
         /// Returns the PdfData columns configurations that can be outputted to a PDF file.
         /// </summary>
-        /// <param name="moduleId">The <see cref="Models.Module"/> guid which to generate PDFData for.</param>
+        /// <param name="moduleId">The <see cref="Module"/> guid which to generate PDFData for.</param>
         /// <returns>A list of column configurations.</returns>
         public static List<PdfData> GetPdfColumnsFor(Guid moduleId)
         {

@@ -1,5 +1,5 @@
 using System.Globalization;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Base.Aspects;
 
 namespace AppearanceElementsApp.Business.Factories

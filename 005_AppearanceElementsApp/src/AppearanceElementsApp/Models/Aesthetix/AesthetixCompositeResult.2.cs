@@ -136,7 +136,7 @@ namespace AppearanceElementsApp.Models.Aesthetix
 
         [ObservableProperty]
         [property: JsonProperty("COM")]
-        [property: JsonConverter(typeof(ConstructPointFromDictionaryConverter))]
+        [property: JsonConverter(typeof(Business.Converters.JsonConverters.ConstructPointFromJsonConverter))]
         [property: Ignore]
         private Point _comPixelCoord;
     }

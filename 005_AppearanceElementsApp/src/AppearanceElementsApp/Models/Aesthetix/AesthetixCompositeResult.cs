@@ -3,10 +3,8 @@ using System.Windows.Media;
 using Newtonsoft.Json;
 using AppearanceElementsApp.Business.Attributes;
 using AppearanceElementsApp.Business.Models;
-using AppearanceElementsApp.Databasing.FilesDisk.TagMapAttributes;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CsvHelper.Configuration.Attributes;
-using SelectionTools;
 
 namespace AppearanceElementsApp.Models.Aesthetix;
 
@@ -162,7 +160,6 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
     [Name("Sparkle 10° Blue")][Index(122)][Format("0")]
     [DbParentLink(nameof(SparkleRgb10), 2)]
     public double? SparkleRgb10Blue => SparkleRgb10?.Count > 2 ? SparkleRgb10[2] : null;
-    public bool HasError => ErrorData?.Count > 0;
     public string ErrorSummary => ErrorData?.Count > 0
         ? string.Join(Environment.NewLine, ErrorData.Select(e => string.IsNullOrWhiteSpace(e.ErrorMessage) ? $"Error {e.ErrorCode}" : e.ErrorMessage).Distinct())
         : null;

@@ -179,7 +179,7 @@ namespace AppearanceElementsApp.UI.Resources.Shared
         /// <typeparam name="T">The type of the object to find.</typeparam>
         /// <param name="depObj">The parent object to search downwards from.</param>
         /// <returns>A list of descendant objects.</returns>
-        public static IEnumerable<T> FindVisualChildren<T>(DependencyObject depObj)
+        public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject depObj)
             where T : DependencyObject
         {
             if (depObj == null)

@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Backend.Image_Manipulation;
 using AppearanceElementsApp.Business.Services.Plot3D;
 using AppearanceElementsApp.Core.Base.Helpers;

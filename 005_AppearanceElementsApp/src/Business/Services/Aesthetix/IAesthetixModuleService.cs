@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using AppearanceElementsApp.Backend.Devices;
-using AppearanceElementsApp.Backend.Utilities;
-using AppearanceElementsApp.Backend.Utilities.QAPlotData;
 using AppearanceElementsApp.Business.Services;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Aesthetix;

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media;
 using AForge.Video;
 using AForge.Video.DirectShow;
-using PropertyChanged;
 
 namespace AppearanceElementsApp.Business.Services.App;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Aesthetix;
 using AppearanceElementsApp.Models.Tams;
-using Insiders;
 
 namespace AppearanceElementsApp.Business.Services.App;
 
@@ -25,7 +24,7 @@ public interface ILicenceService
     /// Check licences for a device.
     /// </summary>
     /// <param name="device">Device object to check licences for</param>
-    void CheckLicences(Models.DeviceBase device);
+    void CheckLicences(DeviceBase device);
 
     bool HasLicense(string guid);
     ForeignModuleLicence? GetLicenceForOtherDevice(string moduleId);
@@ -34,5 +33,5 @@ public interface ILicenceService
     IEnumerable<AesthetixModule> GetLicensedModulesForAesthetixDevice(AesthetixDevice device);
     IEnumerable<TamsModule> GetLicensedModulesForTamsDevice(TamsDeviceAdaptor device);
     bool HasInsidersLicense();
-    HashSet<string> GetLicensedInsidersFeatures(Models.DeviceBase device);
+    HashSet<string> GetLicensedInsidersFeatures(DeviceBase device);
 }

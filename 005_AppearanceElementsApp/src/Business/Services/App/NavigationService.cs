@@ -1,19 +1,13 @@
 using AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules;
 using AppearanceElementsApp.UI.User_Controls.Tams.Modules;
 using AppearanceElementsApp.UI.Views.AesthetixDeviceView;
-using AppearanceElementsApp.UI.Views.DataAnalysisPage;
 using AppearanceElementsApp.UI.Views.DataCollectionPage;
-using AppearanceElementsApp.UI.Views.DataCollectionPage.Sites;
-using AppearanceElementsApp.UI.Views.ExtendedSummaryPage;
 using AppearanceElementsApp.UI.Views.HomePage;
 using AppearanceElementsApp.UI.Views.IdDeviceView;
-using AppearanceElementsApp.UI.Views.PatientsPage;
-using AppearanceElementsApp.UI.Views.PatientsPage.Forms;
-using AppearanceElementsApp.UI.Views.PatientsPage.Forms.ExportView;
-using AppearanceElementsApp.UI.Views.PatientsPage.Patients;
-using AppearanceElementsApp.UI.Views.SettingsPage;
 using AppearanceElementsApp.UI.Views.TamsDeviceView;
 using Jalsavo.SeltaVex.Services.Ioc;
+using AppearanceElementsApp.Models;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace AppearanceElementsApp.Business.Services.App;
 

@@ -18,6 +18,16 @@ namespace AppearanceElementsApp.Business.Services.App
         /// <summary>
         /// Update is available
         /// </summary>
-        UpdateAvailable = 2
+        UpdateAvailable = 2,
+
+        /// <summary>
+        /// Other name of <see cref="UpdateAvailable"/>
+        /// </summary>
+        Available = UpdateAvailable,
+
+        /// <summary>
+        /// Other name of <see cref="AppIsUpToDate"/>
+        /// </summary>
+        UpToDate = AppIsUpToDate
     }
 }

@@ -1,4 +1,3 @@
-using AppearanceElementsApp.Backend.Devices;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Aesthetix;
 using AppearanceElementsApp.Models.Enums;
@@ -6,6 +5,7 @@ using AppearanceElementsApp.UI.Windows;
 using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Tuples;
+using ExportWindow = AppearanceElementsApp.UI.Windows.ExportWindow;
 
 namespace AppearanceElementsApp.Business.Services;
 

@@ -4,8 +4,6 @@ using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Core.Base.Services.Dialog;
 using Jalsavo.SeltaVex.Services.Dialog;
-using AppearanceElementsApp.Core.Shared.Services.Module;
-using AppearanceElementsApp.UI.Views.Base;
 using AppearanceElementsApp.UI.Views.DeviceBrowser;
 using AppearanceElementsApp.UI.Views.LicenceManager;
 using AppearanceElementsApp.UI.Views.OptimapReader;

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Jalsavo.SeltaVex.Services.Ioc;
 using Jalsavo.Sdk.Devices.Aesthetix.Models;
 using Jalsavo.Sdk.Devices.Business.Attributes;
+using DbInfo = Jalsavo.Sdk.Devices.Business.Attributes.DbInfo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using AppearanceElementsApp.AppResources.Utils;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Business.Attributes;
 using AppearanceElementsApp.Business.Models;
 using AppearanceElementsApp.Business.Services.Aesthetix;

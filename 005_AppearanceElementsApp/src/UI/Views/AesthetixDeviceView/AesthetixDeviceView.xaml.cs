@@ -1,16 +1,11 @@
-using AppearanceElementsApp.UI.Base;
 using AppearanceElementsApp.UI.User_Controls.DeviceManager;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using AppearanceElementsApp.Business.Services.App;
 using System.Windows.Input;
-using AppearanceElementsApp.Business.Services.App.Constants;
-using AppearanceElementsApp.Business.Services.Instruments;
 using AppearanceElementsApp.Core.Base.Helpers;
 using AppearanceElementsApp.Models.Enums;
-using AppearanceElementsApp.UI.Views.ScratchLinear;
-using JalsavoDevicesSdk.Devices;
 
 namespace AppearanceElementsApp.UI.Views.AesthetixDeviceView
 {

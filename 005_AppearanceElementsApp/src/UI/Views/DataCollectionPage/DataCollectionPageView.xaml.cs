@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using AppearanceElementsApp.Business.Prism.Extensions;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.UI.User_Controls.DeviceManager;
 using CommunityToolkit.Mvvm.Input;

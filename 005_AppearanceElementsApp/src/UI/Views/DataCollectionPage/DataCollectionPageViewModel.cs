@@ -1,18 +1,15 @@
 using AppearanceElementsApp.Models;
-using AppearanceElementsApp.UI.Base;
 using AppearanceElementsApp.UI.User_Controls.DeviceManager;
 using AppearanceElementsApp.UI.Views.HomePage;
 using Syncfusion.UI.Xaml.Grid;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using AppearanceElementsApp.Models.Entities;
 using AppearanceElementsApp.Business.Services.App;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System.ComponentModel;
 using AppearanceElementsApp.Base.Aspects;
-using AppearanceElementsApp.Business.Prism.Extensions;
 using DialogResult = System.Windows.Forms.DialogResult;
 
 namespace AppearanceElementsApp.UI.Views.DataCollectionPage

@@ -6,10 +6,8 @@ using System.Windows.Media;
 using FontAwesome6.Svg;
 
 using Jalsavo.SeltaVex.Logger;
-using Jalsavo.SeltaVex.RhoSettingHelper;
 using Jalsavo.SeltaVex.Services.Ioc;
 
-using AppearanceElementsApp.Business.Globals;
 using AppearanceElementsApp.Business.Services.Help;
 using AppearanceElementsApp.Business.Settings;
 

@@ -6,6 +6,7 @@ namespace AppearanceElementsApp.Models.Enums;
 public enum AesthetixModuleNames
 {
 	Unknown,
+	None = Unknown,
 
 	CrossCutAdhesion,
 	EffectFinish,

@@ -12,5 +12,7 @@ public enum StatusMessage
 	Online,
 	Offline,
 	Connected,
-	Disconnected
+	Disconnected,
+	Valid,
+	Invalid
 }

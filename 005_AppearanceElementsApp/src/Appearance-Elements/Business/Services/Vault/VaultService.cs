@@ -7,7 +7,7 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Converters.Aesthetix;
 using AppearanceElementsApp.Business.Services.App;
@@ -331,7 +331,7 @@ public class VaultService : IVaultService, IHostedService
     }
 
     [Log]
-    public async Task<(MeasurementComponent? MeasurementComponent, MeasurementMeta MeasurementMeta)> GetMeasurementAndMeta(string vaultId, string measurementId, bool loadFiles)
+    public async Task<(MeasurementComponent? Measurement, MeasurementMeta Meta)> GetMeasurementAndMeta(string vaultId, string measurementId, bool loadFiles)
     {
         await RequireInitializedVault();
 

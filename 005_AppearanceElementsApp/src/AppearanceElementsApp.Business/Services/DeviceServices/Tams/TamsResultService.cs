@@ -1,5 +1,4 @@
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
-using AppearanceElementsApp.Backend.Data_Management.Measurements;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Backend.Image_Manipulation;
 using AppearanceElementsApp.Business.Services.Vault;
 using AppearanceElementsApp.Core.Base.Helpers;

@@ -1,5 +1,3 @@
-using AppearanceElementsApp.DataHandling.GeneralData;
-using AppearanceElementsApp.Logging;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.UI.Stores;
 using System;
@@ -13,14 +11,10 @@ using AppearanceElementsApp.UI.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
-using Entities.GeneralData.Enums;
 using System.Collections.Concurrent;
 using Syncfusion.UI.Xaml.Grid;
-using AppearanceElementsApp.Common.Constants;
 using CommunityToolkit.Mvvm.Messaging;
-using Database.Services.Aesthetix;
 using Syncfusion.Data;
-using AppearanceElementsApp.Serialization;
 using Syncfusion.Windows.Shared;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableControl

@@ -1,10 +1,4 @@
-using AppearanceElementsApp.Business.Helpers;
 using AppearanceElementsApp.Business.Services;
-using AppearanceElementsApp.PDF_Export;
-using AppearanceElementsApp.UI.Commands.Database;
-using AppearanceElementsApp.UI.Commands.Export;
-using AppearanceElementsApp.UI.Models.Components;
-using AppearanceElementsApp.UI.Services.Identification;
 using AppearanceElementsApp.UI.Stores;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
@@ -15,42 +9,26 @@ using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.DataVault.Entities.Business.Tuples;
 using Jalsavo.DataVault.Entities.Business.Vaults;
 using Jalsavo.DataVault.Entities.Business.Measurements;
-using Jalsavo.DataVault.Entities.Enums.Export;
-using Jalsavo.DataVault.Entities.Interfaces.Database;
-using Jalsavo.SeltaVex.Entities;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Dialog;
 using Jalsavo.Sdk.Porter.Base;
 using System.IO;
 using System.Threading.Tasks;
-using Jalsavo.SeltaVex.Stores;
-using AppearanceElementsApp.Business.Services.Sdk;
-using Jalsavo.SeltaVex.Services.Device;
-using Jalsavo.Sdk.Register.Construction;
 using Jalsavo.Sdk.Porter.Result;
 
-using AppearanceElementsApp.Business.Services.Sdk.JalsavoDevicesSdk;
 using System.Threading;
-using AppearanceElementsApp.Devices;
-using AppearanceElementsApp.UI.Stores.Interfaces;
-using AppearanceElementsApp.UI.ViewModels;
 using System.IO.Compression;
 using System.Windows;
 using Microsoft.Win32;
 using Ometrix.Services;
 using AppearanceElementsApp.Business.Services.Ometrix;
-using AppearanceElementsApp.UI.Stores.Ometrix;
-using Jalsavo.DataVault.Database;
-using AppearanceElementsApp.UI.User_Controls.Tams.FormulaEditor;
 using System;
 using System.Linq;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using AppearanceElementsApp.Models.Tams;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using Jalsavo.DataVault.Database.Managers.External;
-using Database.Database.Managers.Internal.Interfaces;
 
 namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
 {

@@ -17,7 +17,6 @@ using CommunityToolkit.Mvvm.Input;
 using System.Xml.Serialization;
 using Jalsavo.Sdk.Devices.Business.Entities;
 using Jalsavo.SeltaVex.Logger;
-using AppearanceElementsApp.Base.Helpers;
 using AppearanceElementsApp.Business.Services;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.Tams;

@@ -4,7 +4,6 @@ using AppearanceElementsApp.Models.Aesthetix;
 using AppearanceElementsApp.UI.Converters;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Meta;
-using Jalsavo.Sdk.Debug;
 using Jalsavo.Sdk.Devices.Aesthetix.Business.Converters;
 using Jalsavo.Sdk.Devices.Aesthetix.Models;
 using Jalsavo.Sdk.Devices.Business.Converters;

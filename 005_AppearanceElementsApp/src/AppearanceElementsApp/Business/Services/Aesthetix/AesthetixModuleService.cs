@@ -8,13 +8,13 @@ using AppearanceElementsApp.Business.Services.Shared;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Aesthetix;
 using AppearanceElementsApp.Models.Enums;
-using AppearanceElementsApp.Models.Settings;
 using PdfExport;
 using Jalsavo.SeltaVex.Services.FeatureFlags;
 using Jalsavo.SeltaVex.Services.Localization;
 using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using TextAlignment = System.Windows.TextAlignment;
+using Measurement = AppearanceElementsApp.Models.Aesthetix.AesthetixCompositeResult;
 
 namespace AppearanceElementsApp.Business.Services.Aesthetix;
 

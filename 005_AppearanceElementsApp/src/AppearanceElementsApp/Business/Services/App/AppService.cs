@@ -3,6 +3,7 @@ using AppearanceElementsApp.Business.Services.DeviceServices;
 using AppearanceElementsApp.Business.Services.Ometrix;
 using AppearanceElementsApp.Models.Enums;
 using AppearanceElementsApp.Models.Toasts;
+using AppearanceElementsApp.Models.Updating;
 using AppearanceElementsApp.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.CodeDom.Compiler;
@@ -23,7 +24,6 @@ using Jalsavo.SeltaVex.Services.Localization;
 using AppearanceElementsApp.UI;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.UI.Views.HomePage;
-using AppearanceElementsApp.Business.Extensions;
 
 namespace AppearanceElementsApp.Business.Services.App;
 

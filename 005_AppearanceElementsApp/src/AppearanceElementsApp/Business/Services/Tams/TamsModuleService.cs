@@ -11,6 +11,7 @@ using Syncfusion.Windows.Shared;
 using AppearanceElementsApp.Business.Services.Shared;
 using PdfExport;
 using System.Reflection;
+using Measurement = AppearanceElementsApp.Models.Tams.TamsCompositeResult;
 
 namespace AppearanceElementsApp.Business.Services.Tams;
 
@@ -189,7 +190,7 @@ public class TamsModuleService : ITamsModuleService
         return moduleColumns;
     }
 
-    public (Columns baseColumns, Columns trailingColumns) GetExtraColumns()
+    public (Columns, Columns) GetExtraColumns()
     {
         // Returns the shared base columns (before module columns) and shared trailing columns (after module columns).
         return (_sharedBaseColumns, _sharedTrailingColumns);

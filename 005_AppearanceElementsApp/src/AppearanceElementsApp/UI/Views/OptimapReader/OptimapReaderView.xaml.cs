@@ -3,10 +3,9 @@ using System.Windows.Controls;
 
 using AppearanceElementsApp.Models.Optimap;
 using AppearanceElementsApp.Backend.Data_Management;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using static AppearanceElementsApp.Backend.Data_Management.ResFileManager;
 
-using RIL_Calculations_Wrapper;
 
 using Jalsavo.MeasurementDataTransferService.Database.Schema.Generic;
 

@@ -3,20 +3,14 @@ using System.Windows;
 using System.Windows.Controls;
 
 using AppearanceElementsApp.Business.Services.App;
-using AppearanceElementsApp.UI.Components.ErrorMessageBox;
-using AppearanceElementsApp.UI.Components.MessageBoxY_N;
 using AppearanceElementsApp.UI.Views.HomeMenu;
-using AppearanceElementsApp.UI.Views.License;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
 using Jalsavo.SeltaVex.Helpers;
-using Jalsavo.SeltaVex.Model;
 using Jalsavo.SeltaVex.Services.SystemCheck;
-using Jalsavo.SeltaVex.Services.SystemCheck.Checks;
 using Jalsavo.SeltaVex.Services.SystemCheck.Entities;
-using Jalsavo.SeltaVex.Services.SystemCheck.ValidityChecks;
 
 namespace AppearanceElementsApp.UI.Views.SystemCheck;
 

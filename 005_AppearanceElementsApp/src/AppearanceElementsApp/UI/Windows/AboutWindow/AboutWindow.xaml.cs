@@ -6,7 +6,6 @@ using System.Windows.Media;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DevicesSdkId.Models;
 using Newtonsoft.Json;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Logger;

@@ -9,7 +9,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Newtonsoft.Json;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Logger;
-using Jalsavo.SeltaVex.Views.Base;
 
 namespace AppearanceElementsApp.UI.Windows.AboutWindow;
 

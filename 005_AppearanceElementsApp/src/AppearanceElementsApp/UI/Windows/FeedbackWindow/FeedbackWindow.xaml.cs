@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Entities;
 using System.Windows.Media.Animation;
 
 namespace AppearanceElementsApp.UI.Windows.FeedbackWindow

@@ -1,6 +1,5 @@
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business;
-using AppearanceElementsApp.Business.ServiceInterfaces;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.DeviceServices.Tams;
 using AppearanceElementsApp.Business.Services.Tams;

@@ -16,19 +16,19 @@ public sealed class DbInfo : Attribute
         _dbLocationName = dbLocationName;
     }
 
-    public DbInfo(string dbLocationId, string dbLocationName, params string[] hierarchicalContainers)
+    public DbInfo(string dbStringCode, string dbVarName, params string[] tablePath)
     {
-        _dbLocationId = dbLocationId;
-        _dbLocationName = dbLocationName;
-        _hierarchicalContainers = hierarchicalContainers;
+        _dbLocationId = dbStringCode;
+        _dbLocationName = dbVarName;
+        _hierarchicalContainers = tablePath;
     }
 
-    public DbInfo(string dbLocationId, string dbLocationName, bool isMetaData, params string[] hierarchicalContainers)
+    public DbInfo(string dbStringCode, string dbVarName, bool isMainTable, params string[] tablePath)
     {
-        _dbLocationId = dbLocationId;
-        _dbLocationName = dbLocationName;
-        _isMetaData = isMetaData;
-        _hierarchicalContainers = hierarchicalContainers;
+        _dbLocationId = dbStringCode;
+        _dbLocationName = dbVarName;
+        _isMetaData = isMainTable;
+        _hierarchicalContainers = tablePath;
     }
 
     public string DbLocationId => _dbLocationId;

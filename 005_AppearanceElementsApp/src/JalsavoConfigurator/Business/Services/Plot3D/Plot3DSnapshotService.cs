@@ -1,4 +1,4 @@
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.UI.User_Controls;
 using PdfExport;
 using Jalsavo.SeltaVex.Logger;

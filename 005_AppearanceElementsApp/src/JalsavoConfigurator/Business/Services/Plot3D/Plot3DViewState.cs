@@ -1,4 +1,4 @@
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 
 namespace AppearanceElementsApp.Business.Services.Plot3D;
 

@@ -33,6 +33,21 @@ namespace AppearanceElementsApp.Models
         /// <summary>
         /// Unable to process
         /// </summary>
-        Error = 5
+        Error = 5,
+
+        /// <summary>
+        /// Waiting to be processed
+        /// </summary>
+        InQueue = 6,
+
+        /// <summary>
+        /// Data written to an export file
+        /// </summary>
+        Exported = 7,
+
+        /// <summary>
+        /// Data unchanged since it was loaded
+        /// </summary>
+        Clean = 8
     }
 }

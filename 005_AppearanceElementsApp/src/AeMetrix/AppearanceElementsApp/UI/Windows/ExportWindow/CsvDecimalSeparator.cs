@@ -10,4 +10,7 @@ public enum CsvDecimalSeparator
 
 	/// <summary>Use <c>,</c> as the decimal separator.</summary>
 	Comma,
+
+	/// <summary>Other name of <see cref="Dot"/>.</summary>
+	Point = Dot,
 }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using AppearanceElementsApp.Models;
-using AppearanceElementsApp.UI.ViewModels.Tams;
 using System.Windows.Input;
 
 namespace AppearanceElementsApp.UI.User_Controls.Tams.AlgorithmManager;

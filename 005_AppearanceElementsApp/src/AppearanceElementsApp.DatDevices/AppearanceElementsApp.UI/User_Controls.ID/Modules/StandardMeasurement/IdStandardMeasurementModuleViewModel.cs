@@ -1,4 +1,4 @@
-using AppearanceElementsApp.Business.Behaviors.MouseEventBehavior;
+using static AppearanceElementsApp.Business.Behaviors.MouseEventBehavior;
 using AppearanceElementsApp.Business.Clients;
 using AppearanceElementsApp.Business.Constants.DeviceFlags;
 using AppearanceElementsApp.Business.EventArgs.Device;

@@ -9,14 +9,8 @@ using AppearanceElementsApp.Models.Aesthetix;
 using AppearanceElementsApp.Models.Enums;
 using AppearanceElementsApp.UI.Stores;
 using MemoryHelper = AppearanceElementsApp.Core.Base.Helpers.MemoryHelper;
-using Jalsavo.DataVault.Database.VaultManagement.StandardVaultManagement.FileBased;
-using Jalsavo.DataVault.Database.VaultManagement.StandardVaultManagement.MSSQLBased;
 using Jalsavo.DataVault.Entities.Business.Meta;
-using Jalsavo.DataVault.Entities.Management.Vaults;
-using Jalsavo.DataVault.Logic.VaultManagement.StandardVaultManagement;
-using Jalsavo.DataVault.Logic.VaultManagement.StandardVaultManagement.MSSQLBased;
 using Jalsavo.Sdk.Devices.Business.Converters;
-using Jalsavo.Sdk.Devices.Messages.Messages.Scans;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Services.FeatureFlags;
 using Jalsavo.SeltaVex.Services.Ioc;
@@ -32,7 +26,6 @@ using Jalsavo.SeltaVex.Logger;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using AppearanceElementsApp.Business.Services.App;
-using AppearanceElementsApp.Models.Base;
 
 namespace AppearanceElementsApp.Business.Services.DeviceServices;
 

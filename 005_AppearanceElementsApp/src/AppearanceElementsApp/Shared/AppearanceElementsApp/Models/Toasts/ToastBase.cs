@@ -1,7 +1,6 @@
 using System;
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Services.App;
-using AppearanceElementsApp.Logger;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 

@@ -1,5 +1,6 @@
 using System.Timers;
 using CommunityToolkit.Mvvm.ComponentModel;
+using Timer = System.Timers.Timer;
 
 namespace AppearanceElementsApp.Models.Toasts;
 

@@ -1,6 +1,5 @@
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix;
-using AppearanceElementsApp.Business.Services.Settings;
 using AppearanceElementsApp.Models.Aesthetix;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

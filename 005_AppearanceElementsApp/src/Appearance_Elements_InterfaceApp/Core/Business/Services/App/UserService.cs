@@ -25,7 +25,8 @@ using Syncfusion.UI.Xaml.Grid;
 
 namespace AppearanceElementsApp.Business.Services.App;
 
-public class UserService : ObservableObject
+public partial class UserService : ObservableObject
+
 {
 	private static readonly IAesthetixModuleService _aesthetixModuleService = Ioc.Resolve<IAesthetixModuleService>();
 	private static readonly ITamsModuleService _tamsModuleService = Ioc.Resolve<ITamsModuleService>();

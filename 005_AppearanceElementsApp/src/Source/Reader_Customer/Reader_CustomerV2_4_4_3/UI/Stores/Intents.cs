@@ -1,11 +1,8 @@
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Aesthetix;
-using AppearanceElementsApp.Models.ColourTools;
 using AppearanceElementsApp.Models.Enums;
 using AppearanceElementsApp.Models.Tams;
-using AppearanceElementsApp.View_Models;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using static AppearanceElementsApp.Business.Sources.MeasurementProcessors.Aesthetix_Processors.GlossProcessor;
 
 namespace AppearanceElementsApp.UI.Stores;
 

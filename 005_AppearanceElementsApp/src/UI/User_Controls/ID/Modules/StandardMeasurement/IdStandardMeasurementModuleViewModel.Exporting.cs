@@ -1,8 +1,8 @@
 using AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared;
-using AppearanceElementsApp.UI.Windows.Modules.Shared.ResultsMasterDetailsWindow;
 using Jalsavo.SeltaVex.Helpers;
 using System.Data.Common;
 using System.Text.Json;
+using CommunityToolkit.Mvvm.Input;
 
 namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement;
 

@@ -1,6 +1,8 @@
 using Jalsavo.SeltaVex.Helpers;
 using System.IO.Compression;
 using System.Text.Json;
+using System.Linq.Expressions;
+using Jalsavo.DataVault.Entities.Business.Meta;
 
 namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement;
 

@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using AppearanceElementsApp.Domain.DataStore.Entities.Core;
-using AppearanceElementsApp.Domain.Logging;
-using AppearanceElementsApp.Domain.Services;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.LeftPanel
 {

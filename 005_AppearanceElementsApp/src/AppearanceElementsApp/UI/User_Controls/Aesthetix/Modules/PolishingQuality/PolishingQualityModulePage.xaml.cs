@@ -1,6 +1,4 @@
-using AppearanceElementsApp.UI.ViewModels.Pages.Aesthetix;
 using AppearanceElementsApp.UI.Resources.Shared;
-using Jalsavo.SeltaVex.Logs;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

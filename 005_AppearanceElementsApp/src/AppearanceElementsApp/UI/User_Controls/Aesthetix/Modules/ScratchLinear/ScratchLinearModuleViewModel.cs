@@ -1,4 +1,3 @@
-using Aspec.Aesthetix;
 using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.UI.Resources.Shared;
 using AppearanceElementsApp.UI.Stores;
@@ -6,25 +5,15 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using FontAwesome6;
-using SeltaVex.ViewModels;
 using Jalsavo.SeltaVex.Helpers;
-using Jalsavo.SeltaVex.Logs;
 using AppearanceElementsApp.Business.Services.Aesthetix;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Models.Aesthetix;
-using AppearanceElementsApp.Models.Database;
-using AppearanceElementsApp.Models.Database.Base;
 using AppearanceElementsApp.Models.Enums;
-using AppearanceElementsApp.Models.Exceptions;
 using Jalsavo.SeltaVex.Services.Ioc;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using AppearanceElementsApp.Business.Services.App.Resource;
-using AppearanceElementsApp.Models.Filter;
-using AppearanceElementsApp.Base.Paging;
-using AppearanceElementsApp.Base.Extensions;
-using AppearanceElementsApp.UI.Resources.Shared.Dialog;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.ScratchLinear
 {

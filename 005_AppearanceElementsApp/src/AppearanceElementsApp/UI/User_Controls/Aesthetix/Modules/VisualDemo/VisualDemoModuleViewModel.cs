@@ -5,8 +5,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using AppearanceElementsApp.Business.Events.Aesthetix;
-using AppearanceElementsApp.Business.Events.App;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.Aesthetix;
 using AppearanceElementsApp.Models.Aesthetix;

@@ -13,8 +13,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using AppearanceElementsApp.Business.Services.App;
-using AppearanceElementsApp.Business.Services.Devices.Id;
-using AppearanceElementsApp.Messages;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.ID;
 using AppearanceElementsApp.UI.Resources.Shared;

@@ -3,7 +3,6 @@ using AppearanceElementsApp.Business.Services;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.Tams;
 using AppearanceElementsApp.Models.Toasts;
-using AppearanceElementsApp.Models.Tams.SingleResults;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;

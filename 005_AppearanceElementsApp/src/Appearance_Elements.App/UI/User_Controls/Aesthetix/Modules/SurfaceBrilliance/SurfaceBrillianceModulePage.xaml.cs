@@ -18,7 +18,6 @@ using AppearanceElementsApp.UI.Stores;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using Syncfusion.Data.Helper;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.SurfaceBrilliance;
 

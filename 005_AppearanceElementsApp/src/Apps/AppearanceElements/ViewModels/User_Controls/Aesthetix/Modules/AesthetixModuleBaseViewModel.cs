@@ -24,7 +24,6 @@ using AppearanceElementsApp.UI.Windows.ExportWindow;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using CorUI.Services.Window;
 using Microsoft.Win32;
 using Ometrix.Services;
 using PdfExport;
@@ -33,7 +32,6 @@ using Jalsavo.DataVault.Entities.Base;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.DataVault.Entities.Business.Tuples;
-using Jalsavo.SeltaVex.Base;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Dialog;
@@ -47,6 +45,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows;
+using AesthetixResultService = AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix.AesthetixResultService;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules;
 
@@ -55,7 +54,6 @@ public abstract partial class AesthetixModuleBaseViewModel : ObservableRecipient
 	protected readonly ILicenceService LicenceService = Ioc.Resolve<ILicenceService>();
 	private readonly IFeatureFlagService _featureFlagService = Ioc.Resolve<IFeatureFlagService>();
 	private readonly IDialogService _dialogService = Ioc.Resolve<IDialogService>();
-	private readonly IWindowService _windowService = Ioc.Resolve<IWindowService>();
 	private readonly IMeasurementService _measurementService = Ioc.Resolve<IMeasurementService>();
 	private readonly IExportService _exportService = Ioc.Resolve<IExportService>();
 	private readonly OmetrixBridgeService _ometrixBridgeService = Ioc.Resolve<OmetrixBridgeService>();

@@ -3,27 +3,21 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
-using AppearanceElementsApp.Backend.Helpers;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Backend.Image_Manipulation;
 using AppearanceElementsApp.Base.Aspects;
-using AppearanceElementsApp.Business.Resources;
 using AppearanceElementsApp.Business.Services.Aesthetix;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix;
 using AppearanceElementsApp.Core.Base.Helpers;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Aesthetix;
-using AppearanceElementsApp.Models.Aesthetix.Dialog;
-using AppearanceElementsApp.Serilog;
-using AppearanceElementsApp.UI.Dialog;
-using AppearanceElementsApp.UI.Dialog.Aesthetix;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using Jalsavo.SeltaVex.Services.Dialog;
 using Syncfusion.UI.Xaml.Grid;
-using AppearanceElementsApp.Core.Base.Wpf.Behaviors;
+using AesthetixResultService = AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix.AesthetixResultService;
 
 #pragma warning disable CA1416, CA1822
 

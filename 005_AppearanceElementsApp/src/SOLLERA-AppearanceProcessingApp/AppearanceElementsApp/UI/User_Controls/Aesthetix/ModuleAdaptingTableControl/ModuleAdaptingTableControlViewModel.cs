@@ -1,5 +1,5 @@
 using AppearanceElementsApp.Agnostics;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Models;
 using AppearanceElementsApp.UI.Pages.Aesthetix;
 using AppearanceElementsApp.UI.Stores;

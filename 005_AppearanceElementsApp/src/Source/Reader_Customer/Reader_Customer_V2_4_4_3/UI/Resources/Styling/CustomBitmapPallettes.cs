@@ -1,5 +1,4 @@
 using AppearanceElementsApp.Business.Factories;
-using AppearanceElementsApp.Models.ColourTools;
 using AppearanceElementsApp.Models.Enums;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

@@ -1,22 +1,7 @@
-using AppearanceElementsApp.Business.Services.Aesthetix.Data;
-using AppearanceElementsApp.Business.Services.Aesthetix.Modules;
-using AppearanceElementsApp.Business.Services.Aesthetix.Modules.Results;
-using AppearanceElementsApp.Business.Services.Aesthetix.Session;
-using AppearanceElementsApp.Business.Services.Settings;
-using AppearanceElementsApp.Business.Services.Shared.Filtering;
-using AppearanceElementsApp.Business.Services.Shared.Navigation;
-using AppearanceElementsApp.Business.Services.Shared.Plugin;
 using AppearanceElementsApp.Business.Services.Vault;
+using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.Aesthetix;
 using AppearanceElementsApp.Models.Enums;
-using AppearanceElementsApp.UI.Commands;
-using AppearanceElementsApp.UI.Common.Constants;
-using AppearanceElementsApp.UI.Common.Converters;
-using AppearanceElementsApp.UI.OxyPlots.Common;
-using AppearanceElementsApp.UI.User_Controls.Aesthetix.Calculators.Gloss;
-using AppearanceElementsApp.UI.User_Controls.Aesthetix.Calculators.Orange_Peel;
-using AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Views.ResultDetails.Gloss;
-using AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Views.ResultDetails.Texture;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Syncfusion.Data;
 using Syncfusion.Data.Extensions;
@@ -28,10 +13,8 @@ using System.Windows.Threading;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.DataVault.Entities.Business.Vaults;
-using Jalsavo.Maps.Business;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services;
-using Jalsavo.SeltaVex.Tools;
 using Jalsavo.Sdk.Devices.Business.Converters;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.ModuleAdaptingTableControl

@@ -1,5 +1,5 @@
 using AppearanceElementsApp.Base.Aspects;
-using AppearanceElementsApp.Business.Behaviors.MouseEventBehavior;
+using static AppearanceElementsApp.Business.Behaviors.MouseEventBehavior;
 using AppearanceElementsApp.Business.Services.DeviceServices;
 using AppearanceElementsApp.Business.Services.DeviceServices.ID;
 using AppearanceElementsApp.Business.Settings;
@@ -7,7 +7,6 @@ using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.ID;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Jalsavo.SeltaVex.Services.Files;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,21 +14,9 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
-using static AppearanceElementsApp.Business.Services.DeviceServices.ID.IdCalculationService;
-using Jalsavo.RilNetCalculations.Runtime.Numerics.Math;
-using Jalsavo.SeltaVex.Utilities;
-using Survey;
-using AppearanceElementsApp.UI.User_Controls.Common.FormattedDecimalTextbox;
-using AppearanceElementsApp.Base.Popup;
-using AppearanceElementsApp.Business.Services.Settings;
 using Jalsavo.SeltaVex.Services.Ioc;
-using Jalsavo.DevicesSdk;
-using DevicesSdkId.Models;
-using DevicesSdkId.Services;
 
-using static DevicesSdkId.Services.IdCalculationService;
 using AppearanceElementsApp.Business.Services.Help;
-using Jalsavo.SeltaVex.Services.Misc;
 
 namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
 {

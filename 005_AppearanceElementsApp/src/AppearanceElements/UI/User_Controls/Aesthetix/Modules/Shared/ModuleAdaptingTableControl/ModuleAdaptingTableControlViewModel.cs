@@ -9,7 +9,7 @@ using System.Windows;
 using AppearanceElementsApp.Backend.CAD.FileIO;
 using AppearanceElementsApp.Backend.Data_Management.Data_Caching;
 using AppearanceElementsApp.Backend.Data_Management.Export_File_Types.Pdf;
-using AppearanceElementsApp.Backend.Data_Management.Graphing;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Backend.Data_Management.Imaging;
 using AppearanceElementsApp.Backend.Parameters.Composite_Modelling;
 using AppearanceElementsApp.Backend.Parameters.Measurement.Properties;

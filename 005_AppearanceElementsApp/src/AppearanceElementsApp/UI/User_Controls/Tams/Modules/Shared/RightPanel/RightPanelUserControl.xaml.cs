@@ -5,7 +5,6 @@ using Jalsavo.SeltaVex.Services.Dialog;
 using Jalsavo.SeltaVex.Services.Ioc;
 using System.Windows;
 using System.Windows.Controls;
-using AppearanceElementsApp.UI.User_Controls.Tams.Modules.Opd5Wd.OPD5WD_Table;
 
 namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.RightPanel
 {

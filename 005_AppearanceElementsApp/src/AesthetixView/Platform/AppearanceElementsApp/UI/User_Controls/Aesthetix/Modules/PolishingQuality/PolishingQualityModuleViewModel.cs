@@ -4,7 +4,6 @@ using AppearanceElementsApp.Base.Aspects;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.Aesthetix;
 using AppearanceElementsApp.UI.Stores;
-using AppearanceElementsApp.UI.Resources.ViewModel.Aesthetix;
 using AppearanceElementsApp.Models.Aesthetix;
 using AppearanceElementsApp.Models.Enums;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -12,7 +11,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Jalsavo.SeltaVex.Services.Ioc;
 using Jalsavo.SeltaVex.Helpers;
-using Jalsavo.Global;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.PolishingQuality;
 

@@ -1,5 +1,5 @@
 using AppearanceElementsApp.Base.Aspects;
-using AppearanceElementsApp.Business.Behaviors.MouseEventBehavior;
+using static AppearanceElementsApp.Business.Behaviors.MouseEventBehavior;
 using AppearanceElementsApp.Business.Factories;
 using AppearanceElementsApp.Business.Services.App;
 using AppearanceElementsApp.Business.Services.Aesthetix;
