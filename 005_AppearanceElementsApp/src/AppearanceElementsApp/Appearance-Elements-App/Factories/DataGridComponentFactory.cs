@@ -223,4 +223,102 @@ public class DataGridComponentFactory
 
 		return summaryRow;
 	}
+
+	#region Forms the module tables call by name
+
+	// The three module tables (ModuleFactory, AesthetixModuleService, TamsModuleService) name the flags of the
+	// generators above differently. C# does not overload on names, so each form below differs from the one above it
+	// in type or order, and reuses it to build the column.
+
+	/// <summary>
+	/// Numeric column as <c>AesthetixModuleService</c> calls it. Its callers pass in <paramref name="useGlossScaling"/>
+	/// the flag ModuleFactory passes as the hidden flag for the same columns (same values, e.g. the RGB columns shown in
+	/// Surface Brilliance and Texture only); no gloss scaling exists in the app, so it hides the column like <c>isHidden</c>.
+	/// </summary>
+	public static GridNumericColumn GenerateNumericColumn(string headerText, string mappingName, bool allowNull, bool allowDragging, TextAlignment alignment, int numberOfDecimals, bool useGlossScaling)
+		=> GenerateNumericColumn(headerText, mappingName, allowNull, allowDragging, numberOfDecimals, useGlossScaling, alignment);
+
+	/// <summary>Numeric column as ModuleFactory calls it (nullable values shown as "-.--"; no alignment given keeps it right-aligned).</summary>
+	public static GridNumericColumn GenerateNumericColumn(string headerText, string mappingName, bool allowEditing, bool allowFiltering, int numberDecimalDigits = 2, bool hideColumn = false, TextAlignment? textAlignment = null)
+	{
+		GridNumericColumn gridNumericColumn = GenerateNumericColumn(headerText, mappingName, true, false, numberDecimalDigits, hideColumn, textAlignment ?? TextAlignment.Right);
+		gridNumericColumn.AllowEditing = allowEditing;
+		gridNumericColumn.AllowFiltering = allowFiltering;
+
+		return gridNumericColumn;
+	}
+
+	/// <summary>Numeric column showing its value through <paramref name="displayBinding"/> (e.g. a converter), as ModuleFactory calls it.</summary>
+	public static GridNumericColumn GenerateNumericColumn(string headerText, string mappingName, BindingBase displayBinding, bool allowEditing, bool allowFiltering, bool hideColumn = false)
+	{
+		GridNumericColumn gridNumericColumn = GenerateNumericColumn(headerText, mappingName, allowEditing, allowFiltering, hideColumn: hideColumn);
+		gridNumericColumn.DisplayBinding = displayBinding;
+
+		return gridNumericColumn;
+	}
+
+	/// <summary>
+	/// Numeric column as <c>TamsModuleService</c> calls it. <paramref name="visibility"/> is passed true for the
+	/// detail columns (sub-band Sa/Ra/RSM values) and false for the index and main metrics: true hides the column.
+	/// </summary>
+	public static GridNumericColumn GenerateNumericColumn(string headerText, string mappingName, bool allowEditing, bool allowSorting, bool visibility, int numberDecimalDigits = 2, TextAlignment textAlignment = TextAlignment.Right)
+	{
+		GridNumericColumn gridNumericColumn = GenerateNumericColumn(headerText, mappingName, true, false, numberDecimalDigits, visibility, textAlignment);
+		gridNumericColumn.AllowEditing = allowEditing;
+		gridNumericColumn.AllowSorting = allowSorting;
+
+		return gridNumericColumn;
+	}
+
+	/// <summary>Text column as ModuleFactory calls it; a wrapping/trimming left null keeps the column's default.</summary>
+	public static GridTextColumn GenerateTextColumn(string headerText, string mappingName, bool allowEditing, bool allowFiltering, TextWrapping? wrapping = null, TextTrimming? textTrimming = null)
+	{
+		GridTextColumn gridTextColumn = textTrimming is { } trimming
+			? GenerateTextColumn(headerText, mappingName, allowEditing, false, wrapping ?? TextWrapping.NoWrap, trimming)
+			: GenerateTextColumn(headerText, mappingName, allowEditing, false, wrapping ?? TextWrapping.NoWrap);
+		gridTextColumn.AllowFiltering = allowFiltering;
+
+		return gridTextColumn;
+	}
+
+	/// <summary>
+	/// Text column as <c>TamsModuleService</c> calls it. The user hides a grid column by resizing it away, so
+	/// <paramref name="allowHiding"/> is the column's resizing; <paramref name="visibility"/> true hides the column
+	/// (as for the numeric columns); <paramref name="width"/> NaN sizes it automatically.
+	/// </summary>
+	public static GridTextColumn GenerateTextColumn(string headerText, string mappingName, bool allowEditing, bool allowSorting, bool allowHiding = true, bool visibility = false, double width = double.NaN)
+	{
+		GridTextColumn gridTextColumn = GenerateTextColumn(headerText, mappingName, allowEditing, false, allowHiding, visibility);
+		gridTextColumn.AllowSorting = allowSorting;
+		gridTextColumn.Width = width;
+
+		return gridTextColumn;
+	}
+
+	/// <summary>
+	/// Template column drawing the mapped value (an RGB square), as ModuleFactory calls it: the cell template gets the
+	/// bound value (the same template serves several colour columns), and <paramref name="hideColumn"/> hides it.
+	/// </summary>
+	public static GridTemplateColumn GenerateTemplateColumn(string mappingName, DataTemplate headerTemplate, DataTemplate cellTemplate, bool hideColumn, bool setCellBoundValue = true)
+	{
+		GridTemplateColumn gridTemplateColumn = GenerateTemplateColumn(mappingName, headerTemplate, cellTemplate, setCellBoundValue);
+		gridTemplateColumn.IsHidden = hideColumn;
+
+		return gridTemplateColumn;
+	}
+
+	/// <summary>Fixed-width template column (status icons), as <c>TamsModuleService</c> calls it.</summary>
+	public static GridTemplateColumn GenerateTemplateColumn(string mappingName, DataTemplate headerTemplate, DataTemplate cellTemplate, bool allowEditing, double width)
+	{
+		GridTemplateColumn gridTemplateColumn = GenerateTemplateColumn(mappingName, headerTemplate, cellTemplate, width);
+		gridTemplateColumn.AllowEditing = allowEditing;
+
+		return gridTemplateColumn;
+	}
+
+	/// <summary>Date column shown with <paramref name="customPattern"/>, as <c>AesthetixModuleService</c> calls it.</summary>
+	public static GridDateTimeColumn GenerateDateTimeColumn(string headerText, string mappingName, string customPattern)
+		=> GenerateDateTimeColumn(headerText, mappingName, customPattern, DateTimePattern.ShortDate);
+
+	#endregion
 }

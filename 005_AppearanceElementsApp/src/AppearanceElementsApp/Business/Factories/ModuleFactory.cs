@@ -401,7 +401,7 @@ namespace AppearanceElementsApp.Business.Factories
                         allowEditing: true, allowFiltering: true, hideColumn: true));
 
                     columns.Add(DataGridComponentFactory.GenerateComboBoxColumn(localizationService.GetStringFromKey("LOC_Scratch_Sensitivity_Header"), nameof(Measurement.ScratchSensitivity),
-                        allowEditing: false, allowFiltering: true, hideColumn: true));
+                        allowEditing: false, allowDragging: true, isHidden: true));
 
                     columns.Add(DataGridComponentFactory.GenerateNumericColumn(localizationService.GetStringFromKey("LOC_Scratch_Length_Header"), nameof(Measurement.ScratchMeanLength),
                         allowEditing: true, allowFiltering: true, hideColumn: false));
@@ -474,7 +474,7 @@ namespace AppearanceElementsApp.Business.Factories
                         allowEditing: true, allowFiltering: true, hideColumn: true));
 
                     columns.Add(DataGridComponentFactory.GenerateComboBoxColumn(localizationService.GetStringFromKey("LOC_Scratch_Sensitivity_Header"), nameof(Measurement.ScratchSensitivity),
-                        allowEditing: false, allowFiltering: true, hideColumn: true));
+                        allowEditing: false, allowDragging: true, isHidden: true));
                     
                     columns.Add(DataGridComponentFactory.GenerateNumericColumn(localizationService.GetStringFromKey("LOC_Spot_Mask_Radius_Header"), nameof(Measurement.SpotRadius),
                         allowEditing: true, allowFiltering: true, hideColumn: true));

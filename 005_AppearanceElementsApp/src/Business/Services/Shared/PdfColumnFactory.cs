@@ -10,6 +10,7 @@ using Jalsavo.Sdk.Devices.Id.Models;
 using Jalsavo.Sdk.Devices.Tams.Models;
 using Syncfusion.UI.Xaml.Grid;
 using System.Reflection;
+using DbInfo = Jalsavo.Sdk.Devices.Business.Attributes.DbInfo;
 
 namespace AppearanceElementsApp.Business.Services.Shared
 {

@@ -15,6 +15,7 @@ using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
 using TextAlignment = System.Windows.TextAlignment;
 using Measurement = AppearanceElementsApp.Models.Aesthetix.AesthetixCompositeResult;
+using BloomTestData = AppearanceElementsApp.Models.Aesthetix.BloomData;
 
 namespace AppearanceElementsApp.Business.Services.Aesthetix;
 

@@ -210,7 +210,7 @@ public class TamsModuleService : ITamsModuleService
     {
         List<PdfImage> imageColumns =
         [
-            new PdfImage(nameof(Measurement.surfaceImage),"Surface"),
+            new PdfImage("surfaceImage","Surface"),
         ];
         return imageColumns;
     }
