@@ -6,6 +6,7 @@ using Ometrix.Services;
 
 using Jalsavo.SeltaVex.Identity;
 using AppearanceElementsApp.Business.Services.App;
+using Jalsavo.SeltaVex.Logger;
 
 namespace AppearanceElementsApp.Services;
 

@@ -504,7 +504,7 @@ public partial class DeviceService : ObservableObject
             }
 
             return null;
-        }, false);
+        });
         return result_device;
     }
 
@@ -775,7 +775,7 @@ public partial class DeviceService : ObservableObject
             });
 
             return true;
-        }, false);
+        });
     }
 
     [Log]

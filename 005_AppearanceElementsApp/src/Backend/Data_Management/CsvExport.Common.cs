@@ -13,6 +13,7 @@ using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using CsvConfiguration = CsvHelper.Configuration.CsvConfiguration;
 
 namespace AppearanceElementsApp.Backend.Data_Management
 {

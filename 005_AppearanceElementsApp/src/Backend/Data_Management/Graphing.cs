@@ -264,7 +264,7 @@ namespace AppearanceElementsApp.Backend.Data_Management
             // of values, you must first normalize the areas.
 
             var avg = samples.Average();
-            var stdDev = AppearanceElementsApp.Backend.Shared.SharedMath.PopulationStdDev(samples);
+            var stdDev = AppearanceElementsApp.Backend.Shared.Shared_Math.StdDev(samples);
             if (stdDev > 0)
             {
                 double ScaleFactorForBins(double binSize, int numberOfPoints, double standardDeviation) => (binSize * numberOfPoints) / standardDeviation / Math.Sqrt(2 * Math.PI);

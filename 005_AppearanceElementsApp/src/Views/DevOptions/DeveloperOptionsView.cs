@@ -18,6 +18,7 @@ using Jalsavo.SeltaVex.Services.Dialog;
 using Jalsavo.SeltaVex.Services.Ioc;
 using SharpGL;
 using OpenGL = SharpGL.OpenGL;
+using AppearanceElementsApp.Models.Updating;
 
 namespace AppearanceElementsApp.UI.Views.DeveloperOptions;
 
@@ -91,7 +92,7 @@ public partial class DeveloperOptionsViewModel : ObservableRecipient
             CurrentVersion = releaseVersionInfo,
             IsDevMachine = false,
             RemoteVersion = remoteVersionInfo,
-            UpdateStatus = Models.Enums.UpdateStatus.UpdateAvailable
+            UpdateStatus = UpdateStatus.UpdateAvailable
         };
         IUpdateService updateService = Ioc.Resolve<IUpdateService>();
         await updateService.DownloadUpdate(appVersionInfo, null);

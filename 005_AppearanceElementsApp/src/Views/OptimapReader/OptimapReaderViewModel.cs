@@ -134,7 +134,7 @@ namespace AppearanceElementsApp.UI.Views.OptimapReader
         [LogCommand]
         private void NavigateHomeView()
         {
-            NavigationService.Instance.CurrentViewModel = Ioc.Resolve<HomeMenuViewModel>();
+            NavigationService.Instance.NavigateToMain<HomeMenuViewModel>();
         }
         [RelayCommand]
         [LogCommand]

@@ -50,7 +50,7 @@ public partial class MainWindow : Window
             ((MainWindowViewModel)DataContext).TaskBarProgressState = TaskbarItemProgressState.Error;
 
             bool result = _dialogService.ShowYesNoMessageBox("LOC_Warning", "LOC_Close_Application_Warning",
-                messageBoxImage: MessageBoxImage.Warning);
+                icon: MessageIcons.Warning);
 
             ((MainWindowViewModel)DataContext).TaskBarProgressState = TaskbarItemProgressState.None;
 

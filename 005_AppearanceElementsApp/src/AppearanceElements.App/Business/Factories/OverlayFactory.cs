@@ -7,9 +7,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Image = System.Windows.Controls.Image;
+using Path = System.Windows.Shapes.Path;
 
 namespace AppearanceElementsApp.Business.Factories
 {
+    using Models = AppearanceElementsApp.Models;
     public static class OverlayFactory
     {
         public const string MoveNodeName = "MoveNode";

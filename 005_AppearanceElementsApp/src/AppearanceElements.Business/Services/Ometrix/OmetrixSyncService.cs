@@ -19,6 +19,8 @@ using AppearanceElementsApp.Business.Services.DeviceServices;
 
 namespace AppearanceElementsApp.Business.Services.Ometrix;
 
+using Vault = Jalsavo.DataVault.Entities.Business.Vaults.Vault;
+
 /// <summary>
 /// Keeps the Ometrix model synchronised with the Appearance Elements result
 /// views: whatever measurements the result screens currently display are mirrored into a
@@ -332,10 +334,10 @@ public class OmetrixSyncService : IOmetrixSyncService
         List<MeasurementMeta> metas = (await _vaultService.GetMeasurementsMetas(
                 internalVault.Identifier!,
                 viewPredicate,
-                orderAsc: null,
-                initializeTuples: true,
-                index: 0,
-                amount: int.MaxValue))
+                orderPredicate: null,
+                ascending: true,
+                skip: 0,
+                limit: int.MaxValue))
             .Where(meta => meta.MeasurementIdentifier != null)
             .ToList();
 

@@ -115,7 +115,7 @@ public class ScreenshotService : IScreenshotService
             {
                     RLog.Error("Screenshot executable not found at: {screenshotPath}", _screenshotApplication);
                     IDialogService? dialogService = Ioc.Resolve<IDialogService>();
-                    dialogService.ShowMessageBox("LOC_Error", "LOC_Screenshot_Executable_Not_Found", _screenshotApplication, messageIcon: MessageIcons.Error);
+                    dialogService.ShowMessageBox("LOC_Error", "LOC_Screenshot_Executable_Not_Found", _screenshotApplication, icon: MessageIcons.Error);
                     return;
             }
             // Run ShareX with the capture workflow
@@ -165,7 +165,7 @@ public class ScreenshotService : IScreenshotService
             RLog.Error(ex, "Failed to take screenshot.");
 
             IDialogService? dialogService = Ioc.Resolve<IDialogService>();
-            dialogService.ShowMessageBox("LOC_Error", "LOC_Screenshot_Failed", ex.Message, messageIcon: MessageIcons.Error);
+            dialogService.ShowMessageBox("LOC_Error", "LOC_Screenshot_Failed", ex.Message, icon: MessageIcons.Error);
             ScreenshotProcessStateChanged?.Invoke(this, false);
         }
     }

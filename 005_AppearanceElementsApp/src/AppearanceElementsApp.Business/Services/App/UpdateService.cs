@@ -53,7 +53,7 @@ public class UpdateService : IUpdateService
             if (status != HttpStatusCode.OK)
             {
                 IDialogService? dialogService = Ioc.Resolve<IDialogService>();
-                dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Unable_To_Download_Update", (status, filePath).ToString(), messageIcon: MessageIcons.Warning);
+                dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Unable_To_Download_Update", (status, filePath).ToString(), icon: MessageIcons.Warning);
                 return null;
             }
 
@@ -101,6 +101,6 @@ public class UpdateService : IUpdateService
         AppService.Instance.AppDataDirty = false;
 
         // We have to close the application now because we potentially cannot overwrite our DLLs.
-        Application.Current.Dispatcher.ExecuteWithDispatcher(() => Application.Current.MainWindow?.Close());
+        DispatcherHelper.ExecuteWithDispatcher(Application.Current.Dispatcher, () => Application.Current.MainWindow?.Close());
     }
 }

@@ -59,7 +59,7 @@ public partial class LicenceManagerViewModel : ObservableRecipient
 			return;
 		}
 
-		ObservableCollection<LicenceDetails> licencesToRemove = input.ToList<LicenceDetails>().ToObservableCollection();
+		ObservableCollection<LicenceDetails> licencesToRemove = input.Cast<LicenceDetails>().ToObservableCollection();
 		if (licencesToRemove == null || licencesToRemove?.Count < 0)
 		{
 			return;

@@ -8,6 +8,8 @@ using AppearanceElementsApp.UI.Views.TamsDeviceView;
 using Jalsavo.SeltaVex.Services.Ioc;
 using AppearanceElementsApp.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
+using AppearanceElementsApp.Models.Enums;
+using Newtonsoft.Json;
 
 namespace AppearanceElementsApp.Business.Services.App;
 

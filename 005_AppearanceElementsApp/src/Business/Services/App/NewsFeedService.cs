@@ -1,4 +1,7 @@
 using SimpleFeedReader;
+using System.Diagnostics;
+using System.Windows;
+using Jalsavo.SeltaVex.Logger;
 
 namespace AppearanceElementsApp.Business.Services.App;
 

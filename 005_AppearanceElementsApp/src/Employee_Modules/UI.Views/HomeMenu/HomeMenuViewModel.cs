@@ -83,22 +83,21 @@ namespace AppearanceElementsApp.UI.Views.HomeMenu
         [LogCommand]
         private void NavigateToDeviceBrowser()
         {
-            var viewModel = Ioc.Resolve<DeviceBrowserViewModel>();
-            NavigationService.Instance.CurrentViewModel = viewModel;
+            NavigationService.Instance.NavigateToMain<DeviceBrowserViewModel>();
         }
 
         [RelayCommand]
         [LogCommand]
         private void NavigateToOptimapReaderView()
         {
-            NavigationService.Instance.CurrentViewModel = Ioc.Resolve<OptimapReaderViewModel>();
+            NavigationService.Instance.NavigateToMain<OptimapReaderViewModel>();
         }
 
         [RelayCommand]
         [LogCommand]
         private void NavigateToLicenceManagerView()
         {
-            NavigationService.Instance.CurrentViewModel = Ioc.Resolve<LicenceManagerViewModel>();
+            NavigationService.Instance.NavigateToMain<LicenceManagerViewModel>();
         }
 
         [RelayCommand]

@@ -10,6 +10,8 @@ using Jalsavo.SeltaVex.Services.Ioc;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using AppearanceElementsApp.Models.Enums;
+using AppearanceElementsApp.UI.Views.DataCollectionPage;
 
 namespace AppearanceElementsApp.UI.Views.DeviceBrowser
 {
@@ -24,15 +26,15 @@ namespace AppearanceElementsApp.UI.Views.DeviceBrowser
         [LogCommand]
         private void NavigateHomeView()
         {
-            NavigationService.Instance.CurrentViewModel = Ioc.Resolve<HomeMenuViewModel>();
+            NavigationService.Instance.NavigateToMain<HomeMenuViewModel>();
         }
 
         [RelayCommand]
         [LogCommand]
         private async Task RefreshDeviceList()
         {
-            await DeviceService.Instance.RefreshDeviceList();
-            SelectedDevice = DeviceService.Instance.DeviceList.LastOrDefault();
+            await DeviceService.Instance.RefreshFavouriteDeviceList();
+            SelectedDevice = DeviceService.Instance.FavouriteDeviceList.LastOrDefault();
         }
 
         [RelayCommand]
@@ -56,7 +58,7 @@ namespace AppearanceElementsApp.UI.Views.DeviceBrowser
             }
             else
             {
-                SelectedDevice = DeviceService.Instance.DeviceList.FirstOrDefault();
+                SelectedDevice = DeviceService.Instance.FavouriteDeviceList.FirstOrDefault();
             }
             base.OnActivated();
         }
@@ -74,10 +76,11 @@ namespace AppearanceElementsApp.UI.Views.DeviceBrowser
             {
                 switch (device.Type)
                 {
-                    case DeviceBase.DeviceType.Aesthetix:
+                    case DeviceType.Aesthetix:
                         Ioc.Resolve<ILicenceService>().CheckLicences(device);
                         DeviceService.Instance.CurrentDevice = device;
-                        NavigationService.Instance.CurrentViewModel = Ioc.Resolve<AesthetixDeviceViewModel>();
+                        NavigationService.Instance.NavigateToMain<DataCollectionPageViewModel>();
+                        NavigationService.Instance.NavigateToDeviceView(device);
                         break;
                 }
             }

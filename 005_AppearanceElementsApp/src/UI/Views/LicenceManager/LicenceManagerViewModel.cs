@@ -31,7 +31,7 @@ namespace AppearanceElementsApp.UI.Views.LicenceManager
         {
             LicenceService = Ioc.Resolve<ILicenceService>();
 
-            Licences = LicenceService.GetStoredLicences(true).ToObservableCollection();
+            Licences = LicenceService.GetStoredLicences(true).Item1.ToObservableCollection();
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace AppearanceElementsApp.UI.Views.LicenceManager
         [LogCommand]
         private void NavigateHomeView()
         {
-            NavigationService.Instance.CurrentViewModel = Ioc.Resolve<HomeMenuViewModel>();
+            NavigationService.Instance.NavigateToMain<HomeMenuViewModel>();
         }
 
         [RelayCommand]
@@ -58,25 +58,25 @@ namespace AppearanceElementsApp.UI.Views.LicenceManager
         {
             LicenceService.ImportLicences();
 
-            Licences = LicenceService.GetStoredLicences(true).ToObservableCollection();
+            Licences = LicenceService.GetStoredLicences(true).Item1.ToObservableCollection();
         }
 
         [RelayCommand]
         [LogCommand]
         private void RemoveKeys(ObservableCollection<object> input)
         {
-            if (!_dialogService.ShowYesNoMessageBox(Jalsavo.SeltaVex.Services.Language.Loc.GetString("LOC_Warning"), Jalsavo.SeltaVex.Services.Language.Loc.GetString(input.Count == 1 ? "LOC_Delete_Selected_Licence_Confirmation" : "LOC_Delete_Selected_Licences_Confirmation", input.Count)))
+            if (!_dialogService.ShowYesNoMessageBox("LOC_Warning", input.Count == 1 ? "LOC_Delete_Selected_Licence_Confirmation" : "LOC_Delete_Selected_Licences_Confirmation", input.Count))
             {
                 return;
             }
 
-            ObservableCollection<LicenceDetails> toRemove = input.ToList<LicenceDetails>().ToObservableCollection();
+            ObservableCollection<LicenceDetails> toRemove = input.Cast<LicenceDetails>().ToObservableCollection();
 
             if (toRemove is not null && toRemove?.Count > 0)
             {
                 LicenceService.RemoveLicences(toRemove);
 
-                Licences = LicenceService.GetStoredLicences(true).ToObservableCollection();
+                Licences = LicenceService.GetStoredLicences(true).Item1.ToObservableCollection();
             }
 
         }

@@ -13,6 +13,8 @@ using Jalsavo.SeltaVex.Logger;
 
 using Syncfusion.UI.Xaml.TreeView;
 using System.Reflection.Emit;
+using RIL_Calculations_Wrapper;
+using AppearanceElementsApp.Device_sdk.Ometrix;
 
 namespace AppearanceElementsApp.UI.Views.OptimapReader
 {

@@ -28,7 +28,7 @@ public partial class WelcomeTitleViewModel : ObservableRecipient
         StatusText = localizationService.GetStringFromKey("LOC_Loading_Resources") + "...";
         RLog.Info("Application initialized.");
         AppService.Instance.AppResourcesLoaded = true;
-        NavigationService.Instance.CurrentViewModel = Ioc.Resolve<HomeMenuViewModel>();
+        NavigationService.Instance.NavigateToMain<HomeMenuViewModel>();
         return Task.CompletedTask;
     }
 }

@@ -1,5 +1,6 @@
 using Quartz.Logging;
 using Serilog.Context;
+using LogContext = Serilog.Context.LogContext;
 
 namespace AppearanceElementsApp.Business.Services.Scheduling;
 

@@ -23,6 +23,10 @@ using System.Windows.Shell;
 
 namespace AppearanceElementsApp.UI.Windows.MainWindow;
 
+using AboutWindow = AppearanceElementsApp.UI.Windows.AboutWindow.AboutWindow;
+using FeatureFlagsWindow = AppearanceElementsApp.UI.Windows.FeatureFlagsWindow.FeatureFlagsWindow;
+using FeedbackWindow = AppearanceElementsApp.UI.Windows.FeedbackWindow.FeedbackWindow;
+
 /// <summary>
 /// View-model for the main application window.
 /// This class manages the main view content,

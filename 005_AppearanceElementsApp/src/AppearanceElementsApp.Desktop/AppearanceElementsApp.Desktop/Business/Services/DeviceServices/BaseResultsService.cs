@@ -597,7 +597,7 @@ public partial class BaseResultsService<TResult, TModule>
                 internalVault.Identifier,
                 m => m.Batch == oldBatchName,
                 m => m.SourceTimestamp ?? DateTimeOffset.Now,
-                true);
+                true, 0, 0);
 
             foreach (var meta in batchItems)
             {
@@ -964,9 +964,9 @@ public async Task DeleteBatch(string batchName, TModule module)
             try
             {
                 var component = await VaultService.GetMeasurement(
-                    vaultIdentifier: vaultId,
+                    vaultId: vaultId,
                     measurementIdentifier: meta.MeasurementIdentifier!,
-                    asDeepCopy: false);
+                    loadFiles: false);
 
                 // Convert to grid item
                 var gridItem = ResultConverter.ConvertToResult(meta, component, asDeepCopy: true);
@@ -1034,7 +1034,7 @@ public async Task DeleteBatch(string batchName, TModule module)
         }
 
         // Update the cache - SuppressibleObservableCollection handles batching automatically
-        CompositeResultCache.ReplaceRange(compositeResults, suppressEvents: false);
+        CompositeResultCache.ReplaceRange(compositeResults);
 
         // Move expanded item to first for better UX
         if (ExpandedResult is not null)
@@ -1045,7 +1045,7 @@ public async Task DeleteBatch(string batchName, TModule module)
                 var currentIndex = CompositeResultCache.IndexOf(expandedItem);
                 if (currentIndex > 0)
                 {
-                    CompositeResultCache.Move(currentIndex, 0, suppressEvents: false);
+                    CompositeResultCache.Move(currentIndex, 0);
                 }
             }
         }
@@ -1119,7 +1119,7 @@ public async Task DeleteBatch(string batchName, TModule module)
             var currentIndex = CompositeResultCache.IndexOf(compositeResult);
             if (currentIndex > 0)
             {
-                CompositeResultCache.Move(currentIndex, 0, suppressEvents: true);
+                CompositeResultCache.Move(currentIndex, 0);
             }
         }
 
@@ -1157,18 +1157,18 @@ public async Task DeleteBatch(string batchName, TModule module)
 
                 if (item is not null)
                 {
-                    CompositeResultCache.Remove(item, suppressEvents: true);
+                    CompositeResultCache.Remove(item);
                 }
             }
 
             // Insert at 2nd position if cached item exists, otherwise at first position
             if (ExpandedResult is not null && CompositeResultCache.Count > 1)
             {
-                CompositeResultCache.Insert(1, compositeResult, suppressEvents: true);
+                CompositeResultCache.Insert(1, compositeResult);
             }
             else
             {
-                CompositeResultCache.Insert(0, compositeResult, suppressEvents: true);
+                CompositeResultCache.Insert(0, compositeResult);
             }
         }
     }
@@ -1181,7 +1181,7 @@ public async Task DeleteBatch(string batchName, TModule module)
         lock (_itemsLock)
         {
             var contained = CompositeResultCache.Contains(compositeResult);
-            CompositeResultCache.Remove(compositeResult, suppressEvents: true);
+            CompositeResultCache.Remove(compositeResult);
             return contained;
         }
     }
@@ -1455,7 +1455,7 @@ public async Task DeleteBatch(string batchName, TModule module)
         var vaultService = Ioc.Resolve<IVaultService>();
 
         var existing = await vaultService.GetMeasurementBySourceIdentifier(
-            vault.Identifier, compositeResult.SourceId, asDeepCopy: true);
+            vault.Identifier, compositeResult.SourceId, loadFiles: true);
         if (existing is null)
             return "it holds no measurement with that source identifier";
 
