@@ -487,16 +487,7 @@ public partial class AppService : ObservableObject
             }
 
             RLog.Info("Sending log file...");
-            var time = DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
-			var version = GetCurrentVersion();
-			var code = CryptoHelper.ToSha256($"ril-{ProductUri}-{_category}-{version}-{_clientId}-{time}-lir");
-			var url = $"{_errorReportBaseUrl}"
-                + $"?product={HttpUtility.UrlEncode(ProductUri)}"
-			    + $"&category={HttpUtility.UrlEncode(_category)}"
-			    + $"&version={HttpUtility.UrlEncode(version)}"
-			    + $"&client={HttpUtility.UrlEncode(_clientId)}"
-			    + $"&time={HttpUtility.UrlEncode(time)}"
-                + $"&code={code}";
+            var url = GetReportUrl();
             var files = new List<string>();
 
             try
