@@ -8,4 +8,10 @@ public class TreeViewNode
 {
     /// <summary>Gets or sets the item the node shows.</summary>
     public object? Content { get; set; }
+
+    /// <summary>Gets or sets the nodes of the item's children.</summary>
+    public List<TreeViewNode> ChildNodes { get; set; } = [];
+
+    /// <summary>Gets or sets whether the node's children are shown.</summary>
+    public bool IsExpanded { get; set; } = true;
 }

@@ -28,6 +28,7 @@ using Jalsavo.SeltaVex.Services.Ioc;
 using Jalsavo.Sdk.Devices.Business.Converters;
 using Jalsavo.Sdk.Devices.Models.Base;
 using Jalsavo.Vault.Database.Exceptions;
+using AesthetixResultService = AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix.AesthetixResultService;
 
 namespace AppearanceElementsApp.UI.User_Controls.DbResultViewer;
 
@@ -109,7 +110,7 @@ public partial class DbResultViewerControlViewModel : ObservableRecipient,
                     if (SelectedMeasurementMeta?.MeasurementIdentifier != null)
                     {
                         SelectedMeasurement = await vaultService.GetMeasurement(SelectedVault.Identifier,
-                            SelectedMeasurementMeta.MeasurementIdentifier);
+                            SelectedMeasurementMeta.MeasurementIdentifier, true);
                     }
                 }
             }
@@ -288,7 +289,7 @@ public partial class DbResultViewerControlViewModel : ObservableRecipient,
 
             var measurement =
                 await vaultService.GetMeasurement(SelectedVault.Identifier,
-                    meta.MeasurementIdentifier);
+                    meta.MeasurementIdentifier, true);
 
             if (measurement != null)
             {

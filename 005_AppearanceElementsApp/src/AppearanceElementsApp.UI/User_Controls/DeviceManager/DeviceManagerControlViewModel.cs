@@ -603,7 +603,7 @@ public partial class DeviceManagerControlViewModel : ObservableObject, IDisposab
             connectedDevice = await AsyncHelper.RunInThread(async () =>
                 CommsService.Instance.Devices == null
                     ? null
-                    : await CommsService.Instance.Devices.ConnectDevice(device.Identifier, connectionParameters), false);
+                    : await CommsService.Instance.Devices.ConnectDevice(device.Identifier, connectionParameters));
         }
         catch (Exception e)
         {
@@ -658,8 +658,8 @@ public partial class DeviceManagerControlViewModel : ObservableObject, IDisposab
         {
             if (CommsService.Instance.Devices != null)
             {
-                _ = await AsyncHelper.RunInThread(async () =>
-                    await CommsService.Instance.Devices.DisconnectDevice(identifier), false);
+                await AsyncHelper.RunInThread(async () =>
+                    await CommsService.Instance.Devices.DisconnectDevice(identifier));
             }
         }
         catch (Exception e)

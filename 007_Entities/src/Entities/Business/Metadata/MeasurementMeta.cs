@@ -50,6 +50,9 @@ public record MeasurementMeta : Identifiable, IMeasurementMeta
     /// <summary>Text the full-text search looks into.</summary>
     public string SearchableText { get; set; }
 
+    /// <summary>The display name of the module behind <see cref="ModuleIdentifier"/>, filled in by the viewers that list metas.</summary>
+    public string ModuleName { get; set; }
+
     #endregion
 }
 
