@@ -334,7 +334,7 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                 _alignmentLineName, Elements,
                 alX * scaleX, lineY,
                 (alX + alW) * scaleX, lineY,
-                _alignmentLineStroke, zoom, 2, zoomDependentThickness: true);
+                _alignmentLineStroke, zoom, 2);
         }
 
         // ---- Haze ROIs: upper and lower rectangles --------------------

@@ -3,6 +3,18 @@ using Jalsavo.SeltaVex.Helpers;
 using System.Data.Common;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.Input;
+using System.Linq.Expressions;
+using System.Windows;
+using AppearanceElementsApp.Business.Services;
+using AppearanceElementsApp.Business.Services.Vault;
+using AppearanceElementsApp.UI.Windows.ExportWindow;
+using Jalsavo.DataVault.Entities.Business.Meta;
+using Jalsavo.SeltaVex.Logger;
+using Jalsavo.SeltaVex.Services.Dialog;
+using Jalsavo.SeltaVex.Services.Ioc;
+using PdfExport;
+using HorizontalAlignment = QuestPDF.Infrastructure.HorizontalAlignment;
+using ModuleAdaptingTableControl = AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdaptingTableControl;
 
 namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement;
 
@@ -110,7 +122,7 @@ public partial class IdStandardMeasurementModuleViewModel
                     processControl.SetSteps(["LOC_Export_Raa_Step1"]);
                     exportSuccessful = await AsyncHelper.RunInThread(async () =>
                     {
-                        return await StreamToRaa(vaultIdentifier, searchPredicate, orderPredicate, filePath, pagedView: false, cancellationTokenSource.Token);
+                        return await _exportService.ExportRaeArchive(filePath, new RaeExportContext(vaultIdentifier, searchPredicate, orderPredicate), processControl.SetProgress, cancellationTokenSource.Token);
                     });
 
                     IsSaving = false;
@@ -134,7 +146,7 @@ public partial class IdStandardMeasurementModuleViewModel
 
                     await AsyncHelper.RunInThread(async () =>
                     {
-                        await StreamToCsv(
+                        exportSuccessful = await StreamToCsv(
                             vaultIdentifier,
                             searchPredicate,
                             orderPredicate,
@@ -142,11 +154,10 @@ public partial class IdStandardMeasurementModuleViewModel
                             new CsvOptions
                             {
                                 ExportWithAttachments = csvConfiguration.ExportWithAttachments,
-                                Quality = csvConfiguration.ImageCompressionQuality
+                                Quality = QuestPDF.Infrastructure.ImageCompressionQuality.Medium
                             },
-                            cancellationTokenSource.Token);
+                            cancellationTokenSource.Token, processControl.SetProgress);
 
-                        exportSuccessful = true;
                     });
 
                     IsSaving = false;
@@ -191,17 +202,17 @@ public partial class IdStandardMeasurementModuleViewModel
                     dataColumns.AddRange(AppearanceElementsApp.Business.Services.Shared.PdfColumnFactory.BuildIdColumns(metricSource));
 
                     var options = new PdfConfig(
-                        Data: dataColumns,
+                        Metrics: dataColumns,
                         Images: [new("image.id", "Image")],
-                        ExportWithAttachments: pdfConfiguration.ExportWithAttachments,
-                        Quality: QuestPDF.Infrastructure.ImageCompressionQuality.Medium,
+                        IncludeFiles: pdfConfiguration.ExportWithAttachments,
+                        ImageCompressionQuality: QuestPDF.Infrastructure.ImageCompressionQuality.Medium,
                         Footer: new(),
                         Cover: new(PdfAssets.JalsavoInstrumentsLogo, HorizontalAlignment.Center, 200, 200),
                         GeneratedImageProvider: null);
 
                     await AsyncHelper.RunInThread(async () =>
                     {
-                        await StreamToPdf(vaultIdentifier, searchPredicate, orderPredicate, filePath, info, options, cancellationTokenSource.Token);
+                        exportSuccessful = await StreamToPdf(vaultIdentifier, searchPredicate, orderPredicate, filePath, info, options, cancellationTokenSource.Token, processControl.SetProgress);
                     });
                 }
 

@@ -3,6 +3,8 @@ using System.IO.Compression;
 using System.Text.Json;
 using System.Linq.Expressions;
 using Jalsavo.DataVault.Entities.Business.Meta;
+using Jalsavo.AppearanceElements.Porters.Business;
+using Jalsavo.SeltaVex.Logger;
 
 namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement;
 

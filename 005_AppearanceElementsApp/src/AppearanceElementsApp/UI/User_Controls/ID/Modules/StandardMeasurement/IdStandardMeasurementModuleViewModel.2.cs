@@ -34,6 +34,13 @@ using AppDevice = AppearanceElementsApp.Models.ID.IdDeviceAdaptor;
 using AppDeviceColumn = AppearanceElementsApp.Models.ID.IdDeviceColumn;
 using IAppVaultService = AppearanceElementsApp.Business.Services.Vault.IVaultService;
 using System.Windows.Threading;
+using AppearanceElementsApp.Business.Services.DeviceServices.ID;
+using Jalsavo.AppearanceElements.Porters.Business;
+using Jalsavo.DataVault.Entities.Business.Meta;
+using Jalsavo.DataVault.Entities.Business.Tuples;
+using Jalsavo.SeltaVex.Services.Dialog;
+using System.Linq.Expressions;
+using static AppearanceElementsApp.Core.Base.Helpers.UiHelper;
 
 namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement;
 
@@ -61,7 +68,7 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
 
         var converter = Ioc.Resolve<IMeasurementResultConverter<IdCompositeResult>>();
         var tempResult = new IdCompositeResult();
-        if (!converter.PopulateResultFromMeasurementComponents(measurementComponent, tempResult, includeResult: false))
+        if (!converter.PopulateResultFromMeasurementComponents(measurementComponent, tempResult, includingMeta: false))
             return false;
 
         row.Image = tempResult.Image;
@@ -71,6 +78,7 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
     public void Dispose()
     {
         AppService.Instance.DeveloperPresentChanged -= OnDeveloperPresentChanged;
+        _resultsService.CachedCompositeResults.CollectionChanged -= OnCachedResultsChanged;
 
         // Unsubscribe from column visibility changes
         foreach (var column in AvailableColumns)
@@ -98,7 +106,7 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
         var internalVault = await vaultService.GetInternalVault();
         if (internalVault?.Identifier != null)
         {
-            parentFolder = await vaultService.GetValue(internalVault.Identifier, DataVaultSettings.SaveInPath);
+            parentFolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
         }
 
         // Validate and check if directory exists
@@ -124,12 +132,12 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
             }
         }
 
-        var dialog = UiHelper.CreateSaveFileDialog(isValidPath ? parentFolder : string.Empty,
-            UiHelper.BuildDialogFilter("ZIP", new List<KeyValuePair<string, string>> { new("ZIP", "*.zip") }),
-            string.Format(CultureInfo.InvariantCulture, Output.Instance.ExportIdMeasurement + UiHelper.AdditionalImportExportFilenameInformation, $"ID_M_{DateTime.Now:yyyyMMddHHmmss}"));
-        dialog.Title = Output.Instance.ExportIdMeasurementTitle;
+        var dialog = new Microsoft.Win32.SaveFileDialog { InitialDirectory = isValidPath ? parentFolder : string.Empty,
+            Filter = "ZIP (*.zip)|*.zip",
+            FileName = $"ID_M_{DateTime.Now:yyyyMMddHHmmss}" };
+        dialog.Title = Loc("LOC_Export_Title", "Export");
 
-        if (dialog.ShowDialog() != DialogResult.Ok)
+        if (dialog.ShowDialog() != true)
         {
             return;
         }
@@ -143,15 +151,13 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
 
         // Show progress dialog
         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-        var progressDialog = new ProgressDownloadDialog();
-        progressDialog.Owner = System.Windows.Application.Current.MainWindow;
-        progressDialog.Topmost = true;
+        var progressDialog = _dialogService.ShowProgressWindow("LOC_Exporting", ["LOC_Export_Message"]);
         var cancellationTokenSource = new CancellationTokenSource();
         var cancellationToken = cancellationTokenSource.Token;
-        progressDialog.SetCancelToken(cancellationTokenSource);
+        progressDialog.CancellationTokenSource = cancellationTokenSource;
 
         // Show progress window
-        progressDialog.Show();
+        progressDialog.SetProgress(0);
 
         await Task.Run(async () =>
         {
@@ -163,18 +169,13 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                     return;
                 }
 
-                // Set language
-                var languageK = await vaultService.GetValue(internalVault.Identifier, DataVaultSettings.KLanguage);
-                DeviceRepositoryManager.Instance.SetLanguage(languageK);
-
-                // Set display language for user reports
-                Jalsavo.Reporting.Config.Settings.Instance.SetDisplayLanguage(System.Threading.Thread.CurrentThread.CurrentUICulture.Name);
-
-                Jalsavo.SeltaVex.Types.Serializers.CsvConfiguration config = new()
-                {
-                    FilteringType = Jalsavo.SeltaVex.Types.Serializers.FilteringType.Exclude,
-                    ExcludedProperties = ["Image"]
-                };
+                // Read the measurements from the vault
+                var exportIds = sourceIdentifiers;
+                Expression<Func<MeasurementMeta, bool>> searchPredicate = meta => meta.SourceIdentifier != null && exportIds.Contains(meta.SourceIdentifier);
+                Expression<Func<MeasurementMeta, object>> orderPredicate = meta => meta.SourceTimestamp;
+                var measurements = new List<MeasurementComponentMetaTuple>();
+                await foreach (var measurement in _exportService.StreamMeasurementTuplesAsync(internalVault.Identifier, searchPredicate, orderPredicate, ExportBatchSize, cancellationToken))
+                    measurements.Add(measurement);
 
                 // Create and initialize temp directory for export files (shared by backup and user)
                 var tempExportDir = Path.Combine(Path.GetTempPath(), "AppearanceElementsExport", Guid.NewGuid().ToString());
@@ -186,39 +187,21 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                 var csvDirectory = tempExportDir;
 
                 // Export backup
-                var id = Ioc.Resolve<IFileBackupService>().GetIdRaeEncoding();
-                var reportsDir = Path.Combine(csvDirectory, Constants.BackupReportsFolder);
-                if (DeviceSerializationHelper.SerializeAndSerializeToFiles(reportsDir, new ExportMeasurement
-                {
-                    Results = sourceIdentifiers.Select(source => new MeasurementEntity
-                    {
-                        SourceIdentifier = source,
-                    }).ToList()
-                }, config, false, false, id))
+                var (backupResults, backup) = await new RaeFileExporter().ExportMeasurementsToByteArray(measurements, new RaeBinaryExportOptions { IncludeFiles = true });
+                var reportsDir = Path.Combine(csvDirectory, BackupReportsFolder);
+                Directory.CreateDirectory(reportsDir);
+                await File.WriteAllBytesAsync(Path.Combine(reportsDir, BackupFileName), backup, cancellationToken);
+                if (backupResults.All(result => result.Successful))
                 {
                     if (cancellationToken.IsCancellationRequested)
                     {
                         return;
                     }
 
-                    System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.TextBlockStatus.Text = Output.Instance.WriteMeasurementsBackup);
-                    System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.ProgressBarProgress.Value = 50);
-                    System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.TextBlockPercentage.Text = $"{50}%");
-
-                    // Remove unnecessary images before CSV export
-                    var rows = Elements.OfType<IDataGridWithChart>().FirstOrDefault()?.DataGridBackendId.View
-                        ?.SourceCollection.Cast<IdCompositeResult>()
-                        .Where(m => sourceIdentifiers.Contains(m.SourceId)).ToList() ?? [];
-                    foreach (var row in rows)
-                    {
-                        row.Image = null;
-                    }
+                    progressDialog.SetProgress(0.5);
 
                     // Write CSV report to the same folder
-                    DeviceSerializationHelper.SerializeAndSerializeToFiles(csvDirectory, new ExportReadable
-                    {
-                        Results = "[\r\n" + string.Join(",\r\n", rows.Select(row => row.SerializeToJson(config))) + "\r\n]" // Formatted as JSON array string text. This way it is not serialized every single time it is loaded as it would otherwise happen.
-                    }, config, false, false);
+                    await StreamToCsv(internalVault.Identifier, searchPredicate, orderPredicate, Path.Combine(csvDirectory, Path.GetFileNameWithoutExtension(outputFilePath) + ".csv"), new CsvOptions(), cancellationToken);
                     await Task.Delay(1000);
                 }
 
@@ -240,10 +223,7 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
 
                         // Update progress - progress bar shows 50-100% for zip creation (50% to 75% for reports)
                         var currentProgress = 50 + ((i + 1) * 25 / reportFiles.Length);
-                        var progressStatus = $"{Output.Instance.Entry} {((i + 1) * 1)}/{reportFiles.Length}: {Path.GetFileNameWithoutExtension(reportFile)}";
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.ProgressBarProgress.Value = currentProgress);
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.TextBlockPercentage.Text = $"{currentProgress}%");
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.TextBlockStatus.Text = progressStatus);
+                        progressDialog.SetProgress(currentProgress / 100.0);
 
                         if (cancellationToken.IsCancellationRequested)
                         {
@@ -265,27 +245,25 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                     for (var i = 0; i < reportBackupFiles.Length; i++)
                     {
                         var reportBackupFile = reportBackupFiles[i];
-                        var entryName = Constants.BackupReportsFolder + Path.GetFileName(reportBackupFile);
+                        var entryName = BackupReportsFolder + Path.GetFileName(reportBackupFile);
                         archive.CreateEntryFromFile(reportBackupFile, entryName);
                         var currentProgress = 75 + ((i + 1) * 25 / reportBackupFiles.Length);
-                        var progressStatus = $"{Output.Instance.Entry} {((i + 1) * 1)}/{reportBackupFiles.Length}: {Path.GetFileNameWithoutExtension(reportBackupFile)}";
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.ProgressBarProgress.Value = currentProgress);
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.TextBlockPercentage.Text = $"{currentProgress}%");
-                        System.Windows.Application.Current.Dispatcher.Invoke(() => progressDialog.TextBlockStatus.Text = progressStatus);
+                        progressDialog.SetProgress(currentProgress / 100.0);
                     }
                 }
             }
             catch (Exception e)
             {
-                RLog.Error(e);
-                if (IOExceptionUtils.IsFileLocked(e))
+                RLog.Error(e, "Exporting the ID measurements failed.");
+                if (e is IOException)
                 {
-                    UiHelper.ShowMessageBox(Output.Instance.ExportFileLocked, Output.Instance.Error, MessageBoxImage.Error);
+                    _dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Unable_To_Export", e.Message, MessageIcons.Error);
                 }
             }
             finally
             {
                 cancellationTokenSource.Cancel();
+                progressDialog.Close();
                 System.Windows.Application.Current.Dispatcher.Invoke(() => System.Windows.Input.Mouse.OverrideCursor = null);
             }
         }, cancellationToken);
@@ -297,8 +275,8 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
     [LogCommand]
     private async Task Delete()
     {
-        var grid = Elements.OfType<IDataGridWithChart>().FirstOrDefault()?.DataGridBackendId;
-        if (grid?.SelectedItems is not System.Collections.IList selectedItems)
+        var selectedItems = BatchActionRows();
+        if (selectedItems.Count == 0)
             return;
 
         var rows = selectedItems.OfType<IdCompositeResult>().ToList();
@@ -313,30 +291,31 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
             return;
 
         // Confirm before deleting
-        var confirmResult = UiHelper.ShowMessageBox(
-            string.Format(CultureInfo.InvariantCulture, Output.Instance.DeleteIdRows, rows.Count),
-            Output.Instance.DeleteMeasurements,
-            MessageBoxImage.Question);
+        var confirmResult = _dialogService.ShowYesNoMessageBox("LOC_Confirm_Deletion_Title",
+            "LOC_Delete_Selected_Results_Confirmation", rows.Count,
+            MessageIcons.Question);
 
-        if (confirmResult != CustomMessageBoxResult.Yes)
+        if (!confirmResult)
             return;
 
         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
         try
         {
-            await Ioc.Resolve<IAppVaultService>().DeleteMeasurements(rows.Select(r => r.SourceId).ToList());
+            var vaultService = Ioc.Resolve<IAppVaultService>();
+            var sourceIds = rows.Select(r => r.SourceId).ToList();
+            await vaultService.DeleteMeasurements((await vaultService.GetInternalVault()).Identifier, meta => sourceIds.Contains(meta.SourceIdentifier));
 
             // Reload from vault and refresh UI
             await System.Windows.Application.Current.Dispatcher.InvokeAsync(async () =>
             {
-                await EnhanceIdMeasurement.InitializeView(this);
+                await _resultsService.RefreshDataCascade(IdModule.Default, true);
                 UpdateUi();
             });
         }
         catch (Exception ex)
         {
-            RLog.Error(ex);
-            UiHelper.ShowMessageBox(ex.Message, Output.Instance.Error, MessageBoxImage.Error);
+            RLog.Error(ex, "Deleting the ID measurements failed.");
+            _dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Unable_To_Delete_Measurement", ex.Message, MessageIcons.Error);
         }
         finally
         {
@@ -350,11 +329,11 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
     [LogCommand]
     private async Task ImportResults()
     {
-        var dialog = UiHelper.CreateOpenFileDialog(string.Empty, UiHelper.BuildDialogFilter("*.zip", new List<KeyValuePair<string, string>> { new("ZIP", "*.zip") }));
-        dialog.Title = Output.Instance.ImportIdMeasurementTitle;
+        var dialog = new Microsoft.Win32.OpenFileDialog { Filter = "ZIP (*.zip)|*.zip" };
+        dialog.Title = Loc("LOC_Import_Title", "Import");
         dialog.Multiselect = false;
 
-        if (dialog.ShowDialog() != DialogResult.Ok)
+        if (dialog.ShowDialog() != true)
         {
             return;
         }
@@ -362,22 +341,17 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
         var filePath = dialog.FileName;
         if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
         {
-            UiHelper.ShowMessageBox(Output.Instance.ModelReaderFileNotFound, Output.Instance.Error, MessageBoxImage.Error);
+            _dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Vault_Unable_To_Load_File", filePath, MessageIcons.Error);
             return;
         }
 
         // Show progress dialog
         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-        var progressDialog = new ProgressDownloadDialog();
-        progressDialog.Owner = System.Windows.Application.Current.MainWindow;
-        progressDialog.Topmost = true;
+        var progressDialog = _dialogService.ShowProgressWindow("LOC_Importing", ["LOC_Importing_Measurements"]);
         var cancellationTokenSource = new CancellationTokenSource();
         var cancellationToken = cancellationTokenSource.Token;
-        progressDialog.SetCancelToken(cancellationTokenSource);
-        progressDialog.TextBlockStatus.Text = Output.Instance.ExtractingImportFile;
-        progressDialog.ProgressBarProgress.Value = 0;
-        progressDialog.TextBlockPercentage.Text = "0%";
-        progressDialog.Show();
+        progressDialog.CancellationTokenSource = cancellationTokenSource;
+        progressDialog.SetProgress(0);
 
         var success = false;
         try
@@ -388,8 +362,7 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                 var percentage = (int)(progress * 100);
                 System.Windows.Application.Current?.Dispatcher.Invoke(() =>
                 {
-                    progressDialog.ProgressBarProgress.Value = percentage;
-                    progressDialog.TextBlockPercentage.Text = $"{percentage}%";
+                    progressDialog.SetProgress(progress);
                 });
             }));
 
@@ -401,21 +374,21 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
         }
         catch (Exception ex)
         {
-            RLog.Error(ex);
+            RLog.Error(ex, "Importing the ID measurements failed.");
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                UiHelper.ShowMessageBox(ex.Message, Output.Instance.Error, MessageBoxImage.Error);
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Load_Error", ex.Message, MessageIcons.Error);
             });
         }
         finally
         {
             if (success)
             {
-                await EnhanceIdMeasurement.InitializeView(this);
+                await _resultsService.RefreshDataCascade(IdModule.Default, true);
                 UpdateUi();
             }
 
-            progressDialog.Dispatcher.Invoke(() => progressDialog.Close());
+            progressDialog.Close();
             System.Windows.Application.Current.Dispatcher.Invoke(() => System.Windows.Input.Mouse.OverrideCursor = null);
         }
     }
@@ -429,7 +402,7 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
             // Check file exists
             if (!File.Exists(filePath))
             {
-                UiHelper.ShowMessageBox(Output.Instance.ModelReaderFileNotFound, Output.Instance.Error, MessageBoxImage.Error);
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Vault_Unable_To_Load_File", filePath, MessageIcons.Error);
                 return false;
             }
 
@@ -455,54 +428,8 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                     return false;
                 }
 
-                // Check header CSVs (Device_Id, Device_Custom, Source)
-                var headerCsvEntries = archive.Entries
-                    .Where(e => e.Name.EndsWith(".csv") && e.Name.Contains(".Header."))
-                    .ToList();
-
-                // Validate header CSVs
-                if (headerCsvEntries.Count > 0)
-                {
-                    if (!ValidateHeaderCsvDevices(headerCsvEntries, out var errorMessage))
-                    {
-                        UiHelper.ShowMessageBox(
-                            string.IsNullOrEmpty(errorMessage) ? Output.Instance.ModelReaderFileNotFound : errorMessage,
-                            Output.Instance.Error,
-                            MessageBoxImage.Error);
-                        return false;
-                    }
-                }
-
-                // Get expected columns from Device_Custom CSV
-                var customColumnsCsvEntry = archive.Entries
-                    .FirstOrDefault(e => e.Name.EndsWith(".csv") && e.Name.Contains($".{DataVaultNames.DeviceType.Custom}."));
-
-                if (customColumnsCsvEntry != null)
-                {
-                    try
-                    {
-                        if (cancellationToken.IsCancellationRequested)
-                        {
-                            return false;
-                        }
-
-                        using Stream stream = customColumnsCsvEntry.Open();
-                        using var reader = new StreamReader(stream);
-                        using var csv = new CsvReader(reader, new CsvConfiguration(CultureInfo.InvariantCulture));
-
-                        await foreach (var col in csv.GetRecordsAsync<ExportIdDeviceLocalization>(cancellationToken))
-                        {
-                            expectedColumns.Add(col.Language);
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        RLog.Error("Failed to extract custom columns header", ex);
-                    }
-                }
-
-                // Find JSON entry
-                var jsonEntry = archive.Entries.FirstOrDefault(e => e.Name.EndsWith("" + DataVaultNames.OutputReportType.Backup + ".json"));
+                // Find the backup entry
+                var jsonEntry = archive.Entries.FirstOrDefault(e => e.FullName == BackupReportsFolder + BackupFileName);
                 if (jsonEntry != null)
                 {
                     if (cancellationToken.IsCancellationRequested)
@@ -511,37 +438,19 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                     }
 
                     using (Stream stream = jsonEntry.Open())
-                    using (StreamReader reader = new StreamReader(stream))
+                    using (var backup = new MemoryStream())
                     {
-                        // Read JSON content and check entities
-                        var jsonContent = await reader.ReadToEndAsync();
-                        if (expectedColumns.Count > 0 && jsonContent.Contains(DataVaultNames.MeasurementType.IdFull))
-                        {
-                            Output.Instance.Button_CustomColumns1 = UserSettingsManager.SettingsFile.Localization.GetString(Output.Instance.Label_Id_User_Column + "1", Output.Instance.Label_Id_User_Column, CultureInfo.CurrentCulture.Name, true);
-                            Output.Instance.Button_CustomColumns2 = UserSettingsManager.SettingsFile.Localization.GetString(Output.Instance.Label_Id_User_Column + "2", Output.Instance.Label_Id_User_Column, CultureInfo.CurrentCulture.Name, true);
-                            Output.Instance.Button_CustomColumns3 = UserSettingsManager.SettingsFile.Localization.GetString(Output.Instance.Label_Id_User_Column + "3", Output.Instance.Label_Id_User_Column, CultureInfo.CurrentCulture.Name, true);
-                            Output.Instance.Button_CustomColumns1 = expectedColumns.FirstOrDefault() ?? Output.Instance.Button_CustomColumns1;
-                            Output.Instance.Button_CustomColumns2 = expectedColumns.Skip(1).FirstOrDefault() ?? Output.Instance.Button_CustomColumns2;
-                            Output.Instance.Button_CustomColumns3 = expectedColumns.Skip(2).FirstOrDefault() ?? Output.Instance.Button_CustomColumns3;
-                        }
+                        // Read the measurements of the backup
+                        await stream.CopyToAsync(backup, cancellationToken);
 
                         if (cancellationToken.IsCancellationRequested)
                         {
                             return false;
                         }
 
-                        var id = Ioc.Resolve<IFileBackupService>().GetIdRaeEncoding();
-                        if (DeviceSerializationHelper.DeserializeFromStringToMeasurementEntity(jsonContent, new Jalsavo.SeltaVex.Types.Serializers.CsvConfiguration()
+                        var parsedModel = (await new RaeFileImporter().ImportMeasurementsFromByteArray(backup.ToArray())).Measurements.ToList();
+                        if (parsedModel.Count > 0)
                         {
-                            FilteringType = Jalsavo.SeltaVex.Types.Serializers.FilteringType.Exclude,
-                            ExcludedProperties = ["Image"],
-                        }, id) is ExportMeasurement parsedModel)
-                        {
-                            var overlayFactory = Ioc.Resolve<IOverlayFactory>();
-
-                            // Un-localise values before saving
-                            UnlocalizeEntities(parsedModel.Results);
-
                             // Save to vault
                             var saveTask = Task.Run(async () =>
                             {
@@ -559,15 +468,15 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                                         return;
                                     }
 
-                                    for (var i = 0; i < parsedModel.Results.Length; i++)
+                                    for (var i = 0; i < parsedModel.Count; i++)
                                     {
                                         if (cancellationToken.IsCancellationRequested)
                                         {
                                             break;
                                         }
 
-                                        handleResult(overlayFactory, parsedModel.Results[i], vaultService, internalVault);
-                                        var progress = (i + 1) / (double)parsedModel.Results.Length;
+                                        await _resultsService.AddExternalResultToInternalDb(parsedModel[i].Meta, parsedModel[i].Component, IdModule.Default);
+                                        var progress = (i + 1) / (double)parsedModel.Count;
                                         progressCallback?.Invoke(progress);
                                     }
                                 }
@@ -585,14 +494,14 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                         }
                         else
                         {
-                            UiHelper.ShowMessageBox(Output.Instance.ModelReaderFileNotFound, Output.Instance.Error, MessageBoxImage.Error);
+                            _dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Vault_Unable_To_Load_File", filePath, MessageIcons.Error);
                             return false;
                         }
                     }
                 }
                 else
                 {
-                    UiHelper.ShowMessageBox(Output.Instance.ModelReaderFileNotFound, Output.Instance.Error, MessageBoxImage.Error);
+                    _dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Vault_Unable_To_Load_File", filePath, MessageIcons.Error);
                     return false;
                 }
             }
@@ -601,8 +510,8 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
         }
         catch (Exception ex)
         {
-            RLog.Error(ex);
-            UiHelper.ShowMessageBox(ex.Message, Output.Instance.Error, MessageBoxImage.Error);
+            RLog.Error(ex, "Reading the ID import file failed.");
+            _dialogService.ShowMessageBox("LOC_Error", "LOC_Load_Error", ex.Message, MessageIcons.Error);
             return false;
         }
         finally
@@ -808,13 +717,14 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
 
         var textBlock = OverlayFactory.CreateLabelElement(
             _localizationService.GetStringFromKey("LOC_Live") ?? "Live",
-            posX: 12,
-            posY: 12,
-            fontColor: System.Windows.Media.Brushes.Red,
-            frameColor: System.Windows.Media.Brushes.Black,
+            x: 12,
+            y: 12,
+            foreground: System.Windows.Media.Brushes.Red,
+            background: System.Windows.Media.Brushes.Black,
             fontSize: 16,
-            transparency: 0.85,
-            padding: new Thickness(6, 2, 6, 2));
+            opacity: 0.85,
+            padding: new Thickness(6, 2, 6, 2),
+            anchor: LabelAnchor.TopLeft);
 
         textBlock.Name = _liveTextOverlayName;
         Elements.Add(textBlock);

@@ -221,6 +221,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
             _idDevice = device as IdDeviceAdaptor
                         ?? throw new ArgumentException($"Expected an {nameof(IdDeviceAdaptor)} but got {device.GetType().Name}.", nameof(device));
             IsMeasureAvailable = _idDevice.HasValidTare;
+            _resultsService.CachedCompositeResults.CollectionChanged += OnCachedResultsChanged;
 
             InitialiseColumns();
             LoadMeasurementSettings();
@@ -288,63 +289,14 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
         {
             try
             {
+                _idDevice.HasValidTare = false;
                 await _idDevice.Tare();
-            }
-            catch (HardwareFaultException faultex)
-            {
-                string msg;
-                switch (faultex.FaultCode)
-                {
-                    case DeviceFaultException.Types.IdFaultTypes.universalOpenCvError:
-                        msg = _localizationService.GetLocalizedString("ID_INVALID_IMAGE_ERROR");
-                        _dialogService.Question(new()
-                        {
-                            Message = msg,
-                            Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                        });
-                        break;
-
-                    case DeviceFaultException.Types.IdFaultTypes.universalInvalidImage:
-                        msg = _localizationService.GetLocalizedString("ID_INVALID_IMAGE_ERROR");
-                        _dialogService.Question(new()
-                        {
-                            Message = msg,
-                            Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                        });
-                        break;
-
-                    default:
-                        _dialogService.Question(new()
-                        {
-                            Message = msg = _localizationService.GetLocalizedString("ID_TARE_PROCESS_ERROR"),
-                            Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                        });
-                        break;
-                }
-                RLog.Warning($"{faultex.Message} – {faultex.FaultCode}");
-            }
-            catch (HardwareMissingException missingEx)
-            {
-                var msg = missingEx.Hardware switch
-                {
-                    "idCam" => "ID_CAMERA_HARDWARE_MISSING",
-                    _ => "ID_ROBOT_HARDWARE_MISSING",
-                };
-                _dialogService.Question(new()
-                {
-                    Message = _localizationService.GetLocalizedString(msg),
-                    Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                });
-                RLog.Warning($"{missingEx.Message} - {missingEx.Hardware}");
+                _idDevice.HasValidTare = _idDevice.Connected;
             }
             catch (Exception ex)
             {
-                var msg = ex.Message;
-                _dialogService.Question(new()
-                {
-                    Message = _localizationService.GetLocalizedString("ID_TARE_PROCESS_ERROR"),
-                    Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                });
+                RLog.Warning(ex, "Taring the ID device failed.");
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Id_Tare_Failed", MessageIcons.Error);
             }
             IsMeasureAvailable = _idDevice.HasValidTare;
         }
@@ -356,12 +308,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
             if (IsCancelling) return;
             if (!_idDevice.HasValidTare)
             {
-                _dialogService.Question(new()
-                {
-                    Message = _dialogService.GetLocalization("ID_MEASURE_CANCEL_ERROR"),
-                    Title = _dialogService.GetLocalization("DEVICE_TAB_COMMON_INFORMATION"),
-                    Type = ButtonLayoutType.OK
-                });
+                _dialogService.ShowMessageBox("LOC_Information", "LOC_Id_Tare_Required", MessageIcons.Information);
                 return;
             }
             try
@@ -382,68 +329,16 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
                     ImagesPerSample = ImagesPerSample
                 };
 
-                await _idDevice.StartMeasurement(CurrentMeasureCount, UserSetMeasurementCount,
-                                                 UserSetTimeInterval, IsBusy, snapshot);
+                await RunMeasurements(snapshot);
             }
             // Cancellation of the measurement can throw an OperationCanceledException, but this is not an error, so it is only logged.
             catch (OperationCanceledException ocex)
             {
                 RLog.Warning($"{ocex.Message} – {ocex.StackTrace}");
             }
-            catch (HardwareFaultException faultex)
-            {
-                string msg;
-                switch (faultex.FaultCode)
-                {
-                    case DeviceFaultException.Types.IdFaultTypes.universalOpenCvError:
-                        msg = _localizationService.GetLocalizedString("ID_INVALID_IMAGE_ERROR");
-                        _dialogService.Question(new()
-                        {
-                            Message = msg,
-                            Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                        });
-                        break;
-
-                    case DeviceFaultException.Types.IdFaultTypes.universalInvalidImage:
-                        msg = _localizationService.GetLocalizedString("ID_INVALID_IMAGE_ERROR");
-                        _dialogService.Question(new()
-                        {
-                            Message = msg,
-                            Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                        });
-                        break;
-
-                    default:
-                        _dialogService.Question(new()
-                        {
-                            Message = msg = _localizationService.GetLocalizedString("ID_UNKNOWN_FAULT_ERROR"),
-                            Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                        });
-                        break;
-                }
-                RLog.Warning($"{faultex.Message} – {faultex.FaultCode}");
-            }
-            catch (HardwareMissingException missingEx)
-            {
-                var msg = missingEx.Hardware switch
-                {
-                    "idCam" => "ID_CAMERA_HARDWARE_MISSING",
-                    _ => "ID_ROBOT_HARDWARE_MISSING",
-                };
-                _dialogService.Question(new()
-                {
-                    Message = _localizationService.GetLocalizedString(msg),
-                    Type = AppearanceElementsApp.Models.ButtonLayoutType.OK
-                });
-                RLog.Warning($"{missingEx.Message} - {missingEx.Hardware}");
-            }
             catch (Exception ex)
             {
-                _dialogService.Question(new()
-                {
-                    Message = _dialogService.GetLocalization("GENERAL_ERROR_MESSAGE"),
-                    Type = ButtonLayoutType.OK
-                });
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Measurement_Error", ex.Message, MessageIcons.Error);
                 RLog.Warning($"{ex.Message} – {ex.StackTrace}");
             }
         }

@@ -44,7 +44,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
         {
             if (_resultsService.MeasurementPages.All(e => e.Index != 0))
                 _resultsService.CurrentPageButtonsOffset = 0;
-            _resultsService.SelectedBatchLink?.LastPagerLink?.let( lastpagerLink => _resultsService.UpdatePageButtons(-lastpagerLink.Index));
+            if (_resultsService.SelectedBatchLink?.LastPagerLink is { } lastpagerLink) _resultsService.UpdatePageButtons(-lastpagerLink.Index);
             
         }
 
@@ -58,7 +58,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
                 var lastPoint = Math.DivRem(_resultsService.MeasurementPageCount, _resultsService.PagerButtonLimit);
                 _resultsService.CurrentPageButtonsOffset = lastPoint.Quotient > 1 ? lastPoint.Remainder + (lastPoint.Quotient - 1) * _resultsService.PagerButtonLimit : lastPoint.Remainder;
             }
-            _resultsService.SelectedBatchLink?.LastPagerLink?.let( lastPagerLink => _resultsService.UpdatePageButtons(_resultsService.MeasurementPageCount - 1 - lastPagerLink.Index));
+            if (_resultsService.SelectedBatchLink?.LastPagerLink is { } lastPagerLink) _resultsService.UpdatePageButtons(_resultsService.MeasurementPageCount - 1 - lastPagerLink.Index);
         }
 
         [RelayCommand]
