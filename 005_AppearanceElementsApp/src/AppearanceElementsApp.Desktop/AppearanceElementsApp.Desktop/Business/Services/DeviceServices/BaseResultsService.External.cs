@@ -1,6 +1,7 @@
 using AppearanceElementsApp.Models;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Meta;
+using Jalsavo.SeltaVex.Logger;
 
 namespace AppearanceElementsApp.Business.Services.DeviceServices;
 
@@ -9,22 +10,32 @@ public partial class BaseResultsService<TResult, TModule>
     #region External results
 
     /// <summary>
-    /// Adds a measurement that comes from outside the internal vault (an imported file, the local database) to the
-    /// table and the internal vault, once: a measurement whose source the internal vault already holds is skipped.
-    /// The row is marked as stored locally when the local vault holds it too.
+    /// Adds a measurement that comes from outside the internal vault (an imported archive, the local database) to
+    /// the internal vault, numbered after the last stored one, and shows it when it belongs to the displayed batch.
+    /// A measurement whose source the internal vault already holds is skipped, so importing the same archive twice
+    /// adds nothing. A row the local vault holds too is marked so.
     /// </summary>
+    /// <param name="meta">The measurement's meta.</param>
+    /// <param name="component">The measurement's components.</param>
+    /// <param name="module">The module the table shows.</param>
     public async Task AddExternalResultToInternalDb(MeasurementMeta meta, MeasurementComponent component, TModule module)
     {
-        var internalVault = await VaultService.GetInternalVault();
-        if (internalVault?.Identifier is null || meta.SourceIdentifier is null
-            || await VaultService.GetMeasurementBySourceIdentifier(internalVault.Identifier, meta.SourceIdentifier, false) != null)
+        if (meta?.SourceIdentifier is null || component is null)
         {
             return;
         }
 
-        var result = ResultConverter.ConvertToResult(meta, component);
+        var internalVault = await VaultService.GetInternalVault();
+        if (internalVault?.Identifier is null
+            || await VaultService.GetMeasurementMetaBySourceIdentifier(internalVault.Identifier, meta.SourceIdentifier) is not null)
+        {
+            return;
+        }
+
+        var result = ResultConverter.ConvertToResult(meta, component, true);
         if (result is null)
         {
+            RLog.Warning("The measurement {SourceIdentifier} is not a {Result}; it is skipped.", meta.SourceIdentifier, typeof(TResult).Name);
             return;
         }
 
@@ -32,7 +43,7 @@ public partial class BaseResultsService<TResult, TModule>
 
         var localVault = await VaultService.GetLocalVault();
         if (localVault?.Identifier is not null
-            && await VaultService.GetMeasurementBySourceIdentifier(localVault.Identifier, meta.SourceIdentifier, false) != null)
+            && await VaultService.GetMeasurementMetaBySourceIdentifier(localVault.Identifier, meta.SourceIdentifier) is not null)
         {
             result.PersistenceStatus = DataPersistenceStatus.Local;
         }
