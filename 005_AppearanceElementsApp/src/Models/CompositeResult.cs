@@ -4,6 +4,7 @@ using System.Numerics;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using AppearanceElementsApp.Business;
 using AppearanceElementsApp.Business.Attributes;
@@ -88,7 +89,7 @@ public partial class CompositeResult : ObservableObject
     [property: Ignore]
     [property: JsonIgnore]
     [property: DbInfo(dbStringCode:"Img0008", dbVarName:"surfaceImage",isMainTable: false,tablePath:new []{"generalInfo"})]
-    private ImageSource _surfaceImage;
+    private BitmapSource _surfaceImage;
     [ObservableProperty]
     [property: Ignore]
     [property: JsonIgnore]
@@ -654,7 +655,7 @@ public partial class CompositeResult : ObservableObject
     [ObservableProperty]
     [property: Ignore]
     [property: JsonIgnore]
-    private ImageSource _shapeImageOriginal;
+    private BitmapSource _shapeImageOriginal;
     [ObservableProperty]
     [property: Ignore]
     [property: JsonIgnore]

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace AppearanceElementsApp.Models.Aesthetix
 {
@@ -59,7 +60,7 @@ namespace AppearanceElementsApp.Models.Aesthetix
         [ObservableProperty]
         [property: JsonIgnore]
         [property: Ignore]
-        private ImageSource _drillImage;
+        private BitmapSource _drillImage;
 
         [ObservableProperty]
         [property: JsonIgnore]

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using AppearanceElementsApp.Business.Attributes;
 using AppearanceElementsApp.Business.Models;
@@ -67,7 +68,7 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
     [Ignore]
     [JsonIgnore]
     [ObservableProperty]
-    private ImageSource _surfaceImage;
+    private BitmapSource _surfaceImage;
 
     [Name("Sparkle 45° Green")][Index(111)][Format("0")]
     [DbParentLink(nameof(SparkleRgb45), 1)]

@@ -1,4 +1,5 @@
 using AppearanceElementsApp.Models;
+using AppearanceElementsApp.Business.Services.App;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Jalsavo.SeltaVex.Logger;
 using System;
@@ -21,7 +22,7 @@ public partial class CNCService : ObservableObject
 
     public bool IsConnected;
 
-    private readonly string _duet2IP = "http://192.168.251.2";
+    private string _duet2IP => UserService.Instance.CurrentUser?.CNCUserSettings?.BoardAddress;
 
     private float _currentX;
 

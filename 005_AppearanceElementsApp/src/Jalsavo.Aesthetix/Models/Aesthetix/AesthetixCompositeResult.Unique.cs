@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 
 namespace AppearanceElementsApp.Models.Aesthetix
@@ -39,19 +40,30 @@ namespace AppearanceElementsApp.Models.Aesthetix
         private ImageSource _hdrImage;
 
         [ObservableProperty]
-        private ImageSource _hdrImageOriginal;
+        private BitmapSource _hdrImageOriginal;
 
         [ObservableProperty]
         private ImageSource _hdrImageNormalised;
 
         [ObservableProperty]
-        private ImageSource _shapeImageOriginal;
+        private BitmapSource _shapeImageOriginal;
         [ObservableProperty]
         private ImageSource _shapeImageNormalized;
 
         public AesthetixCompositeResult()
         {
             DateCreated = DateTimeOffset.Now.DateTime;
+        }
+
+        /// <summary>
+        /// Builds the display data derived from the row's loaded measurement data (the 3D plot and gloss images and the
+        /// histograms), once its files have been loaded from the vault.
+        /// </summary>
+        public void ApplyMetaToSelf()
+        {
+            var resultService = AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix.AesthetixResultService.Instance;
+            resultService.CalculateImageData(this);
+            resultService.CalculateAesthetixHistogramDataFromRaw(this);
         }
 
         public static Dictionary<string, DbInfo> GetDbInfos()

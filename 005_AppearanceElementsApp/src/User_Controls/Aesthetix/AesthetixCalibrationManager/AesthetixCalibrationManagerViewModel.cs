@@ -309,7 +309,7 @@ public partial class AesthetixCalibrationManagerViewModel : ObservableRecipient,
         {
             case "Gloss":
                 steps.AddRange([
-                    new AesthetixGlossCalibrationEntryInstructionViewModel(device, "LOC_Calibrate_Gloss_Step_1_Title")
+                    new AesthetixGlossCalibrationEntryInstructionViewModel(device, "LOC_Calibrate_Gloss_Step_1_Title", "LOC_Calibrate_Gloss_Step_1_Instruction")
                     {
                         CanModifyValue = true,
                         HasOnExitCommand = true
@@ -349,7 +349,7 @@ public partial class AesthetixCalibrationManagerViewModel : ObservableRecipient,
                 break;
             case "Texture":
                 steps.AddRange([
-                    new AesthetixCellCalibrationEntryInstructionViewModel(device, "LOC_Calibrate_SFS_Step_1_Title")
+                    new AesthetixCellCalibrationEntryInstructionViewModel(device, "LOC_Calibrate_SFS_Step_1_Title", "LOC_Calibrate_SFS_Step_1_Instruction")
                     {
                         CanModifyValue = true,
                         HasOnExitCommand = true
@@ -374,7 +374,7 @@ public partial class AesthetixCalibrationManagerViewModel : ObservableRecipient,
                 break;
             case "Gloss_Inline":
                 steps.AddRange([
-                    new AesthetixGlossCalibrationEntryInstructionViewModel(device, "LOC_Calibrate_Gloss_Step_1_Title")
+                    new AesthetixGlossCalibrationEntryInstructionViewModel(device, "LOC_Calibrate_Gloss_Step_1_Title", "LOC_Calibrate_Gloss_Step_1_Instruction")
                     {
                         CanModifyValue = true,
                         HasOnExitCommand = true

@@ -63,7 +63,7 @@ namespace AppearanceElementsApp.Business.Services.Aesthetix
         {
             if (_compositeResultCache.FirstOrDefault(result => result.SourceId == sourceIdentifier) is null)
             {
-                _ = UpdateBatches(true).RunAndForget();
+                UpdateBatches(true).RunAndForget();
             }
         }
 
@@ -171,7 +171,7 @@ namespace AppearanceElementsApp.Business.Services.Aesthetix
         {
             IVaultService vaultService = Ioc.Resolve<IVaultService>();
             Vault? internalVault = await vaultService.GetInternalVault();
-            if (internalVault?.Identifier is not null) await vaultService.AddRawMeasurement(internalVault.Identifier, compositeResult);
+            if (internalVault?.Identifier is not null) await vaultService.AddComponentMeasurement(internalVault.Identifier, MeasurementComponentToResultConverter.ConvertToMeasurementMeta(compositeResult), MeasurementComponentToResultConverter.ConvertToMeasurementComponent(compositeResult));
         }
 
         [Log]

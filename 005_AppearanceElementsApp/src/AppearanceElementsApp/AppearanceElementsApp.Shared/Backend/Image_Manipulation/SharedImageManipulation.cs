@@ -103,7 +103,7 @@ public static class SharedImageManipulation
     #region Cropping
 
     /// <summary>Cuts the given margins (left, right, top, bottom) off an image.</summary>
-    public static BitmapSource Crop_Image_Data(ImageSource source, int left, int right, int top, int bottom)
+    public static BitmapSource Crop_Image_Data(this ImageSource source, int left, int right, int top, int bottom)
     {
         var bitmap = (BitmapSource)source;
         int width = Math.Max(1, bitmap.PixelWidth - left - right);
@@ -165,8 +165,17 @@ public static class SharedImageManipulation
         return result;
     }
 
+    /// <summary>The raw pixel bytes of an image, row by row with no padding, in the image's own pixel format.</summary>
+    public static byte[] Get_Pixel_Data_As_Byte(this BitmapSource source)
+    {
+        int stride = (source.PixelWidth * source.Format.BitsPerPixel + 7) / 8;
+        var bytes = new byte[stride * source.PixelHeight];
+        source.CopyPixels(bytes, stride, 0);
+        return bytes;
+    }
+
     /// <summary>Turns row-by-row data upside down, for plots whose y axis points up.</summary>
-    public static float[] Inverse_Data_Y_Axis(float[] data, int rows)
+    public static float[] Inverse_Data_Y_Axis(this float[] data, int rows)
     {
         if (data == null || rows <= 0)
         {

@@ -74,7 +74,7 @@ public partial class TextureModulePage : UserControl
       return;
     }
 
-    _ = AsyncHelper.RunAndForget(imageSource.ToFile(true));
+    AsyncHelper.RunAndForget(imageSource.ToFile(true));
   }
 
   private void Cell_Image_MouseDown(object sender, MouseButtonEventArgs e)

@@ -40,7 +40,7 @@ namespace AppearanceElementsApp.UI.Converters
             model.CrossCutImage     = ToImage(dto.CrossCutImage);
             model.CrossCutFullOverlay      = ToOverlayImage(dto.CrossCutFullOverlay,      AesthetixOverlay.CrossCutFull);
             model.CrossCutFoundOverlay     = ToOverlayImage(dto.CrossCutFoundOverlay,     AesthetixOverlay.CrossCutFound);
-            model.SurfaceImage      = ToImage(dto.SurfaceImage);
+            model.SurfaceImage      = ToImage(dto.SurfaceImage) as BitmapSource;
             model.SparkleAlbedoImage = ToImage(dto.SparkleAlbedoImage);
             model.ScratchHorizontalOverlay = ToOverlayImage(dto.ScratchHorizontalOverlay, AesthetixOverlay.ScratchHorizontal);
             model.CellOverlay       = ToOverlayImage(dto.CellOverlay,       AesthetixOverlay.Feature);
@@ -50,7 +50,7 @@ namespace AppearanceElementsApp.UI.Converters
             model.BloomOverlayRImage = ToImage(dto.BloomOverlayRImage);
             model.BloomOverlayGImage = ToImage(dto.BloomOverlayGImage);
             model.BloomOverlayBImage = ToImage(dto.BloomOverlayBImage);
-            model.DrillImage        = ToImage(dto.DrillImage);
+            model.DrillImage        = ToImage(dto.DrillImage) as BitmapSource;
 
             model.LedSparkleImages   = dto.LedSparkleImages?.Select(ToImage).ToList()    ?? new List<ImageSource>();
             model.LedSparkleOverlays = dto.LedSparkleOverlays?.Select(b => ToOverlayImage(b, Colors.Crimson)).ToList() ?? new List<ImageSource>();

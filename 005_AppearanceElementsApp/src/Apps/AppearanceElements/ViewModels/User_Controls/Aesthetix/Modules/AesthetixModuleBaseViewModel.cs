@@ -46,6 +46,7 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows;
 using AesthetixResultService = AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix.AesthetixResultService;
+using PdfInformation = AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdaptingTableControl.PdfInformation;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules;
 
@@ -561,13 +562,13 @@ public abstract partial class AesthetixModuleBaseViewModel : ObservableRecipient
 				}
 
 				if (_resultsService.RemoveItem(selectedResult))
-					_resultsService.UpdatePageVariables();
+					_resultsService.UpdatePageVariables(-1);
 
 				if (_resultsService.ExpandedResult?.SourceId == selectedResult.SourceId)
 					_resultsService.ExpandResult(null);
 			}
 
-			await _resultsService.RefreshDataCascade(CurrentUserConfiguredModule.Module, shouldDisplay: true);
+			await _resultsService.RefreshDataCascade(CurrentUserConfiguredModule.Module, forcePageRefresh: true);
 		}
 		catch (Exception ex)
 		{
@@ -616,13 +617,13 @@ public abstract partial class AesthetixModuleBaseViewModel : ObservableRecipient
 				}
 
 				if (_resultsService.RemoveItem(selectedResult))
-					_resultsService.UpdatePageVariables();
+					_resultsService.UpdatePageVariables(-1);
 
 				if (_resultsService.ExpandedResult?.SourceId == selectedResult.SourceId)
 					_resultsService.ExpandResult(null);
 			}
 
-			await _resultsService.RefreshDataCascade(CurrentUserConfiguredModule.Module, shouldDisplay: true);
+			await _resultsService.RefreshDataCascade(CurrentUserConfiguredModule.Module, forcePageRefresh: true);
 
 			_resultsService.ExpandResult(null);
 		}
@@ -1087,7 +1088,7 @@ public abstract partial class AesthetixModuleBaseViewModel : ObservableRecipient
 			else
 			{
 				device.Communications.MeasurementReceived = false;
-				device.Communications.Send_Data(COMMAND.MEASUREMENT_REQUEST, SUBTYPE.NO_SUBTYPE);
+				device.Communications.Send_Data(COMMAND.MEASUREMENT_REQUEST, SUBTYPE.NO_SUBTYPE, "");
 			}
 
 			if (!SpinWait.SpinUntil(() => device?.Communications?.MeasurementReceived ?? false, 60000))

@@ -889,7 +889,7 @@ public partial class AesthetixCommunications(AesthetixDevice? device) : Observab
                                                     _dialogService.ShowMessageBox(
                                                         "LOC_Error",
                                                         "LOC_Error_Failed_To_Receive_Images",
-                                                        Environment.NewLine, string.Join(",\r\n", missingImages));
+                                                        new object[] { Environment.NewLine, string.Join(",\r\n", missingImages) });
                                                     break;
                                                 }
                                                 Thread.Sleep(10);
@@ -987,7 +987,7 @@ public partial class AesthetixCommunications(AesthetixDevice? device) : Observab
 
                 case COMMAND.ERROR_RESPONSE:
                 {
-                    _dialogService.ShowErrorMessage(25, "LOC_Error", "LOC_Error_Aesthetix_Error_Response", inputPacket.command, inputPacket.subtype, icon: MessageIcons.Warning);
+                    _dialogService.ShowErrorMessage(25, "LOC_Error", "LOC_Error_Aesthetix_Error_Response", new object[] { inputPacket.command, inputPacket.subtype }, icon: MessageIcons.Warning);
                     break;
                 }
                 case COMMAND.MEASUREMENT_REQUEST:

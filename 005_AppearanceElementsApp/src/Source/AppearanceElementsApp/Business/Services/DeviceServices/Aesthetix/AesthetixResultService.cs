@@ -8,6 +8,9 @@ using AppearanceElementsApp.Business.Services.Vault;
 using Jalsavo.SeltaVex.Services.Ioc;
 using Point = System.Drawing.Point;
 using Jalsavo.Sdk.Devices.Business.Converters;
+using AppearanceElementsApp.Models;
+using Jalsavo.DataVault.Entities.Business.Meta;
+using Jalsavo.DataVault.Entities.Business.Measurements;
 
 namespace AppearanceElementsApp.Business.Services.DeviceServices.Aesthetix;
 
@@ -39,6 +42,39 @@ public class AesthetixResultService : BaseResultsService<AesthetixCompositeResul
                 _instance.CompositeResultCache = new SynchronizedObservableCollectionCache<AesthetixCompositeResult>(_instance.CachedCompositeResults, Application.Current.Dispatcher);
                 return _instance;
             }
+        }
+    }
+
+    /// <summary>
+    /// Takes a measurement from outside (an imported archive or the local database) into the internal vault as a new
+    /// row of <paramref name="module"/>. A measurement the internal vault already holds is skipped; a row whose
+    /// measurement is also in the local vault is marked as stored there.
+    /// </summary>
+    /// <param name="meta">The measurement's meta.</param>
+    /// <param name="component">The measurement's root component.</param>
+    /// <param name="module">The module the measurement belongs to.</param>
+    public async Task AddExternalResultToInternalDb(MeasurementMeta meta, MeasurementComponent component, AesthetixModule module)
+    {
+        var internalVault = await VaultService.GetInternalVault();
+        if (internalVault?.Identifier is null || meta.SourceIdentifier is null
+            || await VaultService.GetMeasurementBySourceIdentifier(internalVault.Identifier, meta.SourceIdentifier, false) is not null)
+        {
+            return;
+        }
+
+        var result = ResultConverter.ConvertToResult(meta, component);
+        if (result is null)
+        {
+            return;
+        }
+
+        await AddResultInternally(result, module);
+
+        var localVault = await VaultService.GetLocalVault();
+        if (localVault?.Identifier is not null
+            && await VaultService.GetMeasurementBySourceIdentifier(localVault.Identifier, meta.SourceIdentifier, false) is not null)
+        {
+            result.PersistenceStatus = DataPersistenceStatus.Local;
         }
     }
 

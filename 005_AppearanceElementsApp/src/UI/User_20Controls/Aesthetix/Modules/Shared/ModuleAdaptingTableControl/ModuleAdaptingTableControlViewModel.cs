@@ -15,6 +15,7 @@ using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.DataVault.Entities.Business.Vaults;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services;
+using Ioc = Jalsavo.SeltaVex.Services.Ioc;
 using Jalsavo.Sdk.Devices.Business.Converters;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.ModuleAdaptingTableControl
@@ -52,7 +53,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
                         Vault internalVault = await vaultService.GetInternalVault();
                         if (internalVault?.Identifier != null)
                         {
-                            MeasurementMeta meta = await Task.Run(async () => await vaultService.GetMetaDataByResultIdAsync(result.SourceId), loadToken);
+                            MeasurementMeta meta = await Task.Run(async () => await vaultService.GetMeasurementMetaBySourceIdentifier(internalVault.Identifier, result.SourceId), loadToken);
 
                             loadToken.ThrowIfCancellationRequested();
 
@@ -60,7 +61,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
                             {
                                 if (meta.MeasurementIdentifier != null)
                                 {
-                                    MeasurementComponent component = await Task.Run(async () => await vaultService.GetMeasurementComponent(internalVault.Identifier!, meta.MeasurementIdentifier!), loadToken);
+                                    MeasurementComponent component = await Task.Run(async () => await vaultService.GetMeasurement(internalVault.Identifier!, meta.MeasurementIdentifier!, true), loadToken);
 
                                     loadToken.ThrowIfCancellationRequested();
 

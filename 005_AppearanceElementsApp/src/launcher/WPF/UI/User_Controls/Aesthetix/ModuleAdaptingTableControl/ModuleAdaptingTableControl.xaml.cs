@@ -11,6 +11,9 @@ using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Logger;
 using AppearanceElementsApp.Business.Services.App;
 using Xceed.Wpf.Toolkit.Core.Utilities;
+using AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.ModuleAdaptingTableControl;
+// The Aesthetix modules give this table the Modules.Shared view model, whose rows are Aesthetix results
+using CompositeResult = AppearanceElementsApp.Models.Aesthetix.AesthetixCompositeResult;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableControl;
 

@@ -59,7 +59,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Texture
                     if (CurrentUserConfiguredModule != null)
                     {
                         Take_A_Preview_Measurement(AesthetixDevice, CurrentUserConfiguredModule);
-                        ResultsService.CalculateImageData(PreviewResult, mmpp);
+                        ResultsService.CalculateImageData(PreviewResult);
                     }
                 });
             }
@@ -77,7 +77,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Texture
                 {
                     AesthetixDevice.RecalculateTextureResultCommand.Execute(PreviewResult);
                     PreviewResult = AesthetixDevice.Communications.LastAesthetixResult;
-                    ResultsService.CalculateImageData(PreviewResult, mmpp);
+                    ResultsService.CalculateImageData(PreviewResult);
                 });
             }
         }

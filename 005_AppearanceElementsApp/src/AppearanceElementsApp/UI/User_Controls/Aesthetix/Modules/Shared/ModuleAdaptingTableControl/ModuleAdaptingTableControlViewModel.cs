@@ -48,7 +48,7 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient, 
         if (ResultsService.ExpandedResult?.ComPixelCoord is Point com)
             indicatorRefCoord = com;
 
-        if (_isGlossGraphNormalised)
+        if (IsGlossGraphNormalised)
         {
             GlossProfileGraphAxisMax = 1.0;
             glossValue = 1.0;
@@ -93,7 +93,7 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient, 
                 ResultsService.ExpandedResult?.Texture3DPlotData,
                 CellIndicatorOrientation,
                 CellIndicatorCoord,
-                maxValOverride: (float)(ResultsService.ExpandedResult?.Texture3DPlotData?.HeightData?.Max() ?? 1));
+                modifier: (float)(ResultsService.ExpandedResult?.Texture3DPlotData?.HeightData?.Max() ?? 1));
         }
         catch (Exception ex)
         {

@@ -19,6 +19,7 @@ using Jalsavo.DataVault.Entities.Business.Vaults;
 using Jalsavo.SeltaVex.Helpers;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.SeltaVex.Services.Ioc;
+using Jalsavo.SeltaVex.Services.Dialog;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.ModuleAdaptingTableControl
 {
@@ -113,12 +114,9 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
                 return;
             }
 
-            if (ResultsService.BatchLinks.Contains(batchName))
+            if (ResultsService.BatchLinks.Any(link => string.Equals(link.Name, batchName, StringComparison.InvariantCultureIgnoreCase)))
             {
-                await AppService.Instance.GetDialogCoordinator().ShowMessageAsync(
-                    this,
-                    "Duplicate batch",
-                    "A batch with that name already exists. Please choose a unique name.");
+                _dialogService.ShowMessageBox("LOC_Warning", "LOC_Batch_Name_Exists_Error", MessageIcons.Warning);
                 return;
             }
 
@@ -127,7 +125,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
 
             if (_isEditingBatch)
             {
-                var linkToEdit = ResultsService.BatchLinks.Items.FirstOrDefault(item =>
+                var linkToEdit = ResultsService.BatchLinks.FirstOrDefault(item =>
                     string.Equals(item.Name, _batchNameToEdit, StringComparison.InvariantCultureIgnoreCase));
                 if (linkToEdit != null)
                 {
@@ -153,8 +151,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
             }
 
             ResultsService.OnBatchLinksUpdated();
-            await ResultsService.RefreshBatches();
-            await ResultsService.RefreshDataCascade(CurrentUserConfiguredModule?.Module, forceRequest: true, filterResults: false, newPage: false);
+            await ResultsService.RefreshDataCascade(CurrentUserConfiguredModule?.Module, forceBatchRefresh: true);
             _batchNameToEdit = string.Empty;
         }
 
@@ -188,8 +185,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
         [LogCommand]
         private async void DeleteBatch(TableBatchLink batch)
         {
-            ResultsService.DeleteBatch(batch);
-            await ResultsService.RefreshBatches();
+            await ResultsService.DeleteBatch(batch.Name, CurrentUserConfiguredModule?.Module);
             await ResultsService.RefreshDataCascade(CurrentUserConfiguredModule?.Module);
             AsyncHelper.RunAndForget(AppService.Instance.SendLogFile());
         }
@@ -200,7 +196,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
         {
             if (obj != null)
             {
-                await ResultsService.AddResultToBatch(obj as AesthetixCompositeResult);
+                await ApplyBatch(ResultsService.SelectedBatchLink?.Name ?? ResultsService.DefaultBatchName, [(AesthetixCompositeResult)obj]);
                 AsyncHelper.RunAndForget(AppService.Instance.SendLogFile());
             }
         }
@@ -226,13 +222,13 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
         [LogCommand]
         private async Task RemoveFromBatch(object obj)
         {
-            string defaultBatchName = ResultsService.GetDefaultBatchName();
+            string defaultBatchName = ResultsService.DefaultBatchName;
 
             if (obj != null)
             {
                 AesthetixCompositeResult result = obj as AesthetixCompositeResult;
                 result.Batch = defaultBatchName;
-                await ResultsService.RemoveResultFromBatch(result);
+                await ApplyBatch(defaultBatchName, [result]);
                 AsyncHelper.RunAndForget(AppService.Instance.SendLogFile());
             }
         }

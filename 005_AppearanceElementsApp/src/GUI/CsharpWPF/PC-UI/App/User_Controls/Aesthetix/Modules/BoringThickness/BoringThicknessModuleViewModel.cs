@@ -1002,8 +1002,8 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.BoringThickne
                     circle.CanvasCenterX,
                     circle.CanvasCenterY,
                     circle.CanvasRadius,
-                    scale: 1,
-                    thickness: BakedCircleThickness,
+                    zoom: 1,
+                    strokeThickness: BakedCircleThickness,
                     stroke: _ellipseStroke,
                     fill: null);
                 canvas.Children.Add(ellipse);
@@ -1029,11 +1029,11 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.BoringThickne
                     foreground: null,
                     background: null,
                     fontSize: 16,
-                    backgroundOpacity: 0.8,
+                    opacity: 0.8,
                     padding: new Thickness(6, 4, 6, 4),
                     textAlignment: TextAlignment.Left,
                     anchor: LabelAnchor.TopLeft,
-                    maxBounds: bounds.Size);
+                    clampBounds: bounds.Size);
             }
 
             for (int i = 0; i < Layers.Count; i++)
@@ -1044,7 +1044,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.BoringThickne
 
                 // The layer number sits beside the middle of its ray, kept inside the image.
                 var label = OverlayFactory.CreateLabelElement($"{i + 1}", 0, 0,
-                    foreground: null, background: null, fontSize: 18, backgroundOpacity: 0.7,
+                    foreground: null, background: null, fontSize: 18, opacity: 0.7,
                     padding: null, textAlignment: TextAlignment.Center, anchor: LabelAnchor.Center);
                 var size = label.DesiredSize;
 
@@ -1242,7 +1242,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.BoringThickne
                 if (RayEndpoints(layer) is var (inner, outer))
                 {
                     OverlayFactory.DrawOrUpdateLine($"{LayerRayPrefix}{i}", Elements,
-                        inner.X, inner.Y, outer.X, outer.Y, stroke, DrawingCanvasZoom, PreviewCircleThickness, rounded: false);
+                        inner.X, inner.Y, outer.X, outer.Y, stroke, DrawingCanvasZoom, PreviewCircleThickness, dashed: false);
 
                     OverlayFactory.DrawOrUpdateHandle($"{LayerRayHandlePrefix}{i}", Elements,
                         outer.X, outer.Y, stroke, DrawingCanvasZoom, 14);
