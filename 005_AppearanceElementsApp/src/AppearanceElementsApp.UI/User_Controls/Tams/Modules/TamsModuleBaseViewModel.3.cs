@@ -127,7 +127,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                 {
                     case ".raa":
                         importSuccessful = await AsyncHelper.RunInThread(
-                            () => ExtractRaaFile(filePath, cancellationTokenSource.Token, count => progressCallback(count)),
+                            () => ExtractRaaFile(filePath, cancellationTokenSource.Token, count => processControl.SetProgress(count)),
                             false);
 
                         IsLoading = false;
@@ -147,7 +147,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                             return await PdfImporter.Run(
                                 filePath,
                                 cancellationTokenSource.Token,
-                                count => progressCallback(count),
+                                count => processControl.SetProgress(count),
                                 report: (type, data, meta, error) => {
                                     switch (type)
                                     {

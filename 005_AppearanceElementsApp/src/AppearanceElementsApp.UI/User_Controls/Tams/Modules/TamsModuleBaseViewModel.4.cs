@@ -44,23 +44,19 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                         var internalVault = await vaultService.GetInternalVault();
                         if (internalVault?.Identifier != null)
                         {
-                            MeasurementMeta? meta = await Task.Run(() => vaultService.LoadMeta(compositeResult.Path));
+                            MeasurementMeta? meta = await vaultService.GetMeasurementMetaBySourceIdentifier(internalVault.Identifier, compositeResult.SourceId);
                             if (meta?.MeasurementIdentifier != null)
                             {
                                 MeasurementComponent? component = await Task.Run(() =>
-                                   vaultService.LoadMeasurementComponent(compositeResult.Path, internalVault, meta.MeasurementIdentifier.Value));
+                                   vaultService.GetMeasurement(internalVault.Identifier, meta.MeasurementIdentifier, true));
                                 if (component != null)
                                 {
                                     var resultsConverter = Ioc.Resolve<IMeasurementResultConverter<TamsCompositeResult>>();
                                     await Task.Run(() =>
                                     {
-                                        resultsConverter.Convert(
+                                        resultsConverter.ConvertToResult(meta,
                                             component,
-                                            compositeResult!,
-                                            ScaleType.SRGB,
-                                            compositeResult.PlotParameters,
-                                            compositeResult.StandardParameters,
-                                            compositeResult.ToleranceSet);
+                                            compositeResult!);
                                     });
                                     if (compositeResult.MapPlotData != null)
                                     {

@@ -151,13 +151,11 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IDi
     [LogCommand]
     private async Task Delete(RoutedEventArgs e)
     {
-        var measures = _resultsService.CurrentModule.VisibleContents.Any() ?
-            _resultsService.CurrentModule.VisibleContents.OfType<MeasurementMeta>().Where(x => x.IsSelected).ToList() :
-            _resultsService.CurrentModule.Contents.OfType<MeasurementMeta>().Where(x => x.IsSelected).ToList();
+        var measures = TableControlViewModel?.SelectedResults.OfType<TamsCompositeResult>().ToList() ?? [];
 
         if (measures.Count == 0)
         {
-            await _dialogService.ShowMessageBox("LOC_No_Measure", "LOC_No_Measure_Selected", MessageDialogType.Notification, MessageIcons.Warning);
+            _dialogService.ShowMessageBox("LOC_No_Measure", "LOC_No_Measure_Selected", MessageIcons.Warning);
             return;
         }
 
@@ -165,8 +163,8 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IDi
         {
             case 1:
             {
-                var userResponse = await _dialogService.ShowMessageBox("LOC_Delete_Measure", "LOC_Measure_Delete_Single", "LOC_Identiyer_Generic".Localized(measures.First()), MessageDialogType.YesNoCancel, MessageIcons.Question);
-                if (userResponse != ModernWpf.Controls.ContentDialogResult.Primary)
+                var userResponse = _dialogService.ShowYesNoMessageBox("LOC_Delete_Measure", "LOC_Measure_Delete_Single", measures.First().Sample ?? measures.First().SourceId, MessageIcons.Question);
+                if (!userResponse)
                 {
                     return;
                 }
@@ -174,8 +172,8 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IDi
             }
             default:
             {
-                var userResponse = await _dialogService.ShowMessageBox("", "LOC_Delete_Multi_Mesasurements", MessageDialogType.YesNoCancel);
-                if (userResponse != ModernWpf.Controls.ContentDialogResult.Primary)
+                var userResponse = _dialogService.ShowYesNoMessageBox("", "LOC_Delete_Multi_Mesasurements");
+                if (!userResponse)
                 {
                     return;
                 }
@@ -194,7 +192,7 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IDi
         if (TamsDevice?.Connected != true)
         {
             RLog.Info("No connected Device.");
-            _ = _dialogService.ShowMessageBox("LOC_Warning", "LOC_Please_Connect_Device", "Jalsavo TAMS", MessageIcons.Warning);
+            _dialogService.ShowMessageBox("LOC_Warning", "LOC_Please_Connect_Device", "Jalsavo TAMS", MessageIcons.Warning);
             return false;
         }
         return true;
@@ -204,242 +202,28 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IDi
     [LogCommand]
     private async Task ImportResults()
     {
-        List<TamsCompositeResult>? csv = null;
-        OpenFileDialog dialog = new()
-        {
-            Title = ResourceService.Instance.ImportResults,
-            DefaultExt = KnownFileDialogs.Filters.ResultFileExtension,
-            Filter = KnownFileDialogs.Filters.ResultFiles,
-            InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)
-        };
-
-        if (dialog.ShowDialog() != true)
-        {
-            return;
-        }
-
-        var filePath = dialog.FileName;
-        RLog.Info("FilePath: " + filePath);
-
-        if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath))
-        {
-            return;
-        }
-
-        var newResults = await Task.Run(() => ImportRaeArchive(filePath, CancellationToken.None, progress => Application.Current.Dispatcher.Invoke(() => _resultsService.CurrentModule.ProgressBarValue = (int)progress)));
-
-        if (Path.GetExtension(filePath) == KnownFileDialogs.Filters.ResultFileExtension)
-        {
-            using (ZipArchive archive = ZipFile.OpenRead(filePath))
-            {
-                foreach (ZipArchiveEntry entry in archive.Entries)
-                {
-                    if (Path.GetExtension(entry.Name) == KnownFileDialogs.Filters.ResultsDataExtension)
-                    {
-                        using StreamReader reader = new(entry.Open());
-                        List<TamsCompositeResult> resultsCsv = CSVImportUtil.ReadMeasurementsFromCSV<TamsCompositeResult>(reader);
-                        csv = resultsCsv;
-                        break;
-                    }
-                }
-            }
-        }
-
-        if (newResults && csv != null && csv.ToList().Count > 0)
-        {
-            var resultList = await _resultsService.GetVisibleMeasurementsAsync();
-            var comxResults = _resultsService.AddCsvResults(resultList, csv);
-            _resultsService.CurrentModule.ProgressBarValue = 0;
-            if (comxResults == null)
-            {
-                await _dialogService.ShowMessageBox(ResourceService.Instance.ComxImported, "The file contains invalid data");
-            }
-            else
-            {
-                await _dialogService.ShowMessageBox(ResourceService.Instance.ComxImported, ResourceService.Instance.YouWillNeedToRefreshImportedResults);
-            }
-        }
-        else if (newResults)
-        {
-            PersistenceServices.OnOpenFile = filePath;
-            await _resultsService.CurrentVault.LoadData<TamsCompositeResult>();
-            await _resultsService.CurrentVault.LoadData<TamsModuleData>();
-            await GraphDataService.RebuildMeasurementImages<TamsCompositeResult>();
-
-            var resultList = await _resultsService.GetVisibleMeasurementsAsync();
-            var tamsResults = _resultsService.AddRaeResults(resultList);
-
-            _resultsService.CurrentModule.ProgressBarValue = 0;
-
-            if (tamsResults != null)
-            {
-                await _dialogService.ShowMessageBox(ResourceService.Instance.ImportSuccess, ResourceService.Instance.YouWillNeedToRefreshImportedResults);
-            }
-            else
-            {
-                await _dialogService.ShowMessageBox(ResourceService.Instance.DataImportResults, ResourceService.Instance.FailedToImport);
-            }
-        }
-        else
-        {
-            await _dialogService.ShowMessageBox(
-                "Import Failed",
-                "Failed to import selected data file.");
-        }
+        await ImportRaeFile();
     }
 
     [Log]
     private async Task<bool> ImportRaeArchive(string filePath, CancellationToken cancellationToken, Action<double>? progressCallback)
     {
-        return await Task.Run(async () =>
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            RLog.Info("Begin Import");
-
-            var results = RaeArchive.Instance.ExtractFile(filePath, "Result_*.json");
-
-            List<TamsCompositeResult> newResults = [];
-
-
-            for (int i = 0; i < results.Count; i++)
-            {
-                var (name, stream) = results[i];
-
-                await using (stream)
-                {
-                    var result = JsonHandler.Instance.ReadJson<TamsCompositeResult>(stream);
-
-                    if (result != null)
-                    {
-                        result.MeasurementMeta ??= new MeasurementMeta();
-                        result.MeasurementMeta.Guid = Guid.NewGuid();
-
-                        newResults.Add(result);
-                    }
-                }
-
-                await Task.Delay(50, cancellationToken);
-
-                double percent = ((i + 1) / (double)results.Count) * 100;
-                progressCallback?.Invoke(percent);
-            }
-
-            RLog.Info($"Import Completed. ({sw.ElapsedMilliseconds}ms");
-
-            await AppDataModelService.AddEntities(newResults);
-
-            return true;
-        });
-    }
-
-    private static async IAsyncEnumerable<string> GetAttachmentsFromPdf(string pdfPath)
-    {
-        foreach (var item in PDFutils.ReadAesthetixPdfAttachments(pdfPath))
-        {
-            yield return item;
-        }
+        return await _exportService.ImportRaeArchive(filePath,
+            (meta, component) => _resultsService.AddExternalResultToInternalDb(meta, component, _resultsService.CurrentModule),
+            progress => progressCallback?.Invoke(progress), cancellationToken);
     }
 
     [Log]
     private async Task<bool> ExportRaeArchive(string filePath, string vaultIdentifier, Expression<Func<MeasurementMeta, bool>>? searchPredicate, Expression<Func<MeasurementMeta, object>> orderPredicate, Action<double, int> progressUpdate, CancellationToken cancellationToken)
     {
-        Stopwatch sw = Stopwatch.StartNew();
-        RLog.Info("Begin Export");
-
-        List<string> contentIdentifiers = [];
-
-        if (searchPredicate != null)
-        {
-            var measurementMeta = await AppDataModelService.FilterMetaData(searchPredicate, orderPredicate);
-
-            contentIdentifiers = measurementMeta
-                .Select(x => x.ContentIdentifier)
-                .ToList();
-        }
-
-        bool allExport = false;
-        JalsavoArchive rae = new JalsavoArchive();
-        rae.Create(filePath);
-        var results = new List<TamsCompositeResult>();
-        IList items = new List<object>();
-        if (string.IsNullOrWhiteSpace(vaultIdentifier)
-            && contentIdentifiers.Count > 1)
-        {
-            lock (typeof(TamsModuleBaseViewModel))
-            {
-                if (_resultsService.SelectedModule.VisibleContents.Any())
-                {
-                    var results1 = _resultsService.SelectedModule.VisibleContents.OfType<MeasurementMeta>().Where(x => x.IsChecked).ToList();
-                    items = results1.Select(x => _resultsService.CurrentVault.GetContentData(x.ContentIdentifier, true)).ToList();
-                }
-                else
-                {
-                    items = _resultsService.CurrentVault.Data;
-                    AppDataModelService.Instance.QueryOnDiskPerVaultAsync((IDbContext dbContext, TamsModuleData module, IEnumerable<TamsModuleData> list) =>
-                    {
-                        items = _resultsService.CurrentVault.GetResults<TamsModuleData, TamsCompositeResult>(list, dbContext).ToList();
-                        for (int i = 0; i < items.Count; i++)
-                        {
-                            var resitem = (TamsCompositeResult)items[i];
-                            resitem.LoadGraphImages();
-                        }
-                        return ValueTask.CompletedTask;
-                    }, _resultsService.CurrentVault).ConfigureAwait(false).GetAwaiter().GetResult();
-                }
-            }
-        }
-        else if (string.IsNullOrWhiteSpace(vaultIdentifier))
-        {
-            allExport = true;
-            RLog.Info("vaultIdentifier is null - will export all results");
-            await AppDataModelService.Instance.QueryOnDiskPerVaultAsync(async (IDbContext dbContext, TamsModuleData module, IEnumerable<TamsModuleData> list) =>
-            {
-                items = _resultsService.CurrentVault.GetResults<TamsModuleData, TamsCompositeResult>(list, dbContext).ToList();
-                for (int i = 0; i < items.Count; i++)
-                {
-                    var resitem = (TamsCompositeResult)items[i];
-                    resitem.LoadGraphImages();
-                    string json = JsonHandler.Instance.WriteJson(resitem);
-                    await SaveJsonToArchive(rae, items.Count, resitem, json, progressUpdate, cancellationToken, i);
-                }
-
-            }, _resultsService.CurrentVault).ConfigureAwait(false);
-        }
-        else
-        {
-            items = await _resultsService.CurrentVault.GetContentData(vaultIdentifier);
-            for (int i = 0; i < items.Count; i++)
-            {
-                var resitem = (TamsCompositeResult)items[i];
-                resitem.LoadGraphImages();
-            }
-
-        }
-
-        if (!allExport)
-        {
-            foreach (var item in items)
-            {
-                if (item is TamsCompositeResult result)
-                {
-                    string json = JsonHandler.Instance.WriteJson(result);
-
-                    await SaveJsonToArchive(rae, items.Count, result, json, progressUpdate, cancellationToken);
-                    RLog.Info($"Export Completed. ({sw.ElapsedMilliseconds}ms");
-                }
-            }
-        }
-        return true;
+        return await _exportService.ExportRaeArchive(filePath, new RaeExportContext(vaultIdentifier, searchPredicate, orderPredicate), progressUpdate, cancellationToken);
     }
 
     [RelayCommand]
     [LogCommand]
     private async Task OpenOmetrix(RoutedEventArgs e)
     {
-        var service = _resultsService;
-        var options = GetVisibleMetricIds().Select(x => (x, service.CurrentHeaderMappings[x])).ToList();
-
-        WeakReferenceMessenger.Default.Send(new ComxMessage(service.SelectedMeasurements, options));
+        await AddStandaloneResult();
     }
 
     private string[] GetVisibleMetricIds()

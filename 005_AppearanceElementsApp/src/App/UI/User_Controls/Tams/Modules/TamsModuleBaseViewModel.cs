@@ -235,7 +235,6 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                         r.PersistenceStatus != DataPersistenceStatus.InProgress &&
                         r.PersistenceStatus != DataPersistenceStatus.Exported;
                 })
-                .Select((r) => { return r.Clone() as TamsCompositeResult; })
                 .ToList();
 
             if (measurements.Count == 0)
@@ -247,110 +246,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
 
             try
             {
-                var progressDialog = await _dialogService.ShowProgressDialog();
-
-                Progress<double> progress = new Progress<double>(percent =>
-                {
-                    progressDialog.SetProgress((int)percent);
-                });
-
-                ExportDataFilters filter = new ExportDataFilters(_localizationService.GetString("TamsExportSettings")[0]);
-
-                (bool snapshot, bool voltageBands1, bool voltageBands2, bool bandResponse, bool m3, bool bandTable) = await _exportService.ShowSelectExportDialog(
-                    false,
-                    true,
-                    true,
-                    new[]
-                    {
-                        ("TamsExportSettings", 1),
-                        ("TamsExportSettings", 2),
-                        ("TamsExportSettings", 3),
-                        ("TamsExportSettings", 5),
-                    });
-
-                progressDialog.CallCancelAction = () =>
-                {
-                    _exportService.CancelOperation(filter);
-                };
-
-                if (snapshot && filter != null)
-                {
-                    var packaged = await _exportService.PackageAll(filter, measurements, progress);
-                    await _exportService.Export(packaged);
-                }
-
-                List<BandStructure> vb1Bands = TamsDevice.Data.GetVoltageBands(1);
-                if (voltageBands1 && vb1Bands != null && vb1Bands.Count > 0)
-                {
-                    foreach (TamsCompositeResult tamsResult in measurements)
-                    {
-                        _exportService.ExportBands(filter, tamsResult, vb1Bands);
-                    }
-                }
-                List<BandStructure> vb2Bands = TamsDevice.Data.GetVoltageBands(2);
-                if (voltageBands2 && vb2Bands != null && vb2Bands.Count > 0)
-                {
-                    foreach (TamsCompositeResult tamsResult in measurements)
-                    {
-                        _exportService.ExportBands(filter, tamsResult, vb2Bands);
-                    }
-                }
-
-                if (bandResponse)
-                {
-                    foreach (TamsCompositeResult tamsResult in measurements)
-                    {
-                        _exportService.ExportBandResponseMap(filter, tamsResult);
-                    }
-                }
-
-                if (m3)
-                {
-                    foreach (TamsCompositeResult tamsResult in measurements)
-                    {
-                        _exportService.ExportM3Values(filter, tamsResult);
-                    }
-                }
-
-                if (bandTable)
-                {
-                    if (this.CurrentUserConfiguredTamsModule.Module == TamsModule.LowGloss)
-                    {
-                        var bandRecordsList = measurements.SelectMany((result) => result.LowGlossResults.Bands.OrderByDescending((r) => { return r.GlossValue; })).ToList();
-
-                        _exportService.ExportTable(
-                            filter,
-                            new TableExportParameters()
-                            {
-                                Parameters = new CsvBandParams()
-                                {
-                                    BandRecords = bandRecordsList
-                                },
-                                FileName = $"combined_band_measurements.csv",
-                                StartPath = TamsExportService.GetResultsFolderPath(),
-                                WriteCsv = _exportService.WriteBandRowsToCsv
-                            });
-                    }
-                    else
-                    {
-                        var bandRecordsList = measurements.SelectMany((result) => result.Measurements.ToBandRecordList(result.SourceId)).ToList();
-
-                        _exportService.ExportTable(
-                            filter,
-                            new TableExportParameters()
-                            {
-                                Parameters = new CsvBandParams()
-                                {
-                                    BandRecords = bandRecordsList
-                                },
-                                FileName = $"combined_band_measurements.csv",
-                                StartPath = TamsExportService.GetResultsFolderPath(),
-                                WriteCsv = _exportService.WriteBandRowsToCsv
-                            });
-                    }
-                }
-
-                await _dialogService.CloseProgressDialog(progressDialog);
+                await Export(measurements.Select((result) => result.SourceId).ToList());
             }
             catch (OperationCanceledException ce)
             {
@@ -358,7 +254,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
             }
             catch (Exception e)
             {
-                _ = await _dialogService.ShowErrorMessage($"Export error: {e.Message}");
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Unable_To_Export", e.Message, MessageIcons.Error);
                 return;
             }
             finally
@@ -386,8 +282,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                             r != null &&
                             r.PersistenceStatus != DataPersistenceStatus.InProgress &&
                             r.PersistenceStatus != DataPersistenceStatus.Exported;
-                    })
-                    .Select((r) => { return r.Clone() as TamsCompositeResult; });
+                    });
 
                 if (tamsResults.Count() == 0)
                 {
@@ -396,59 +291,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
 
                 IsSaving = true;
 
-                var progressDialog = await _dialogService.ShowProgressDialog();
-
-                Progress<double> progress = new Progress<double>(percent =>
-                {
-                    progressDialog.SetProgress((int)percent);
-                });
-
-                ExportDataFilters filter = new ExportDataFilters(_localizationService.GetString("TamsExportSettings")[0]);
-                progressDialog.CallCancelAction = () =>
-                {
-                    _exportService.CancelOperation(filter);
-                };
-                var vb1 = TamsDevice.Data.GetVoltageBands(1);
-                var vb2 = TamsDevice.Data.GetVoltageBands(2);
-
-                bool writeBandsVb1 = false;
-                bool writeBandsVb2 = false;
-
-                if (vb1 != null && vb1.Count > 0)
-                {
-                    writeBandsVb1 = true;
-                }
-
-                if (vb2 != null && vb2.Count > 0)
-                {
-                    writeBandsVb2 = true;
-                }
-
-                var packaged = await _exportService.PackageAll(filter, tamsResults, progress);
-                await _exportService.Export(packaged);
-
-                if (writeBandsVb1)
-                {
-                    foreach (var tamsResult in tamsResults)
-                    {
-                        _exportService.ExportBands(filter, tamsResult, vb1);
-                    }
-                }
-                if (writeBandsVb2)
-                {
-                    foreach (var tamsResult in tamsResults)
-                    {
-                        _exportService.ExportBands(filter, tamsResult, vb2);
-                    }
-                }
-
-                foreach (var tamsResult in tamsResults)
-                {
-                    _exportService.ExportBandResponseMap(filter, tamsResult);
-                    _exportService.ExportM3Values(filter, tamsResult);
-                }
-
-                await _dialogService.CloseProgressDialog(progressDialog);
+                await ExportMapsAsync(tamsResults.ToList());
             }
             catch (OperationCanceledException ce)
             {
@@ -456,7 +299,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
             }
             catch (Exception e)
             {
-                _ = await _dialogService.ShowErrorMessage($"Export error: {e.Message}");
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Error_Unable_To_Export", e.Message, MessageIcons.Error);
                 return;
             }
             finally

@@ -25,6 +25,7 @@ using Jalsavo.SeltaVex.Services.Ioc;
 using Jalsavo.RilNetCalculations.Business.Tams.Models;
 using Syncfusion.UI.Xaml.Grid;
 using Jalsavo.Sdk.Devices.Business.Converters;
+using AppearanceElementsApp.Business.Converters.Tams;
 
 namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules;
 
@@ -88,7 +89,7 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IRe
             {
                 if (meta.MeasurementIdentifier != null)
                 {
-                    MeasurementComponent measurementComponent = await vaultService.GetMeasurement(internalVault.Identifier, meta.MeasurementIdentifier, makeCopy: false);
+                    MeasurementComponent measurementComponent = await vaultService.GetMeasurement(internalVault.Identifier, meta.MeasurementIdentifier, loadFiles: false);
 
                     TamsCompositeResult? res = Ioc.Resolve<IMeasurementResultConverter<TamsCompositeResult>>().ConvertToResult(meta, measurementComponent, false);
 
@@ -113,23 +114,23 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IRe
     [LogCommandAttribute]
     private async Task RecalculateMeasurement()
     {
-        foreach (var result in this.CurrentUserConfiguredTamsModule?.Results ?? [])
+        foreach (var result in _resultsService.CompositeResultCache.Fetch())
         {
-            if (result.NetDataTams == null)
+            if (result.MapPlotData == null)
             {
                 continue;
             }
 
             // Re-extract surface type, diameters, and orientation from persistent NetData,
             // then recalculate all parameters with the updated classification
-            if (result.NetDataTams is ITamsNetData tamsNetData)
+            if (TamsDevice?.CalculateBands(result) is { } bandResults)
             {
-                RecalculateResult(result, tamsNetData);
+                await _resultsService.UpdateResultInInternalDb(TamsResultConverter.AddBandsToResult(bandResults, result));
             }
         }
 
         // Full refresh: rebuild table columns, grid data, and preview
-        this.OnSourceProviderIndexChanged();
+        this.SetColumns();
     }
 
     [RelayCommand]

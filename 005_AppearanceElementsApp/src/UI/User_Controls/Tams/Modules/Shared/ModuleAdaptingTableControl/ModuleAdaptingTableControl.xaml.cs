@@ -20,6 +20,7 @@ using Syncfusion.UI.Xaml.ScrollAxis;
 using Xceed.Wpf.Toolkit.Core.Utilities;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using RoutedEventArgs = System.Windows.RoutedEventArgs;
+using TsdcCompositeResult = AppearanceElementsApp.Models.Aesthetix.AesthetixCompositeResult;
 
 namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdaptingTableControl;
 

@@ -36,6 +36,8 @@ using Jalsavo.Sdk.Devices.Business.Converters;
 using Syncfusion.Data;
 using Syncfusion.Data.Extensions;
 using Syncfusion.UI.Xaml.Grid;
+using Jalsavo.RilNetCalculations.Business.Tams.Factories;
+using Jalsavo.RilNetCalculations.Business.Tams.Models;
 
 namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdaptingTableControl
 {

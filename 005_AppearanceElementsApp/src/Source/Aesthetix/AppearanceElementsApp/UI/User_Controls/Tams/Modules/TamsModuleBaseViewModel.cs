@@ -124,12 +124,12 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                     case CsvConfiguration csvConfiguration:
                         processControl.SetSteps(csvConfiguration.ExportWithAttachments ? new List<string> { "LOC_Export_Csv_Step1", "LOC_Export_Csv_Step2" } : new List<string> { "LOC_Export_Csv_Step1" });
 
-                        await AsyncHelper.RunInThread(async () =>
+                        exportSuccessful = await AsyncHelper.RunInThread(async () =>
                         {
                             return await ExportToCsvFileAsync(
                                                                 filePath,
                                                                 sourceIdentifiers ?? new List<string?>(),
-                                                                !securedData,
+                                                                csvConfiguration.ExportWithAttachments,
                                                                 processControl,
                                                                 cancellationTokenSource.Token
                                                              );
@@ -147,7 +147,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
 
                         await AsyncHelper.RunInThread(async () =>
                         {
-                            await ExportToXyzFileAsync(
+                            exportSuccessful = await ExportToXyzFileAsync(
                                                         filePath,
                                                         searchPredicate,
                                                         10,
@@ -205,15 +205,15 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                                     var options = new PdfConfig(
                                         Metrics: columns,
                                         Images: _tamsModuleService.GetPdfImagesFor(_resultsService.CurrentModule.Guid),
-                                        Attachments: pdfConfiguration.ExportWithAttachments,
-                                        ImageQuality: ImageCompressionQuality.Medium,
+                                        IncludeFiles: pdfConfiguration.ExportWithAttachments,
+                                        ImageCompressionQuality: ImageCompressionQuality.Medium,
                                         Footer: new PdfFooter(),
-                                        Cover: new PdfCover(PdfAssets.JalsavoInstrumentsLogo, align: HorizontalAlignment.Center, maxWidth: 200, maxHeight: 200)
+                                        Cover: new PdfCover(PdfAssets.JalsavoInstrumentsLogo, Alignment: HorizontalAlignment.Center, MaxWidth: 200, MaxHeight: 200)
                                     );
 
                                     await AsyncHelper.RunInThread(async () =>
                                     {
-                                        await ExportToPdfFileAsync(filePath, searchPredicate, orderPredicate, info, options, processControl, cancellationTokenSource.Token);
+                                        exportSuccessful = await ExportToPdfFileAsync(filePath, searchPredicate, orderPredicate, info, options, processControl, cancellationTokenSource.Token);
                                     });
                                     break;
 
