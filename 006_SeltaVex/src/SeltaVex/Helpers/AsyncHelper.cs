@@ -58,7 +58,16 @@ public static class AsyncHelper
     /// <typeparam name="T">The return type of the method.</typeparam>
     /// <param name="func">The asynchronous method to run on a new thread.</param>
     /// <returns>A Task representing the operation with the result.</returns>
-    public static Task<T> RunInThread<T>(Func<Task<T>> func)
+    public static Task<T> RunInThread<T>(Func<Task<T>> func) => RunInThread(func, false);
+
+    /// <summary>
+    /// Runs an asynchronous method on a new thread and returns a Task with a result.
+    /// </summary>
+    /// <typeparam name="T">The return type of the method.</typeparam>
+    /// <param name="func">The asynchronous method to run on a new thread.</param>
+    /// <param name="isBackground">Whether the thread is a background thread, which does not keep the process alive.</param>
+    /// <returns>A Task representing the operation with the result.</returns>
+    public static Task<T> RunInThread<T>(Func<Task<T>> func, bool isBackground)
     {
         var tcs = new TaskCompletionSource<T>();
 
@@ -73,7 +82,10 @@ public static class AsyncHelper
             {
                 tcs.SetException(ex);
             }
-        });
+        })
+        {
+            IsBackground = isBackground
+        };
 
         thread.Start();
         return tcs.Task;
