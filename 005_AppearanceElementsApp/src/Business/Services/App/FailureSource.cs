@@ -14,6 +14,9 @@ public enum FailureOrigin
 
     /// <summary>An exception observed on an abandoned Task whose result nobody awaited.</summary>
     UnobservedTask,
+
+    /// <summary>Other name of <see cref="AppDomain"/>: a failure outside the UI thread's own handling.</summary>
+    Secondary = AppDomain,
 }
 
 /// <summary>The application's required outcome once a failure has been characterised.</summary>

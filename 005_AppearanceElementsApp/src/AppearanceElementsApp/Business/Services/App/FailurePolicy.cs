@@ -41,21 +41,3 @@ public static class FailurePolicy
         return _ignoredExceptionMarkers.Any(sig.Contains);
     }
 }
-
-/// <summary>How a reported exception should be handled.</summary>
-public enum FailureResponse
-{
-    /// <summary>Log and feed the application error reporting system.</summary>
-    LogAndReport,
-
-    /// <summary>Mark the application as unstable and notify the user.</summary>
-    MarkUnstable,
-
-    /// <summary>
-    /// Shut down safely, for a process that is in a state it cannot recover from.
-    /// </summary>
-    Terminate,
-
-    /// <summary>Known-harmless exception (e.g. a WebView2 startup race) - do not surface it to the user.</summary>
-    Ignore
-}
