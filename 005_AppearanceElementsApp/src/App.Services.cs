@@ -84,7 +84,7 @@ public partial class App
         services.AddSingleton<ISystemCheckService, SystemCheckService>();
         services.AddSingleton<IFreePortService, FreePortService>();
         services.AddSingleton<IProcessesService, ProcessesService>();
-        services.AddSingleton(UserService.Instance);
+        services.AddSingleton(_ => UserService.Instance); // its static fields resolve services, so not before Ioc.Initialize
         services.AddSingleton<MainWindow>();
 
         // Licences

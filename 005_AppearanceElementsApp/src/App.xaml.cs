@@ -131,6 +131,8 @@ public partial class App : Application
         var user = users.AvailableUsers[0];
         UserService.CreateUserConfiguredModuleOptions(user, false);
         UserService.UpdateUserConfiguredModuleOptions(user);
+        // The parameter presets of every configured module, with the locked defaults (also on the first run)
+        await users.LoadModulePresets();
         users.CurrentUser = user;
     }
 

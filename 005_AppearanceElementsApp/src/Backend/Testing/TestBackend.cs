@@ -24,7 +24,8 @@ public static class TestBackend
     /// </summary>
     public static AesthetixCompositeResult Take_A_Measurement(AesthetixMetricIds[] metricIds)
     {
-        AesthetixCompositeResult result = new() { InstrumentSn = "Aesthetix Test SN" };
+        // Each result has its own source id, as the kernel gives it when a measurement starts
+        AesthetixCompositeResult result = new() { InstrumentSn = "Aesthetix Test SN", SourceId = Guid.NewGuid().ToString("N") };
 
         foreach (AesthetixMetricIds metricId in metricIds)
         {

@@ -201,6 +201,7 @@ namespace AppearanceElementsApp.UI.Views.AesthetixDeviceView
             }
 
             NavigateToFirstVisibleModule();
+            StrongReferenceMessenger.Default.Register<QuickSelectIntentMessage>(this);
 
             // Subscribe to 2D manager close request
             WeakReferenceMessenger.Default.Register<RequestClose2DManagerMessage>(this, (r, m) =>
@@ -232,6 +233,7 @@ namespace AppearanceElementsApp.UI.Views.AesthetixDeviceView
             }
 
             _calibrationService.CalibrationsUpdated -= _calibrationService_CalibrationsUpdated;
+            StrongReferenceMessenger.Default.Unregister<QuickSelectIntentMessage>(this);
         }
 
         [ObservableProperty] private int _selectedModuleIndex = 2;
@@ -429,6 +431,8 @@ namespace AppearanceElementsApp.UI.Views.AesthetixDeviceView
 
         public void Receive(QuickSelectIntentMessage message)
         {
+            // Ctrl+1…9 selects the tab of that module bar module; the tabs before the module bar's are the visual demo and the 2D table
+            if (ModuleBar.IndexOfVisible(message.Value) is var index and >= 0) SelectedModuleIndex = 2 + index;
         }
     }
 }

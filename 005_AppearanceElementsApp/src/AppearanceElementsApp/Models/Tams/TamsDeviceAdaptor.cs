@@ -114,7 +114,7 @@ public partial class TamsDeviceAdaptor : DeviceBase
         var processedData = Array.ConvertAll(data.MapPlotData.HeightData, x => (double)x);
 
         var bands = _bandConfig;
-        if (data.ModuleId == "HighGloss")
+        if (data.ModuleId == "HighGloss" || data.ModuleId == TamsModuleIds.HighGloss.ToString())
         {
             bands = BandConfigurations.WavescanBands();
         }

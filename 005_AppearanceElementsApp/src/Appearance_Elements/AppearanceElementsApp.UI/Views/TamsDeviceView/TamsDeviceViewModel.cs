@@ -87,6 +87,7 @@ namespace AppearanceElementsApp.UI.Views.TamsDeviceView
             { _currentDevice.PropertyChanged += TamsDevicePropertyChanged;
               _licenceService.CheckLicences(_currentDevice);
             }
+            StrongReferenceMessenger.Default.Register<QuickSelectIntentMessage>(this);
             if (ModuleBar.FirstVisibleModule == TamsModuleNames.LowGloss)
             {
                 NavigationService.Instance.NavigateToAlgo<LowGlossModuleViewModel>();
@@ -127,6 +128,7 @@ namespace AppearanceElementsApp.UI.Views.TamsDeviceView
             {
                 _currentDevice.PropertyChanged -= TamsDevicePropertyChanged;
             }
+            StrongReferenceMessenger.Default.Unregister<QuickSelectIntentMessage>(this);
         }
         private async Task LoadAndSetBandConfigAsync(TamsDeviceAdaptor tamsDevice)
         {
@@ -225,6 +227,8 @@ namespace AppearanceElementsApp.UI.Views.TamsDeviceView
         
         public void Receive(QuickSelectIntentMessage message)
         {
+            // Ctrl+1…9 selects the tab of that module bar module; the tabs before the module bar's are the visual demo and a free one
+            if (ModuleBar.IndexOfVisible(message.Value) is var index and >= 0) SelectedModuleIndex = 2 + index;
         }
 
         public void ChangeToVisualDemoModule()

@@ -52,6 +52,13 @@ namespace AppearanceElementsApp.UI.User_Controls.Shared.ModuleBar
             : null;
 
         /// <summary>
+        /// The position in <see cref="Items"/> of the <paramref name="number"/>-th module still showing (counting
+        /// from 1, as Ctrl+1…9 picks them), or -1 when fewer modules show.
+        /// </summary>
+        public int IndexOfVisible(int number) =>
+            Items.Where(i => i.IsVisible).ElementAtOrDefault(number - 1) is { } item ? Items.ToList().IndexOf(item) : -1;
+
+        /// <summary>
         /// The module's display name for the current culture, falling back to the key when
         /// the resource is unknown.
         /// </summary>

@@ -57,7 +57,7 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IRe
 
     [ObservableProperty] private double _timerProgress = 0.0;
 
-    [ObservableProperty] private int _userSetMeasurementCount;
+    [ObservableProperty] private int _userSetMeasurementCount = 1;
 
     [RelayCommand]
     [LogCommand]
@@ -159,6 +159,7 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IRe
         {
             tableCtrl.IsActive = true;
         }
+        _ = SendSurfaceTypeAsync();
         base.OnActivated();
     }
 
