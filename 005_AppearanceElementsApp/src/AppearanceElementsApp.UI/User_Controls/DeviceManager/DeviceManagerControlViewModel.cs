@@ -98,6 +98,12 @@ public partial class DeviceManagerControlViewModel : ObservableObject, IDisposab
             });
         }
 
+        // The ID instruments need no licence: each variant opens its connection screen (SelectedDeviceType)
+        foreach (DeviceType idType in new[] { DeviceType.IdInline, DeviceType.IdMini, DeviceType.IdMock })
+        {
+            AvailableConfigDevices.Add(new IdDeviceAdaptor(idType) { SerialNumber = idType.ToString() });
+        }
+
         if (refresh)
         {
             _ = InitialRefresh();

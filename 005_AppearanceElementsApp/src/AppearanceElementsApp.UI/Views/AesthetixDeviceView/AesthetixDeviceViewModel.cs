@@ -232,6 +232,8 @@ namespace AppearanceElementsApp.UI.Views.AesthetixDeviceView
             }
 
             _calibrationService.CalibrationsUpdated -= _calibrationService_CalibrationsUpdated;
+            AesthetixCalibrationManagerViewModel = null;
+            AesthetixControl2DManagerViewModel?.Dispose();
         }
 
         [ObservableProperty] private int _selectedModuleIndex = 2;

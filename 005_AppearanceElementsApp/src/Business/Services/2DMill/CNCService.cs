@@ -1,5 +1,4 @@
 using AppearanceElementsApp.Models;
-using AppearanceElementsApp.Business.Services.App;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Jalsavo.SeltaVex.Logger;
 using System;
@@ -22,7 +21,7 @@ public partial class CNCService : ObservableObject
 
     public bool IsConnected;
 
-    private string _duet2IP => UserService.Instance.CurrentUser?.CNCUserSettings?.BoardAddress;
+    private readonly string _duet2IP = "http://192.168.251.2";
 
     private float _currentX;
 

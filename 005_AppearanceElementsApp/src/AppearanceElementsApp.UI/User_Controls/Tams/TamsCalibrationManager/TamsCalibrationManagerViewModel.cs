@@ -401,6 +401,9 @@ public partial class TamsCalibrationManagerViewModel : ObservableRecipient, IDis
                     RLog.Error("Cannot request calibration date: Command or ConnectedDevice is null.");
                     return;
                 }
+
+                calibration.LastCalibratedDate = DateTime.UtcNow;
+                calibration.Status = CalibrationStatus.Valid;
             }
 
             await SaveCalibration(calibration);
@@ -468,7 +471,9 @@ public partial class TamsCalibrationManagerViewModel : ObservableRecipient, IDis
         {
             await AsyncHelper.RunInThread(() =>
             {
-                dynamic result = command.Invoke(null);
+                // The TAMS steps answer with the task of the device's calibration; its result decides the step
+                var outcome = command.Invoke(null);
+                dynamic result = outcome is Task<int> pending ? pending.GetAwaiter().GetResult() : outcome;
                 IsErrorStep = result != 0;
             });
         }

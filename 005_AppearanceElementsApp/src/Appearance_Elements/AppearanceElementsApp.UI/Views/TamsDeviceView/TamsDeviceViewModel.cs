@@ -127,6 +127,8 @@ namespace AppearanceElementsApp.UI.Views.TamsDeviceView
             {
                 _currentDevice.PropertyChanged -= TamsDevicePropertyChanged;
             }
+
+            TamsCalibrationManagerViewModel = null;
         }
         private async Task LoadAndSetBandConfigAsync(TamsDeviceAdaptor tamsDevice)
         {

@@ -752,6 +752,10 @@ namespace AppearanceElementsApp.Models.Aesthetix
                 Name = "Aesthetix Test Name";
                 SerialNumber = "Aesthetix Test SN";
                 HardwareId = "Aesthetix Test Hw ID";
+                // The simulated kernel reports its instrument at once, connected and online
+                IsHardwareConnected = true;
+                NetworkStatus = StatusMessage.Online;
+                Initialised = true;
                 return true;
             }
 
@@ -939,6 +943,11 @@ namespace AppearanceElementsApp.Models.Aesthetix
         private static string ResolveHalconRoot()
         {
             var installLibRoot = Path.Combine(Path.GetDirectoryName(Environment.ProcessPath), "lib");
+            if (!Directory.Exists(installLibRoot))
+            {
+                // No Halcon installation: the kernel start fails on its own and says so
+                return installLibRoot;
+            }
 
             // Derive the path from whatever "HDevelopXX" folder is in ".../lib/".
             foreach (var dir in Directory.GetDirectories(installLibRoot))

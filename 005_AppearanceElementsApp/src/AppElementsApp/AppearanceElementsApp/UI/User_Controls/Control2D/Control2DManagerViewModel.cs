@@ -221,6 +221,12 @@ namespace AppearanceElementsApp.UI.User_Controls.Control2D
             }
             
             IsConnected = _cncService.IsConnected;
+            if (IsConnected)
+            {
+                // Connected from an earlier device page: follow the table's position here too
+                _cncService.PositionUpdated -= CncServicePositionUpdated;
+                _cncService.PositionUpdated += CncServicePositionUpdated;
+            }
         }
 
         #endregion
@@ -580,15 +586,20 @@ namespace AppearanceElementsApp.UI.User_Controls.Control2D
             else
             {
                 _cncService.StartCommunication();
-                _cncService.PositionUpdated += (s, e) => SyncPosition();
+                _cncService.PositionUpdated -= CncServicePositionUpdated;
+                _cncService.PositionUpdated += CncServicePositionUpdated;
             }
             
             IsConnected = _cncService.IsConnected;
         }
         #endregion
         
+        private void CncServicePositionUpdated(object sender, EventArgs e) => SyncPosition();
+
         public void Dispose()
         {
+            // The CNC service outlives this table view: stop following its position
+            _cncService.PositionUpdated -= CncServicePositionUpdated;
         }
     }
 }

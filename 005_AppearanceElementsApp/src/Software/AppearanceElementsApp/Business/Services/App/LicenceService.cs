@@ -243,8 +243,8 @@ public class LicenceService(IDialogService dialogService, IAesthetixModuleServic
 
         features[TamsModuleIds.Tams.ToString()] = val =>
         {
-            tamsModuleService.GetModule(TamsModuleNames.HighGloss).IsLicenceValid = true;
-            tamsModuleService.GetModule(TamsModuleNames.LowGloss).IsLicenceValid = true;
+            tamsModuleService.GetModule(TamsModuleNames.HighGloss).IsLicenceValid = val;
+            tamsModuleService.GetModule(TamsModuleNames.LowGloss).IsLicenceValid = val;
         };
 
         foreach (var module in aesthetixModuleService.AvailableModules)
@@ -252,6 +252,10 @@ public class LicenceService(IDialogService dialogService, IAesthetixModuleServic
 
         foreach (var module in tamsModuleService.AvailableModules)
             module.IsLicenceValid = false;
+
+        // VisualDemo is always licensed, also when no token is stored or the tokens cannot be checked
+        aesthetixModuleService.GetModule(AesthetixModuleNames.VisualDemo).IsLicenceValid = true;
+        tamsModuleService.GetModule(TamsModuleNames.VisualDemo).IsLicenceValid = true;
 
         if (device.SerialNumber?.StartsWith("PAX") == true)
         {
@@ -335,7 +339,7 @@ public class LicenceService(IDialogService dialogService, IAesthetixModuleServic
                     var claimHardwareId = claims.FirstOrDefault(e => e.Type.Equals("DeviceID"))?.Value;
                     var claimSerialNumber = claims.FirstOrDefault(e => e.Type.Equals("DeviceSn"))?.Value;
                     // Treat as locked for this device if it matches either identifier
-                    if (claimHardwareId != device.HardwareId && claimSerialNumber != device.SerialNumber)
+                    if ((string.IsNullOrEmpty(claimHardwareId) || claimHardwareId != device.HardwareId) && (string.IsNullOrEmpty(claimSerialNumber) || claimSerialNumber != device.SerialNumber))
                     {
                         RememberLicenceForOtherDevice(moduleId, claimSerialNumber, claimHardwareId);
                         continue;
