@@ -540,7 +540,7 @@ public partial class DeviceService : ObservableObject
             return null;
         }
 
-        serialNumber = StringHelpers.ToUpperCamelCase(serialNumber).Replace("RTS", "");
+        serialNumber = StringHelpers.ToUpperCamelCase(serialNumber).Replace("RTS", "", StringComparison.OrdinalIgnoreCase);
 
         if (!string.IsNullOrEmpty(serialNumber) && !TamsNumberOnlySerialNumberRegex().IsMatch(serialNumber))
         {
