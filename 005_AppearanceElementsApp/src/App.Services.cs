@@ -104,6 +104,7 @@ public partial class App
         services.AddSingleton<IMeasurementResultConverter<TamsCompositeResult>, TamsMeasurementComponentToResultConverter>();
         services.AddSingleton<IMeasurementResultConverter<IdCompositeResult>, IdMeasurementComponentToResultConverter>();
         services.AddSingleton<IExportRecoveryService, ExportRecoveryService>();
+        services.AddSingleton<IExportService, ExportService>();
         services.AddDevicesSdk();
 
         // Application services

@@ -80,6 +80,22 @@ public sealed class PdfExportTests : IDisposable
     }
 
     [Fact]
+    public void Measurements_as_the_vault_gives_them_show_their_values_in_composites_and_their_loaded_images()
+    {
+        var path = Path.Combine(_folder, "report.pdf");
+
+        var generated = PdfExport.Generate(ReportData.Information, ReportData.Stream(ReportData.VaultMeasurement("M-1", 87.25)),
+            path, ReportData.Config(includeFiles: false), 1, (_, _) => { }, CancellationToken.None);
+
+        Assert.True(generated);
+        using var document = PdfDocument.Open(path);
+        var page = document.GetPage(2);
+        Assert.Contains("Gloss 60: 87.25 GU", Words(page));
+        Assert.Contains("R: 200; G: 120; B: 40; #C87828", Words(page));
+        Assert.True(page.GetImages().Count() >= 2, "the surface image and the footer logo");
+    }
+
+    [Fact]
     public void A_cancelled_export_returns_false_and_leaves_no_file()
     {
         var path = Path.Combine(_folder, "report.pdf");

@@ -62,6 +62,23 @@ internal static class ReportData
         }
     };
 
+    /// <summary>
+    /// The same measurement as the vault gives it back with its files (the device SDK's layout): values as singles
+    /// inside composite containers, the image as loaded file data.
+    /// </summary>
+    public static MeasurementComponentMetaTuple VaultMeasurement(string sourceIdentifier, double gloss)
+    {
+        var measurement = Measurement(sourceIdentifier, gloss);
+        var (value, colour, image) = (measurement.Component.Components[0], measurement.Component.Components[1], measurement.Component.Components[2]);
+        measurement.Component.Components =
+        [
+            new MeasurementComponent { Type = MeasurementTypes.Composite, Name = "gloss", Components = [value] },
+            new MeasurementComponent { Type = MeasurementTypes.Composite, Name = "colour", Components = [colour with { Type = MeasurementTypes.Single }] },
+            image with { Type = MeasurementTypes.FileData }
+        ];
+        return measurement;
+    }
+
     public static PdfConfig Config(bool includeFiles) => new(
         [new PdfData("gloss60", "Gloss 60", "GU"), new PdfColorData("surfaceRgb", "Surface colour"), new PdfData("haze", "Haze")],
         [new PdfImage("surfaceImage", "Surface")],

@@ -18,7 +18,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void GetAllWithType_looks_into_nested_measurements_but_not_into_other_components()
+    public void GetAllWithType_looks_into_nested_measurements_and_composites_but_not_into_other_components()
     {
         MeasurementComponent Single(string name) => new() { Type = MeasurementTypes.Single, Name = name };
         var root = new MeasurementComponent
@@ -28,12 +28,13 @@ public class RulesTests
             [
                 Single("a"),
                 new MeasurementComponent { Type = MeasurementTypes.Measurement, Components = [Single("b"), new MeasurementComponent { Type = MeasurementTypes.Colour, Name = "c" }] },
-                new MeasurementComponent { Type = MeasurementTypes.Composite, Components = [Single("hidden")] },
+                new MeasurementComponent { Type = MeasurementTypes.Composite, Components = [Single("c")] },
+                new MeasurementComponent { Type = MeasurementTypes.FileCollection, Components = [Single("hidden")] },
                 new MeasurementComponent { Type = MeasurementTypes.Measurement }
             ]
         };
 
-        Assert.Equal(["a", "b"], root.GetAllWithType(MeasurementTypes.Single).Select(component => component.Name));
+        Assert.Equal(["a", "b", "c"], root.GetAllWithType(MeasurementTypes.Single).Select(component => component.Name));
         Assert.Empty(new MeasurementComponent().GetAllWithType(MeasurementTypes.Single));
     }
 }

@@ -22,7 +22,7 @@ public static class MeasurementComponentExtension
 
         void GoThrough(MeasurementComponent component)
         {
-            if (component.Type == MeasurementTypes.Measurement && component.Components != null)
+            if (component.Type is MeasurementTypes.Measurement or MeasurementTypes.Composite && component.Components != null)
             {
                 foreach (var subComponent in component.Components)
                 {

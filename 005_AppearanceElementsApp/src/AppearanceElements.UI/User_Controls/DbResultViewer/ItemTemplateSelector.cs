@@ -28,6 +28,19 @@ public class ItemTemplateSelector : DataTemplateSelector
                 MeasurementTypes.Image =>
                     container.FindParentOfType<UserControl>()
                         .TryFindResource("ImageTemplate") as DataTemplate,
+
+                // the layout the vault gives back: containers, values, and files loaded or referenced
+                MeasurementTypes.Composite or MeasurementTypes.Measurement =>
+                    container.FindParentOfType<UserControl>()
+                        .TryFindResource("MeasurementComponentTemplate") as DataTemplate,
+
+                MeasurementTypes.Single =>
+                    container.FindParentOfType<UserControl>()
+                        .TryFindResource("SingleMeasurementTemplate") as DataTemplate,
+
+                MeasurementTypes.File or MeasurementTypes.FileData or MeasurementTypes.FileReference =>
+                    container.FindParentOfType<UserControl>()
+                        .TryFindResource("ImageTemplate") as DataTemplate,
                 
                 _ => null
             };

@@ -35,6 +35,7 @@ namespace AppearanceElementsApp.UI.Windows.ExportWindow
         {
             TabItem targetTab = tab switch
             {
+                ConfigurationType.Csv => CsvTab,
                 ConfigurationType.Pdf => PdfTab,
                 ConfigurationType.Xyz => XyzTab,
                 ConfigurationType.Raa => RaaTab,

@@ -19,7 +19,7 @@ public static class ImageSection
             });
             
             var row = 0;
-            var measurementComponents = measurementComponent.GetAllWithType(MeasurementTypes.FileReference).ToList();
+            var measurementComponents = new[] { MeasurementTypes.File, MeasurementTypes.FileData, MeasurementTypes.FileReference }.SelectMany(measurementComponent.GetAllWithType).ToList();
             foreach (var metric in options.Images)
             {
                 var component = measurementComponents.FirstOrDefault(component => component.Name == metric.Identifier);

@@ -161,6 +161,8 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                                 }
                             );
                         }, false);
+                        if (success)
+                            success = await AsyncHelper.RunInThread(() => ImportArchivesFromPdf(filePath, cancellationTokenSource.Token, count => processControl.SetProgress(count)), false);
 
                         IsLoading = false;
                         if (success)

@@ -3,13 +3,10 @@ using System.IO;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
-using AppearanceElementsApp.Backend.Data_Management;
 using AppearanceElementsApp.Business.Services;
 using AppearanceElementsApp.Business.Services.Vault;
-using AppearanceElementsApp.Models.ID;
 using AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdaptingTableControl;
 using Jalsavo.DataVault.Entities.Business.Meta;
-using Jalsavo.Sdk.Devices.Business.Converters;
 using Jalsavo.SeltaVex.Services.Ioc;
 using PdfExport;
 
@@ -51,12 +48,10 @@ public partial class IdStandardMeasurementModuleViewModel
         Action<double, int>? progressUpdate = null)
     {
         var settings = new CsvExportSettingsService().Load();
-        var converter = Ioc.Resolve<IMeasurementResultConverter<IdCompositeResult>>();
 
-        return await CsvExportBase.SaveToCsv(
+        return await _exportService.SaveIdResultsToCsv(
             Path.GetDirectoryName(filePath) ?? string.Empty,
             Path.GetFileName(filePath),
-            Ioc.Resolve<IVaultService>(),
             vaultIdentifier,
             searchPredicate,
             orderPredicate,
@@ -65,10 +60,6 @@ public partial class IdStandardMeasurementModuleViewModel
             settings.TimeFormat,
             settings.DecimalSeparator,
             settings.FileEncoding,
-            (tuple, includeFiles) => converter.ConvertToResult(tuple.Meta, tuple.Component, includeFiles),
-            (culture, dateTimeConverter) => new CsvExportIdDataMap(culture, dateTimeConverter),
-            result => result.SourceId,
-            result => result.Batch,
             progressUpdate ?? ((_, _) => { }),
             cancellationToken);
     }
