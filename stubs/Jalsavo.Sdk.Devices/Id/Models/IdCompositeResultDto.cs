@@ -34,7 +34,7 @@ public sealed class IdCompositeResultDto : CompositeResultDtoBase
     public bool AutoAlignment { get; set; }
 
     /// <summary>The camera picture of the sample.</summary>
-    [DbInfo("IImg0001", "image", false, "generalInfo")]
+    [DbInfo("IImg0001", "image.id", false, "generalInfo")]
     public byte[]? Image { get; set; }
 
     #endregion
