@@ -233,6 +233,8 @@ namespace AppearanceElementsApp.UI.Views.AesthetixDeviceView
             }
 
             _calibrationService.CalibrationsUpdated -= _calibrationService_CalibrationsUpdated;
+            AesthetixCalibrationManagerViewModel = null;
+            AesthetixControl2DManagerViewModel?.Dispose();
             StrongReferenceMessenger.Default.Unregister<QuickSelectIntentMessage>(this);
         }
 

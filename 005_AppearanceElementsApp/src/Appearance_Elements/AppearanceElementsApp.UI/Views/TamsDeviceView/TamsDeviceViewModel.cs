@@ -128,6 +128,8 @@ namespace AppearanceElementsApp.UI.Views.TamsDeviceView
             {
                 _currentDevice.PropertyChanged -= TamsDevicePropertyChanged;
             }
+
+            TamsCalibrationManagerViewModel = null;
             StrongReferenceMessenger.Default.Unregister<QuickSelectIntentMessage>(this);
         }
         private async Task LoadAndSetBandConfigAsync(TamsDeviceAdaptor tamsDevice)
