@@ -74,6 +74,7 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IDi
 
             if (CommsService.Instance.Command is not null)
             {
+                await SendSurfaceTypeAsync(userConfiguredModule.Module);
                 var measurement = await CommsService.Instance.Command.ExecuteMeasurement(CommsService.Instance.ConnectedDevice, "measure");
 
                 var resultConverter = Ioc.Resolve<IMeasurementResultConverter<TamsCompositeResult>>();

@@ -1,5 +1,6 @@
 using AppearanceElementsApp.Business.Services;
 using AppearanceElementsApp.Models.Enums;
+using AppearanceElementsApp.Models.Tams;
 using Jalsavo.SeltaVex.Logger;
 using Jalsavo.Sdk.Devices.Business.Entities;
 
@@ -14,12 +15,13 @@ public abstract partial class TamsModuleBaseViewModel
     #region Methods
 
     /// <summary>
-    /// Tells the connected device the surface type of this module (the "surfacetype" command), so that its next
-    /// results belong to this module. The demonstration module has no surface type and leaves the device as it is.
+    /// Tells the connected device the surface type of <paramref name="module"/> (the "surfacetype" command), so that
+    /// the result it measures next belongs to that module. The demonstration module has no surface type and leaves
+    /// the device as it is.
     /// </summary>
-    private async Task SendSurfaceTypeAsync()
+    private static async Task SendSurfaceTypeAsync(TamsModule module)
     {
-        var moduleName = CurrentUserConfiguredTamsModule?.Module?.Name;
+        var moduleName = module?.Name;
         if (moduleName is not (nameof(TamsModuleNames.HighGloss) or nameof(TamsModuleNames.LowGloss)) ||
             CommsService.Instance.ConnectedDevice is not { } device || CommsService.Instance.Command is not { } command)
         {

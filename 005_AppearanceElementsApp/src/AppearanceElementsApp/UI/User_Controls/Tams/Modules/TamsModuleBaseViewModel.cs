@@ -159,7 +159,6 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IRe
         {
             tableCtrl.IsActive = true;
         }
-        _ = SendSurfaceTypeAsync();
         base.OnActivated();
     }
 
