@@ -224,6 +224,8 @@ public partial class DeveloperOptionsViewModel : ObservableRecipient
         {
             StartInfo = new ProcessStartInfo {FileName = Path.Combine(AppService.ToolsPath, "usbview.exe")}
         };
+        if (!AppService.IsToolPresent(process.StartInfo.FileName))
+            return;
         process.Start();
     }
 

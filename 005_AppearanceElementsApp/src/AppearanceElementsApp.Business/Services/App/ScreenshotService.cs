@@ -106,6 +106,7 @@ public class ScreenshotService : IScreenshotService
         if (!_isInstalled)
         {
             RLog.Warning("Screenshot service not installed, skipping screenshot.");
+            Ioc.Resolve<IDialogService>().ShowMessageBox("LOC_Error", "LOC_Screenshot_Executable_Not_Found", _screenshotApplication, icon: MessageIcons.Error);
             return;
         }
 

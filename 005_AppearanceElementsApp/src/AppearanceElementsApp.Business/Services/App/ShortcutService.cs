@@ -8,6 +8,7 @@ using AppearanceElementsApp.Business.Services.Help;
 using AppearanceElementsApp.Business.Settings;
 using AppearanceElementsApp.UI.Stores;
 using AppearanceElementsApp.UI.Windows.FeatureFlagsWindow;
+using AppearanceElementsApp.UI.Windows.MainWindow;
 using CommunityToolkit.Mvvm.Messaging;
 using Jalsavo.SeltaVex.Services.Dialog;
 using Jalsavo.SeltaVex.Services.Ioc;
@@ -86,8 +87,8 @@ public class ShortcutService : IShortcutService
 
         if (_typedChars.ToString().Equals(_featuresSequence, StringComparison.OrdinalIgnoreCase))
         {
-            IDialogService? dialogService = Ioc.Resolve<IDialogService>();
-            dialogService.ShowDialog<FeatureFlagsWindow, FeatureFlagsWindowViewModel>();
+            // The same dialog as the Insiders command: only the flags the licences allow
+            (Application.Current.MainWindow?.DataContext as MainWindowViewModel)?.OpenInsidersDialogCommand.Execute(null);
             _typedChars.Clear();
         }
     }

@@ -42,6 +42,7 @@ public partial class HomePageViewModel : ObservableObject
     public HomePageViewModel()
     {
         AsyncHelper.RunAndForget(GetNewsFeed());
+        ShowUpdateText(AppService.Instance.LastVersionInformation);
     }
 
     /// <summary>

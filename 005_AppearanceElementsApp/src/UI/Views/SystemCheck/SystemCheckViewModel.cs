@@ -174,6 +174,8 @@ public partial class SystemCheckViewModel : ObservableRecipient
             }
         };
 
+        if (!AppService.IsToolPresent(process.StartInfo.FileName))
+            return;
         process.Start();
     }
 

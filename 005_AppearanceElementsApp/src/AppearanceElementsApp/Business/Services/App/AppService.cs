@@ -279,6 +279,7 @@ public partial class AppService : ObservableObject
             });
 
             _versionInfo = versionInfo;
+            VersionInformationChecked?.Invoke(this, versionInfo);
         }
         finally { _versionLoading = false; }
 

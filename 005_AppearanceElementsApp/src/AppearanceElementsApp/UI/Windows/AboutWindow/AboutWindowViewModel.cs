@@ -48,7 +48,7 @@ public partial class AboutWindowViewModel : ObservableObject
     {
         try
         {
-            var filePath = Path.GetFullPath(Path.Combine("Assets", "licenses.json"));
+            var filePath = Path.Combine(AppContext.BaseDirectory, "Assets", "licenses.json");
             if (File.Exists(filePath))
             {
                 var list = JsonConvert.DeserializeObject<List<OpenSourceLicense>>(File.ReadAllText(filePath));

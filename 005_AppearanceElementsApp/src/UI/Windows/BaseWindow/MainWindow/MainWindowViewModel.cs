@@ -199,6 +199,7 @@ public partial class MainWindowViewModel : ObservableObject
         _screenshotService = Ioc.Resolve<IScreenshotService>();
         AppService.Instance.AppResourcesLoadedChanged += OnAppResourcesLoadedChanged;
         AppService.Instance.DeveloperPresentChanged += OnDeveloperPresentChanged;
+        AppService.Instance.VersionInformationChecked += OnVersionInformationChecked;
         ToasterService.Instance.ToastsUpdatedAction += OnToastsUpdated;
         _screenshotService.ScreenshotProcessStateChanged += OnScreenshotProcessStateChanged;
 

@@ -129,6 +129,7 @@ public class LicenceService(IDialogService dialogService, IAesthetixModuleServic
                 progressHandler.SetProgress(0, 1);
             }
 
+            Directory.CreateDirectory(AppService.SettingsPath);
             File.WriteAllText(_licenceTokenPath, JsonConvert.SerializeObject(storedTokens, _options));
 
             try
