@@ -1,12 +1,5 @@
-using AppearanceElementsApp.Common;
-using AppearanceElementsApp.Common.Helpers;
-using AppearanceElementsApp.Core.Services;
-using AppearanceElementsApp.Database.Models;
 using AppearanceElementsApp.Models.ID;
-using AppearanceElementsApp.Services.DeviceManagers;
-using AppearanceElementsApp.Services.ID;
 using AppearanceElementsApp.UI.User_Controls.ID;
-using AppearanceElementsApp.UI.Utilities;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
@@ -202,86 +195,5 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
             result.T2 = ClampPercent(result.T2);
             result.T3 = ClampPercent(result.T3);
         }
-
-        [ObservableProperty]
-        public partial ObservableCollection<IdDeviceColumn> VisibleColumns { get; set; }
-
-        [ObservableProperty]
-        public partial bool IsBusy { get; set; }
-
-        [ObservableProperty]
-        public partial string IsTimerActive { get; set; }
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(IsMeasureButtonEnabled))]
-        public partial bool IsMeasureAvailable { get; set; }
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(IsMeasureButtonEnabled))]
-        public partial bool IsCancelling { get; set; }
-
-        [ObservableProperty]
-        public partial int UserSetMeasurementCount { get; set; }
-
-        [ObservableProperty]
-        public partial int UserSetTimeInterval { get; set; }
-
-        [ObservableProperty]
-        public partial int CurrentMeasureCount { get; set; }
-
-        [ObservableProperty]
-        public partial double TimerProgress { get; set; }
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(IsNotSaving))]
-        [NotifyCanExecuteChangedFor(nameof(ExportResultsCommand))]
-        public partial bool IsSaving { get; set; }
-
-        [ObservableProperty]
-        public partial bool IsLoading { get; set; }
-
-        [ObservableProperty]
-        public partial bool SaveImages { get; set; }
-
-        [ObservableProperty]
-        public partial bool AlignPerMeasurement { get; set; }
-
-        [ObservableProperty]
-        public partial bool AutoExposePerMeasurement { get; set; }
-
-        [ObservableProperty]
-        public partial int ImagesPerSample { get; set; }
-
-        [ObservableProperty]
-        [NotifyPropertyChangedFor(nameof(IsTableReturnShown))]
-        [NotifyPropertyChangedFor(nameof(IsTableViewActive))]
-        public partial int SelectedViewIndex { get; set; }
-
-        [ObservableProperty]
-        public partial IdCompositeResult? SelectedTableRow { get; set; }
-
-        [ObservableProperty]
-        public partial bool IsLiveViewOn { get; set; }
-
-        [ObservableProperty]
-        public partial bool IsRoiOverlaysShown { get; set; }
-
-        [ObservableProperty]
-        public partial int SelectedGraphRoiIndex { get; set; }
-
-        [ObservableProperty]
-        public partial ObservableCollection<GraphPoint> EsfPoints { get; set; }
-
-        [ObservableProperty]
-        public partial ObservableCollection<GraphPoint> LsfPoints { get; set; }
-
-        [ObservableProperty]
-        public partial ObservableCollection<GraphPoint> MtfPoints { get; set; }
-
-        [ObservableProperty]
-        public partial bool IsImageViewOpen { get; set; }
-
-        [ObservableProperty]
-        public partial ImageSource? ImageDisplaySource { get; set; }
     }
 }
