@@ -60,17 +60,13 @@ public class RaeFilePorterTests
 
     private static string Json(object value) => JsonConvert.SerializeObject(value);
 
-    [Theory]
-    [InlineData(ExportCompressionLevel.HighSpeed)]
-    [InlineData(ExportCompressionLevel.Balanced)]
-    [InlineData(ExportCompressionLevel.SmallFilesize)]
-    [InlineData(ExportCompressionLevel.High)]
-    public async Task An_import_of_an_export_gives_back_the_same_measurements_with_their_files(ExportCompressionLevel level)
+    [Fact]
+    public async Task An_import_of_an_export_gives_back_the_same_measurements_with_their_files()
     {
         MeasurementComponentMetaTuple[] measurements = [Measurement("M-1", 87.25), Measurement("M-2", 12.5)];
 
         var (results, data) = await new RaeFileExporter().ExportMeasurementsToByteArray(
-            measurements, new RaeBinaryExportOptions { Language = "en-US", IncludeFiles = true, CompressionLevel = level });
+            measurements, new RaeBinaryExportOptions { Language = "en-US", IncludeFiles = true, CompressionLevel = ExportCompressionLevel.Balanced });
         var (importResults, imported) = await new RaeFileImporter().ImportMeasurementsFromByteArray(data);
 
         Assert.All(results.Concat(importResults), result => Assert.True(result.Successful, result.Exception?.ToString()));

@@ -1,17 +1,11 @@
-using AppearanceElementsApp.Backend.Schemas;
 using AppearanceElementsApp.Business.Converters;
 using AppearanceElementsApp.Business.Factories;
 using AppearanceElementsApp.Business.Services.Vault;
-using AppearanceElementsApp.Common.DataSets;
-using AppearanceElementsApp.Factories;
 using AppearanceElementsApp.Models;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
-using Ft2Plugin;
-using Graphing;
-using ILMeasures;
-using Jalsavo.DataVault.Entities.Business.Entity;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.DataVault.Entities.Business.Tuples;
@@ -28,7 +22,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Point3D = Property_Classes.Point3D;
 
 namespace AppearanceElementsApp.Backend.Data_Management;
 

@@ -1,33 +1,17 @@
-using AppearanceElementsApp.UI.Common;
-using AppearanceElementsApp.Business.Components;
-using AppearanceElementsApp.Business.Porters;
 using AppearanceElementsApp.Business.Services;
 using AppearanceElementsApp.Business.Services.Vault;
-using AppearanceElementsApp.UI.Common.Extensions;
-using AppearanceElementsApp.UI.Common.Messages;
-using AppearanceElementsApp.UI.Common.Services;
 using AppearanceElementsApp.UI.Stores;
-using AppearanceElementsApp.UI.ViewModels;
 using AppearanceElementsApp.UI.Windows.ExportWindow;
-using AppearanceElementsApp.UI.Windows.MeasurementsWindow;
-using Business.Components;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Win32;
-using PdfExport.Business.Services.SvgRender;
-using PdfExport.Business.Services.PdfRender;
 using QuestPDF.Elements;
 using Jalsavo.AppearanceElements.Porters.Business;
-using Jalsavo.AppearanceElements.Services.PdfExport;
-using Jalsavo.AppearanceElements.Services.Rae;
-using Jalsavo.AppearanceElements.Services.ScatterReport;
 using Jalsavo.DataVault.Entities.Business.Measurements;
 using Jalsavo.DataVault.Entities.Business.Meta;
 using Jalsavo.DataVault.Entities.Business.Tuples;
 using Jalsavo.SeltaVex.Logger;
-using Jalsavo.SeltaVex.Modules;
 using Jalsavo.SeltaVex.Services.Ioc;
-using Jalsavo.Sdk.Base.Business;
 using Jalsavo.Sdk.Porter.Business;
 using System.Linq.Expressions;
 using System.Runtime.ExceptionServices;
@@ -75,12 +59,12 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IRe
 
                 if (mainVault?.Identifier == null) continue;
                 var metas = await vaultService.GetMeasurementsMetas(
-                                vaultIdentifier: mainVault.Identifier,
-                                searchPredicate: searchPredicate,
+                                vaultId: mainVault.Identifier,
+                                predicate: searchPredicate,
                                 orderPredicate: orderPredicate,
-                                descending: true,
+                                ascending: false,
                                 skip: skip,
-                                take: 10);
+                                limit: 10);
                 var processed = 0;
                 foreach (var meta in metas)
                 {
