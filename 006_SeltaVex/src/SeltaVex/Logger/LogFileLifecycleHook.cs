@@ -8,16 +8,16 @@ namespace Jalsavo.SeltaVex.Logger;
 //Captures current log file name in RLog
 public class LogFileLifecycleHook : FileLifecycleHooks
 {
-    public override Stream OnFileOpened(Stream underlyingStream, Encoding encoding)
+    public override Stream OnFileOpened(string path, Stream underlyingStream, Encoding encoding)
     {
         bool isLog = !string.IsNullOrEmpty(RLog.LogFilename);
         // Store the opened log file's name in RLog
-        RLog.LogFilename = (underlyingStream as FileStream)?.Name;
+        RLog.LogFilename = path;
         if (isLog)
         {
             RLog.Info("Log filename: " + RLog.LogFilename);
         }
 
-        return base.OnFileOpened(underlyingStream, encoding);
+        return base.OnFileOpened(path, underlyingStream, encoding);
     }
 }

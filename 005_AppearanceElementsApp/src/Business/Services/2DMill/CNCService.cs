@@ -132,7 +132,6 @@ public partial class CNCService : ObservableObject
         {
             _commCts?.Cancel();
             _commandQueue.CompleteAdding();
-            _commandQueue.Dispose();
         }
         finally
         {

@@ -20,4 +20,7 @@ public partial class UpdateToast : ToastBase
         _runUpdateAction.Invoke();
         Dismiss();
     }
+
+    /// <summary>A click on the toast opens the update.</summary>
+    protected override void OnClicked() => OpenUpdate();
 }
