@@ -96,11 +96,13 @@ public class GridColumnSizer
 }
 
 /// <summary>
-/// Reports rows dropped on the grid (not produced: the stand-in draws no rows to drop on).
+/// Reports rows dropped on a row of the grid.
 /// </summary>
 public class GridRowDragDropController
 {
     public event EventHandler<GridRowDropEventArgs>? Drop;
+
+    internal void RaiseDrop(SfDataGrid dataGrid, GridRowDropEventArgs args) => Drop?.Invoke(dataGrid, args);
 }
 
 /// <summary>

@@ -30,7 +30,11 @@ public class GridSelectionController
     /// <summary>Handles a key pressed on the grid.</summary>
     public void HandleKeyDown(KeyEventArgs args) => ProcessKeyDown(args);
 
-    /// <summary>Selects the record of the pressed cell and makes the cell current; with Ctrl, toggles the record.</summary>
+    /// <summary>Handles a press on a drawn cell of the grid.</summary>
+    internal void HandlePointerPressed(MouseButtonEventArgs args, RowColumnIndex rowColumnIndex) => ProcessPointerPressed(args, rowColumnIndex);
+
+    /// <summary>Selects the record of the pressed cell and makes the cell current; with Ctrl, or in the selection
+    /// check box column, toggles the record; with Shift, selects the records from the current row to this one.</summary>
     protected virtual void ProcessPointerPressed(MouseButtonEventArgs args, RowColumnIndex rowColumnIndex)
     {
         object? record = DataGrid.GetRecordAtRowIndex(rowColumnIndex.RowIndex);
@@ -39,7 +43,24 @@ public class GridSelectionController
             return;
         }
 
-        if ((Keyboard.Modifiers & ModifierKeys.Control) == 0)
+        RowColumnIndex current = CurrentCellManager.CurrentRowColumnIndex;
+        if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0 && !current.IsEmpty)
+        {
+            DataGrid.SelectedItems.Clear();
+            for (int rowIndex = Math.Min(current.RowIndex, rowColumnIndex.RowIndex); rowIndex <= Math.Max(current.RowIndex, rowColumnIndex.RowIndex); rowIndex++)
+            {
+                if (DataGrid.GetRecordAtRowIndex(rowIndex) is { } rangeRecord)
+                {
+                    DataGrid.SelectedItems.Add(rangeRecord);
+                }
+            }
+
+            return;
+        }
+
+        bool toggles = (Keyboard.Modifiers & ModifierKeys.Control) != 0
+            || DataGrid.Columns.ElementAtOrDefault(DataGrid.ResolveToGridVisibleColumnIndex(rowColumnIndex.ColumnIndex)) is GridCheckBoxSelectorColumn;
+        if (!toggles)
         {
             DataGrid.SelectedItems.Clear();
         }
@@ -148,6 +169,11 @@ public class GridCurrentCellManager
         CurrentCellBeginEditEventArgs args = new(CurrentCell.RowColumnIndex, column);
         _dataGrid.RaiseCurrentCellBeginEdit(args);
         CurrentCell.IsEditing = !args.Cancel;
+        if (CurrentCell.IsEditing)
+        {
+            _dataGrid.ShowEditor(CurrentCell.RowColumnIndex);
+        }
+
         return CurrentCell.IsEditing;
     }
 
@@ -161,6 +187,7 @@ public class GridCurrentCellManager
         }
 
         CurrentCell.IsEditing = false;
+        _dataGrid.CloseEditor(CurrentCell.RowColumnIndex, canCommit);
         if (canCommit)
         {
             try

@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion.UI.Xaml.Controls.DataPager (SfDataPager, its paged source and OnDemandLoading):
 // a pager that loads its pages on demand. Moving to a page that is not cached raises OnDemandLoading; the
-// handler hands the page's items back through LoadDynamicItems, and PagedSource shows the current page.
+// handler hands the page's items back through LoadDynamicItems, and PagedSource shows the current page. Its
+// template (Themes/Generic.xaml) shows previous and next buttons around "page / page count".
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
@@ -72,7 +73,23 @@ public class SfDataPager : Control
     public static readonly DependencyProperty PageSizeProperty = DependencyProperty.Register(
         nameof(PageSize), typeof(int), typeof(SfDataPager), new PropertyMetadata(10));
 
+    public static readonly DependencyProperty PageCountProperty = DependencyProperty.Register(
+        nameof(PageCount), typeof(int), typeof(SfDataPager), new PropertyMetadata(1, (d, _) => ((SfDataPager)d).ShowPageNumber()));
+
     #endregion
+
+    #region Fields
+
+    private Button? _previousButton;
+    private Button? _nextButton;
+    private TextBlock? _pageText;
+
+    #endregion
+
+    static SfDataPager()
+    {
+        DefaultStyleKeyProperty.OverrideMetadata(typeof(SfDataPager), new FrameworkPropertyMetadata(typeof(SfDataPager)));
+    }
 
     #region Events
 
@@ -100,9 +117,35 @@ public class SfDataPager : Control
         set => SetValue(PageSizeProperty, value);
     }
 
+    /// <summary>Gets or sets the number of pages the pager moves through.</summary>
+    public int PageCount
+    {
+        get => (int)GetValue(PageCountProperty);
+        set => SetValue(PageCountProperty, value);
+    }
+
     #endregion
 
     #region Methods
+
+    public override void OnApplyTemplate()
+    {
+        base.OnApplyTemplate();
+        _previousButton = GetTemplateChild("PART_Previous") as Button;
+        _nextButton = GetTemplateChild("PART_Next") as Button;
+        _pageText = GetTemplateChild("PART_Page") as TextBlock;
+        if (_previousButton is not null)
+        {
+            _previousButton.Click += (_, _) => PageIndex = Math.Max(PageIndex - 1, 0);
+        }
+
+        if (_nextButton is not null)
+        {
+            _nextButton.Click += (_, _) => PageIndex = Math.Min(PageIndex + 1, PageCount - 1);
+        }
+
+        ShowPageNumber();
+    }
 
     /// <summary>Caches <paramref name="items"/> as the page starting at item <paramref name="startIndex"/>.</summary>
     public void LoadDynamicItems(int startIndex, IEnumerable items) => PagedSource.SetPage(startIndex / Math.Max(PageSize, 1), items);
@@ -122,8 +165,24 @@ public class SfDataPager : Control
 
     private static void OnPageIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => ((SfDataPager)d).ShowPage((int)e.NewValue);
 
+    /// <summary>Shows "page / page count" and enables the buttons that lead to another page.</summary>
+    private void ShowPageNumber()
+    {
+        if (_pageText is not null)
+        {
+            _pageText.Text = $"{PageIndex + 1} / {PageCount}";
+        }
+
+        if (_previousButton is not null && _nextButton is not null)
+        {
+            _previousButton.IsEnabled = PageIndex > 0;
+            _nextButton.IsEnabled = PageIndex < PageCount - 1;
+        }
+    }
+
     private void ShowPage(int pageIndex)
     {
+        ShowPageNumber();
         PagedSource.ShowPage(pageIndex);
         if (pageIndex >= 0 && !PagedSource.IsCached(pageIndex))
         {
