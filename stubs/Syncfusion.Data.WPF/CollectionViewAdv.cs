@@ -1,5 +1,6 @@
 // Stand-in for Syncfusion.Data's CollectionViewAdv: the view a grid shows over its source collection,
-// as a list of records and, when grouped, a top-level group of nested groups and records.
+// as a list of records and, when grouped, a top-level group of nested groups and records; sorted records
+// keep that order in the list and within their groups.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -31,6 +32,7 @@ public class CollectionViewAdv : IEnumerable, INotifyCollectionChanged
         }
 
         GroupDescriptions.CollectionChanged += (_, _) => Refresh();
+        ((INotifyCollectionChanged)SortDescriptions).CollectionChanged += (_, _) => Refresh();
         Refresh();
     }
 
@@ -51,7 +53,10 @@ public class CollectionViewAdv : IEnumerable, INotifyCollectionChanged
     /// <summary>Gets the descriptions the records are grouped by, outermost first.</summary>
     public ObservableCollection<GroupDescription> GroupDescriptions { get; } = new();
 
-    /// <summary>Gets the records in source order.</summary>
+    /// <summary>Gets the descriptions the records are sorted by, first key first.</summary>
+    public SortDescriptionCollection SortDescriptions { get; } = new();
+
+    /// <summary>Gets the records in source order, or in the order of <see cref="SortDescriptions"/>.</summary>
     public IReadOnlyList<RecordEntry> Records => _records;
 
     /// <summary>Gets the top-level group when the view is grouped; otherwise null.</summary>
@@ -67,12 +72,13 @@ public class CollectionViewAdv : IEnumerable, INotifyCollectionChanged
     /// <summary>Rebuilds the records and groups from the source.</summary>
     public virtual void Refresh()
     {
-        _records = GetSourceItems().Cast<object?>().Select(item => new RecordEntry(item)).ToList();
+        List<RecordEntry> records = GetSourceItems().Cast<object?>().Select(item => new RecordEntry(item)).ToList();
+        _records = Sort(records).ToList();
         TopLevelGroup = null;
         if (GroupDescriptions.Count > 0)
         {
             TopLevelGroup = new Group(null);
-            AddGroups([TopLevelGroup], _records, 0);
+            AddGroups([TopLevelGroup], records, 0);
         }
 
         CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
@@ -83,13 +89,29 @@ public class CollectionViewAdv : IEnumerable, INotifyCollectionChanged
 
     public IEnumerator GetEnumerator() => _records.Select(record => record.Data).GetEnumerator();
 
+    /// <summary>Orders <paramref name="records"/> by the values at the sort descriptions' property names.</summary>
+    private IEnumerable<RecordEntry> Sort(IEnumerable<RecordEntry> records)
+    {
+        IOrderedEnumerable<RecordEntry>? ordered = null;
+        foreach (SortDescription description in SortDescriptions)
+        {
+            Func<RecordEntry, object?> key = record => _propertyAccessProvider.GetValue(record.Data, description.PropertyName);
+            bool ascending = description.Direction == ListSortDirection.Ascending;
+            ordered = ordered is null
+                ? ascending ? records.OrderBy(key, Comparer<object?>.Default) : records.OrderByDescending(key, Comparer<object?>.Default)
+                : ascending ? ordered.ThenBy(key, Comparer<object?>.Default) : ordered.ThenByDescending(key, Comparer<object?>.Default);
+        }
+
+        return ordered ?? records;
+    }
+
     /// <summary>Adds the groups of <paramref name="records"/> at <paramref name="level"/> (and, below the last level,
-    /// the records) to every group in <paramref name="ancestors"/>, so each group lists all its entries in display order.</summary>
+    /// the records in sorted order) to every group in <paramref name="ancestors"/>, so each group lists all its entries in display order.</summary>
     private void AddGroups(List<Group> ancestors, IEnumerable<RecordEntry> records, int level)
     {
         if (level == GroupDescriptions.Count)
         {
-            foreach (RecordEntry record in records)
+            foreach (RecordEntry record in Sort(records))
             {
                 ancestors.ForEach(ancestor => ancestor.Add(record));
             }
