@@ -21,6 +21,7 @@ public class AesthetixUpgradeDevice : IFirmwareUpgradeDevice
         var jalsavoDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Jalsavo Instruments Ltd");
         if (!Directory.Exists(jalsavoDirectoryPath))
         {
+            result.Add(new FirmwareCandidate(":Select manually...", ""));
             return Task.FromResult(result);
         }
 

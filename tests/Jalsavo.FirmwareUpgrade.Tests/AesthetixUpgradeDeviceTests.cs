@@ -45,11 +45,11 @@ public sealed class AesthetixUpgradeDeviceTests : IDisposable
     }
 
     [Fact]
-    public async Task FindFirmwareAsync_finds_nothing_without_the_install_folder()
+    public async Task FindFirmwareAsync_offers_only_manual_selection_without_the_install_folder()
     {
         Environment.CurrentDirectory = _root;
 
-        Assert.Empty(await new AesthetixUpgradeDevice().FindFirmwareAsync());
+        Assert.Equal([new FirmwareCandidate(":Select manually...", "")], await new AesthetixUpgradeDevice().FindFirmwareAsync());
     }
 
     [Fact]
