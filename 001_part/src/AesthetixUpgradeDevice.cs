@@ -25,7 +25,7 @@ public class AesthetixUpgradeDevice : IFirmwareUpgradeDevice
             return Task.FromResult(result);
         }
 
-        var upgradeFilePaths = Directory.EnumerateFiles(jalsavoDirectoryPath, _upgradeExecutable, SearchOption.AllDirectories)
+        var upgradeFilePaths = Directory.EnumerateFiles(jalsavoDirectoryPath, _upgradeExecutable, new EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 })
             .Where(p => p.Contains(Path.Combine("Aesthetix_Kernel", "bin"), StringComparison.OrdinalIgnoreCase));
 
         foreach (var upgradeFilePath in upgradeFilePaths)

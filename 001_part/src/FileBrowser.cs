@@ -77,18 +77,24 @@ internal static class FileBrowser
     {
         List<string> results = [];
 
-        var subDirs = directory.GetDirectories();
-
-        foreach (var subDir in subDirs)
+        try
         {
-            results.Add($"[+] {subDir.Name}");
+            var subDirs = directory.GetDirectories();
+
+            foreach (var subDir in subDirs)
+            {
+                results.Add($"[+] {subDir.Name}");
+            }
+
+            var files = string.IsNullOrEmpty(filePattern) ? directory.GetFiles() : directory.GetFiles(filePattern);
+
+            foreach (var file in files)
+            {
+                results.Add($"[F] {file.Name}");
+            }
         }
-
-        var files = string.IsNullOrEmpty(filePattern) ? directory.GetFiles() : directory.GetFiles(filePattern);
-
-        foreach (var file in files)
+        catch (UnauthorizedAccessException)
         {
-            results.Add($"[F] {file.Name}");
         }
 
         return results;
