@@ -12,6 +12,7 @@ public static class SectionDisclosure
     public static readonly DependencyProperty IsOpenProperty       = DependencyProperty.RegisterAttached("IsOpen",    typeof(bool),             typeof(SectionDisclosure), new PropertyMetadata(true));
     public static readonly DependencyProperty TogglesProperty      = DependencyProperty.RegisterAttached("Toggles",   typeof(FrameworkElement), typeof(SectionDisclosure), new PropertyMetadata(null!, OnTogglesChanged));
     public static readonly DependencyProperty ClosesOnPressOutsideProperty = DependencyProperty.RegisterAttached("ClosesOnPressOutside", typeof(bool), typeof(SectionDisclosure), new PropertyMetadata(true));
+    private static readonly DependencyProperty WatchedWindowProperty = DependencyProperty.RegisterAttached("WatchedWindow", typeof(Window), typeof(SectionDisclosure), new PropertyMetadata(null));
 
     public static void SetIsEnabled(DependencyObject element, bool value)            => element.SetValue(IsEnabledProperty, value);
     public static bool GetIsEnabled(DependencyObject element)                        => (bool)element.GetValue(IsEnabledProperty);
@@ -56,11 +57,18 @@ public static class SectionDisclosure
         SetIsOpen(section, willOpen);
     }
 
-    private static void OnUnloaded(object sender, RoutedEventArgs args) => DetachOutsideWatch((FrameworkElement)sender);
+    private static void OnUnloaded(object sender, RoutedEventArgs args)
+    {
+        FrameworkElement section = (FrameworkElement)sender;
+        DetachOutsideWatch(section);
+        section.Loaded -= OnLoadedAttach;
+        section.Loaded += OnLoadedAttach;
+    }
 
     private static void AttachOutsideWatch(FrameworkElement section)
     {
-        if (Window.GetWindow(section) is { } window) window.PreviewMouseDown += OnWindowPressed;
+        DetachOutsideWatch(section);
+        if (Window.GetWindow(section) is { } window) { window.PreviewMouseDown += OnWindowPressed; section.SetValue(WatchedWindowProperty, window); }
         else section.Loaded += OnLoadedAttach;
     }
 
@@ -73,7 +81,9 @@ public static class SectionDisclosure
 
     private static void DetachOutsideWatch(FrameworkElement section)
     {
-        if (Window.GetWindow(section) is { } window) window.PreviewMouseDown -= OnWindowPressed;
+        // Unloaded comes after the section left its window, so the window it watches is remembered
+        if (section.GetValue(WatchedWindowProperty) is Window window) window.PreviewMouseDown -= OnWindowPressed;
+        section.ClearValue(WatchedWindowProperty);
     }
 
     private static void OnWindowPressed(object sender, MouseButtonEventArgs args)
