@@ -38,12 +38,16 @@ public class SynchronizedObservableCollectionCache<T>(SuppressibleObservableColl
 
     private void UpdateTargetCore()
     {
-        target.SuspendNotifications();
-        target.Clear();
-        foreach (var item in _cache)
-            target.Add(item);
+        var snapshot = _cache;
+        ExecuteWithDispatcher(() =>
+        {
+            target.SuspendNotifications();
+            target.Clear();
+            foreach (var item in snapshot)
+                target.Add(item);
 
-        ExecuteWithDispatcher(() => target.ResumeNotifications());
+            target.ResumeNotifications();
+        });
     }
 
     private void ExecuteWithDispatcher(Action action)
@@ -54,7 +58,7 @@ public class SynchronizedObservableCollectionCache<T>(SuppressibleObservableColl
             return;
         }
         if (dispatcher.CheckAccess()) action();
-        else dispatcher.Invoke(action);
+        else dispatcher.Invoke(action, DispatcherPriority.Normal);
     }
 
     private void PostWithDispatcher(Action action)
