@@ -184,7 +184,7 @@ public partial class CustomMessageBoxWindow : Window
     private void OkClicked(object sender, RoutedEventArgs e)
     {
         RLog.Info("Button \"OK\" clicked.");
-        Result = MessageBoxResult.OK;
+        Result = YesButton.Visibility == Visibility.Visible ? MessageBoxResult.Cancel : MessageBoxResult.OK;
         Close();
     }
 
@@ -198,7 +198,7 @@ public partial class CustomMessageBoxWindow : Window
     private void NoClicked(object sender, RoutedEventArgs e)
     {
         RLog.Info("Button \"No\" clicked.");
-        Result = MessageBoxResult.No;
+        Result = YesButton.Visibility == Visibility.Visible ? MessageBoxResult.No : MessageBoxResult.Cancel;
         Close();
     }
 
