@@ -9,8 +9,8 @@ public class DoubleMultiplierConverter: IValueConverter {
 
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        var n = value as double? ?? double.Parse((value?.ToString() ?? "0"));
-        var m = parameter as double? ?? double.Parse((parameter?.ToString() ?? "0"));
+        var n = value as double? ?? double.Parse((value?.ToString() ?? "0"), culture);
+        var m = parameter as double? ?? double.Parse((parameter?.ToString() ?? "0"), culture);
 
         return n * m;
     }
