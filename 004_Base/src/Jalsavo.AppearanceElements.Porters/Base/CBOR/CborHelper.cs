@@ -9,7 +9,7 @@ public static class CborHelper
         if (cbor.IsNumber)
         {
             var number = cbor.AsNumber();
-            if (number.CanFitInDouble())
+            if (number.CanFitInDouble() && !number.IsInteger())
             {
                 return cbor.AsDouble();
             }
