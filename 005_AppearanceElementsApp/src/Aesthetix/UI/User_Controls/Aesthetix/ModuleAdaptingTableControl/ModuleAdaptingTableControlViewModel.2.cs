@@ -166,12 +166,12 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableCo
                             return false;
                         }
 
-                        if (vault?.Identifier == null)
+                        if (vaultIdentifier == null)
                         {
-                            continue;
+                            return false;
                         }
 
-                        var metas = await vaultService.GetMeasurementsMetas(vault.Identifier, searchPredicate,
+                        var metas = await vaultService.GetMeasurementsMetas(vaultIdentifier, searchPredicate,
                             orderPredicate, true, skip, 10);
 
                         int processed = 0;
@@ -192,7 +192,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableCo
                             var tuple = new MeasurementComponentMetaTuple
                             {
                                 Meta = meta,
-                                Component = await vaultService.GetMeasurement(vault.Identifier,
+                                Component = await vaultService.GetMeasurement(vaultIdentifier,
                                     meta.MeasurementIdentifier, true)
                             };
 
