@@ -561,6 +561,7 @@ public partial class ModuleAdaptingTableControlViewModel
 			}
 
 			(filePath, _, searchPredicate, orderPredicate, _, var _) = viewModel.Result;
+			asyncMeasurementTuples = _vaultService.GetCompositeResultsFromTuplesWithBlob(vaultIdentifier, searchPredicate, orderPredicate);
 			viewModel.Dispose();
 		}
 
