@@ -560,7 +560,7 @@ namespace AppearanceElementsApp.Business.Services.Aesthetix
                     {
                         if (MeasurementPages.All(e => e.Index != pageIndex))
                         {
-                            MeasurementPages.Insert(pageIndex, new PagerLink($"{pageIndex + 1}", pageIndex));
+                            MeasurementPages.Insert(MeasurementPages.Count(e => e.Index < pageIndex), new PagerLink($"{pageIndex + 1}", pageIndex));
                         }
                     }
                     List<PagerLink> visiblePages = MeasurementPages.Where(e => e.Index >= startIndex && e.Index <= endIndex).ToList();
