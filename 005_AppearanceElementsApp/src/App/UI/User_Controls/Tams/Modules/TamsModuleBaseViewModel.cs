@@ -367,6 +367,8 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                 return;
             }
 
+            DataPersistenceStatus previousStatus = tamsResult.PersistenceStatus;
+
             try
             {
                 tamsResult.PersistenceStatus = DataPersistenceStatus.InProgress;
@@ -395,11 +397,11 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                                 localVault.Identifier,
                                 meta,
                                 component);
+
+                            tamsResult.PersistenceStatus = DataPersistenceStatus.Local;
+
+                            StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, tamsResult)));
                         }
-
-                        tamsResult.PersistenceStatus = DataPersistenceStatus.Local;
-
-                        StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, tamsResult)));
                     }
                 }
             }
@@ -408,6 +410,13 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                 RLog.Error(exception, "Failed to create database entry.");
                 AsyncHelper.RunAndForget(AppService.Instance.SendLogFile());
                 tamsResult.PersistenceStatus = DataPersistenceStatus.Error;
+            }
+            finally
+            {
+                if (tamsResult.PersistenceStatus == DataPersistenceStatus.InProgress)
+                {
+                    tamsResult.PersistenceStatus = previousStatus;
+                }
             }
         }
 
