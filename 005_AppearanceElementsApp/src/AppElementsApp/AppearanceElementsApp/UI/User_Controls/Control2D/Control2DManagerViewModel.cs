@@ -206,6 +206,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Control2D
             };
             
             SelectedProfile = _cncService.SelectedProfile == null && Profiles.Any() ? Profiles.First() : Profiles.FirstOrDefault(p => p.Name == _cncService.SelectedProfile?.Name);
+            UpdatePoints();
             SelectedBedType = _cncService.SelectedBed == null && BedTypes.Any() ? BedTypes.First() : BedTypes.FirstOrDefault(p => p.Name == _cncService.SelectedBed?.Name);
 
             OpenControl();
