@@ -41,6 +41,7 @@ public class VaultService : IVaultService, IHostedService
     private readonly List<DbLink> _databaseLinks = [];
     private readonly ConcurrentDictionary<string, List<Jalsavo.DataVault.Entities.Business.Vaults.Vault>> _vaultCache = new();
     private bool _initialized;
+    private readonly SemaphoreSlim _initializeLock = new(1, 1);
 
     private Jalsavo.DataVault.Entities.Business.Vaults.Vault _internalVault;
     private Jalsavo.DataVault.Entities.Business.Vaults.Vault _localVault;
@@ -75,10 +76,13 @@ public class VaultService : IVaultService, IHostedService
     [Log]
     private async Task Initialize()
     {
-        if (_initialized)
-            return;
+        await _initializeLock.WaitAsync();
 
-        _initialized = true;
+        if (_initialized)
+        {
+            _initializeLock.Release();
+            return;
+        }
 
         try
         {
@@ -114,12 +118,18 @@ public class VaultService : IVaultService, IHostedService
             SetCustomSerializers();
 
             AppService.Instance.StartingShutdown += Shutdown;
+
+            _initialized = true;
         }
         catch (Exception ex)
         {
             _initialized = false;
             RLog.Error(ex, "Unable to initialize database.");
             throw;
+        }
+        finally
+        {
+            _initializeLock.Release();
         }
     }
 
@@ -379,6 +389,8 @@ public class VaultService : IVaultService, IHostedService
 
         MeasurementComponent result = await _localDatabase.UpdateMeasurement(vaultId, updatedMeasurementComponent);
 
+        _componentMetricsOnlyCache.TryRemove(result.Identifier, out _);
+
         MeasurementsChanged?.Invoke(this, new VaultMeasurementsChangedEventArgs
         {
             VaultId = vaultId,
@@ -401,6 +413,8 @@ public class VaultService : IVaultService, IHostedService
 
         await _localDatabase.DeleteMeasurement(vaultId, meta.MeasurementIdentifier);
 
+        _componentMetricsOnlyCache.TryRemove(meta.MeasurementIdentifier, out _);
+
         RemoveMeasurementDbLink(vaultId, meta.SourceIdentifier);
 
         MeasurementsChanged?.Invoke(this, new VaultMeasurementsChangedEventArgs
@@ -418,6 +432,8 @@ public class VaultService : IVaultService, IHostedService
 
         await _localDatabase.DeleteMeasurements(_internalVault.Identifier, predicate);
 
+        _componentMetricsOnlyCache.Clear();
+
         RemoveAllVaultsDbLinks(_internalVault.Identifier);
 
         MeasurementsChanged?.Invoke(this, new VaultMeasurementsChangedEventArgs
@@ -434,6 +450,8 @@ public class VaultService : IVaultService, IHostedService
 
         await _localDatabase.DeleteAllMeasurements(_internalVault.Identifier);
 
+        _componentMetricsOnlyCache.Clear();
+
         RemoveAllVaultsDbLinks(_internalVault.Identifier);
 
         MeasurementsChanged?.Invoke(this, new VaultMeasurementsChangedEventArgs
@@ -449,6 +467,8 @@ public class VaultService : IVaultService, IHostedService
         await RequireInitializedVault();
 
         await _localDatabase.DeleteAllMeasurementsInModule(_internalVault.Identifier, moduleId);
+
+        _componentMetricsOnlyCache.Clear();
 
         RemoveAllVaultsDbLinks(_internalVault.Identifier);
 
