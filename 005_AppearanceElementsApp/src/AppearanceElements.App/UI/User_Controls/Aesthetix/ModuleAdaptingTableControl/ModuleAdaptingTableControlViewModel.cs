@@ -301,9 +301,18 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableCo
 				IProcessProgressHandler progressWindow = _dialogService.ShowProgressWindow("LOC_Importing",
 					new[] { "LOC_Importing_Measurement" });
 
-				await ResultsService.AddExternalResultToInternalDb(message.Value.Meta, message.Value.Component);
-				
-				progressWindow.Close();
+				try
+				{
+					await ResultsService.AddExternalResultToInternalDb(message.Value.Meta, message.Value.Component);
+				}
+				catch (Exception ex)
+				{
+					RLog.Error(ex, "Error importing external database result.");
+				}
+				finally
+				{
+					progressWindow.Close();
+				}
 			}));
 		}
 
@@ -465,10 +474,10 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableCo
 						if (localVault?.Identifier != null)
 						{
 							await vaultService.AddMeasurement(localVault.Identifier, meta, component);
-						}
 
-						aesthetixResult.PersistenceStatus = DataPersistenceStatus.Local;
-						StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, aesthetixResult)));
+							aesthetixResult.PersistenceStatus = DataPersistenceStatus.Local;
+							StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, aesthetixResult)));
+						}
 					}
 				}
 			}
@@ -477,6 +486,13 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableCo
 				RLog.Error(ex, "Failed to create database entry.");
 				AsyncHelper.RunAndForget(AppService.Instance.SendLogFile());
 				aesthetixResult.PersistenceStatus = DataPersistenceStatus.Error;
+			}
+			finally
+			{
+				if (aesthetixResult.PersistenceStatus == DataPersistenceStatus.InProgress)
+				{
+					aesthetixResult.PersistenceStatus = DataPersistenceStatus.Error;
+				}
 			}
 		}
 	}
