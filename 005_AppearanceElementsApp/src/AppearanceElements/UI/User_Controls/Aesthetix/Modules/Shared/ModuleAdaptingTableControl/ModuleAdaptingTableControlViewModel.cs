@@ -320,14 +320,18 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient, 
         
         var compositeResult = (parameter as AesthetixCompositeResult);
 
+        var vals = compositeResultList.Where(e => e is not -1).ToArray();
+        var compA = ResultsService.CachedCompositeResults.ElementAt(vals[0]);
+        var compB = ResultsService.CachedCompositeResults.ElementAt(vals[1]);
+
         List<double[]> preferredColumnsCompositeResults = new();
         preferredColumnsCompositeResults.Add(App.ActiveModel.ModelData.IOManager.Property is SingularFreestandingMode
-                                                ? compositeResult.SingularCompositeColumnsUpTo
-                                                : compositeResult.Columns);
+                                                ? compA.SingularCompositeColumnsUpTo
+                                                : compA.Columns);
 
         preferredColumnsCompositeResults.Add(App.ActiveModel.ModelData.IOManager.Property is SingularFreestandingMode
-                                                ? compositeResult.SingularCompositeColumnsUpTo
-                                                : compositeResult.Columns);
+                                                ? compB.SingularCompositeColumnsUpTo
+                                                : compB.Columns);
 
         var combinedResult = ResultsFormatterService.MergeFrom(compositeResult);
 
@@ -339,7 +343,7 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient, 
                                 ? Parameters.MeasurementParametersDict3 
                                 : Parameters.MeasurementParametersDict);
 
-        var append = new AesthetixCompositeResult(string.Concat(ResultsFormatterService.MeasurementReferenceStringMerged(preferredColumnsCompositeResults[compositeResultList.ElementAt(0)], backParameters[compositeResultList.ElementAt(0)], WhiteBalanceStandard.D65, ColourUtilities.GetReferenceFormat(), false), " --", ColourUtilities.GetLineSuffix(), Environment.NewLine, ResultsFormatterService.MeasurementReferenceStringMerged(preferredColumnsCompositeResults[compositeResultList.ElementAt(1)], backParameters[compositeResultList.ElementAt(1)], WhiteBalanceStandard.D65, ColourUtilities.GetReferenceFormat(), false), Environment.NewLine, ColourUtilities.GetLineSuffix()))
+        var append = new AesthetixCompositeResult(string.Concat(ResultsFormatterService.MeasurementReferenceStringMerged(preferredColumnsCompositeResults[0], backParameters[0], WhiteBalanceStandard.D65, ColourUtilities.GetReferenceFormat(), false), " --", ColourUtilities.GetLineSuffix(), Environment.NewLine, ResultsFormatterService.MeasurementReferenceStringMerged(preferredColumnsCompositeResults[1], backParameters[1], WhiteBalanceStandard.D65, ColourUtilities.GetReferenceFormat(), false), Environment.NewLine, ColourUtilities.GetLineSuffix()))
                                         .WithObjectInfo(App.ActiveModel.ModelData.ObjectData)
                                         .WithFileInfo(App.ActiveModel.ModelData.Meta)
                                         .WithMTag(combinedResult.MTag)
@@ -348,9 +352,6 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient, 
                                         .WithOpTag(combinedResult.OpTag)
                                         .WithHazardRating(combinedResult.HazardRating);
 
-        var vals = compositeResultList.Where(e => e is not -1).ToArray();
-        var compA = ResultsService.CachedCompositeResults.ElementAt(vals[0]);
-        var compB = ResultsService.CachedCompositeResults.ElementAt(vals[1]);
         ResultsService.CachedCompositeResults.Remove(compA);
         ResultsService.CachedCompositeResults.Remove(compB);
 
