@@ -190,10 +190,11 @@ public class ScreenshotService : IScreenshotService
             System.Windows.Window? mainWindow = System.Windows.Application.Current.MainWindow;
             if (mainWindow is not null)
             {
-                int left = (int)mainWindow.Left;
-                int top = (int)mainWindow.Top;
-                int width = (int)mainWindow.ActualWidth;
-                int height = (int)mainWindow.ActualHeight;
+                System.Windows.Media.Matrix toDevice = System.Windows.PresentationSource.FromVisual(mainWindow)?.CompositionTarget?.TransformToDevice ?? System.Windows.Media.Matrix.Identity;
+                int left = (int)Math.Round(mainWindow.Left * toDevice.M11);
+                int top = (int)Math.Round(mainWindow.Top * toDevice.M22);
+                int width = (int)Math.Round(mainWindow.ActualWidth * toDevice.M11);
+                int height = (int)Math.Round(mainWindow.ActualHeight * toDevice.M22);
                 bounds = new System.Drawing.Rectangle(left, top, width, height);
                 RLog.Info("Capturing main window at ({left}, {top}) size {width}x{height}", left, top, width, height);
             }
