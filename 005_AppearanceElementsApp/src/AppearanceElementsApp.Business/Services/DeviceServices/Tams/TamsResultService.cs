@@ -303,7 +303,14 @@ namespace AppearanceElementsApp.Business.Services.DeviceServices.Tams
         public void CalculateBandImage(TamsCompositeResult compositeResult, BandStructure config)
         {
             // Synchronous wrapper – blocks until the async work completes.
-            CalculateBandImageAsync(compositeResult, config).GetAwaiter().GetResult();
+            var task = CalculateBandImageAsync(compositeResult, config);
+            if (Application.Current.Dispatcher.CheckAccess() && !task.IsCompleted)
+            {
+                var frame = new DispatcherFrame();
+                task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                Dispatcher.PushFrame(frame);
+            }
+            task.GetAwaiter().GetResult();
         }
         
         protected override void OnExpandedResultChangedValue(TamsCompositeResult compositeResult)
