@@ -37,9 +37,9 @@ public sealed class CsvDateTimeConverter : ITypeConverter {
     if (value is not DateTime dt)
       return null;
 
-    var toWrite = _convertToLocal && dt.Kind == DateTimeKind.Utc
-      ? dt.ToLocalTime()
-      : dt;
+    var toWrite = _convertToLocal
+      ? (dt.Kind == DateTimeKind.Utc ? dt.ToLocalTime() : dt)
+      : dt.ToUniversalTime();
 
     return toWrite.ToString(_format, CultureInfo.InvariantCulture);
   }
