@@ -22,7 +22,7 @@ public class PercentToLongRangeJsonConverter:JsonConverter
 
     public override object ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
-        var rawValue = (long) (reader.Value ?? 0);
+        var rawValue = Convert.ToInt64(reader.Value ?? 0);
         return (float) (rawValue - _rangeStart) / (float) (_rangeEnd - _rangeStart) * 100f;
     }
 
