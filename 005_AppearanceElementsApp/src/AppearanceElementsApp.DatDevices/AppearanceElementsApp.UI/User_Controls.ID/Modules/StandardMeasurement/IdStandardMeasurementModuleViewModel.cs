@@ -332,7 +332,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
                     return;
                 }
 
-                var resultIdsToDelete = await vaultService.GetMeasurementsMetaIds(vaultIdentifier, searchPredicate);
+                var resultIdsToDelete = comparedIds;
                 var deleteResultCount =
                     await vaultService.DeleteMeasurements(vaultIdentifier, resultIdsToDelete.ToArray());
                 bool currentPageEmpty;
