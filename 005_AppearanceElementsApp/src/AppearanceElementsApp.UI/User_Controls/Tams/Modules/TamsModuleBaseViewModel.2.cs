@@ -310,7 +310,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
 
                 if(dialog.ShowDialog() is true)
                 {
-                    string filePath = dialog.FolderName;
+                    string filePath = Path.Combine(dialog.FolderName, $"Export_{DateTime.Now:yyyyMMdd_HHmmss}.raa");
                     var exportSuccessful = false;
                     processControl = _dialogService.ShowProgressWindow(_localizationService.GetStringFromKey("LOC_Exporting"));
                     var cts = new CancellationTokenSource();
