@@ -123,7 +123,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
                 var cancellationTokenSource = new CancellationTokenSource();
                 processControl.CancellationTokenSource = cancellationTokenSource;
 
-                switch (fileExtension)
+                switch (fileExtension.ToLowerInvariant())
                 {
                     case ".raa":
                         importSuccessful = await AsyncHelper.RunInThread(

@@ -728,7 +728,7 @@ public abstract partial class AesthetixModuleBaseViewModel : ObservableRecipient
 
 			var filePath = openFileDialog.FileName;
 
-			var extension = System.IO.Path.GetExtension(openFileDialog.FileName);
+			var extension = System.IO.Path.GetExtension(openFileDialog.FileName).ToLowerInvariant();
 
 			IsLoading = true;
 
