@@ -8,5 +8,8 @@ namespace Syncfusion.Windows.Shared;
 public enum DateTimePattern
 {
     /// <summary>The culture's short date pattern ("d").</summary>
-    ShortDate
+    ShortDate,
+
+    /// <summary>The column's own CustomPattern format string.</summary>
+    CustomPattern
 }

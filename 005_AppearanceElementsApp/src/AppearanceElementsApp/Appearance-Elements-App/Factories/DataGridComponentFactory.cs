@@ -318,7 +318,7 @@ public class DataGridComponentFactory
 
 	/// <summary>Date column shown with <paramref name="customPattern"/>, as <c>AesthetixModuleService</c> calls it.</summary>
 	public static GridDateTimeColumn GenerateDateTimeColumn(string headerText, string mappingName, string customPattern)
-		=> GenerateDateTimeColumn(headerText, mappingName, customPattern, DateTimePattern.ShortDate);
+		=> GenerateDateTimeColumn(headerText, mappingName, customPattern, DateTimePattern.CustomPattern);
 
 	#endregion
 }
