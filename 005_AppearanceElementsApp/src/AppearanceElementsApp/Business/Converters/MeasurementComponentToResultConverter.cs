@@ -26,6 +26,7 @@ public class MeasurementComponentToResultConverter
         if (convertedMeasMeta == null || convertedResult == null) return false;
 
         var convertedCompResult = ConvertToResult(convertedMeasMeta, convertedResult, true);
+        if (convertedCompResult == null) return false;
 
         var properties = result.GetType().GetProperties();
         var testResult = new List<string>();
