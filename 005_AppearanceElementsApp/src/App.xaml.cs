@@ -195,7 +195,7 @@ public partial class App : Application
             case FailureResponse.Ignore:
                 return true;
             case FailureResponse.MarkUnstable:
-                // Off the UI thread: it uploads the log and waits for it
+                // Off the UI thread: it uploads the log
                 Task.Run(AppService.Instance.MarkAppAsUnstable);
                 return true;
             default:

@@ -618,7 +618,7 @@ public partial class AppService : ObservableObject
     public void MarkAppAsUnstable()
     {
 		AppIsUnstable = true;
-		SendLogFile().Wait();
+		AsyncHelper.RunAndForget(SendLogFile());
 		ToasterService.Instance.AddToast(new ToastBase("LOC_App_Is_Unstable_Title", "LOC_App_Is_Unstable_Description"));
 	}
 
