@@ -73,7 +73,7 @@ public sealed class RaaArchiveWriter : IAsyncDisposable
         if (!string.IsNullOrEmpty(directory))
         {
             Directory.CreateDirectory(directory);
-            CleanUpStaleTempFiles(directory);
+            CleanUpStaleTempFiles(directory, Path.GetExtension(targetPath));
         }
 
         var tempPath = targetPath + TempExtension;
@@ -199,13 +199,14 @@ public sealed class RaaArchiveWriter : IAsyncDisposable
         return directory;
     }
 
-    private static void CleanUpStaleTempFiles(string directory)
+    private static void CleanUpStaleTempFiles(string directory, string targetExtension)
     {
         try
         {
-            foreach (var file in Directory.EnumerateFiles(directory, "*" + TempExtension))
+            foreach (var file in Directory.EnumerateFiles(directory, "*" + targetExtension + TempExtension))
             {
-                if (DateTime.UtcNow - File.GetLastWriteTimeUtc(file) <= _staleTempAge)
+                if (!string.Equals(Path.GetExtension(Path.GetFileNameWithoutExtension(file)), targetExtension, StringComparison.OrdinalIgnoreCase)
+                    || DateTime.UtcNow - File.GetLastWriteTimeUtc(file) <= _staleTempAge)
                 {
                     continue;
                 }
