@@ -270,6 +270,8 @@ public partial class UserConfiguredAesthetixModule : ObservableObject
         AesthetixParameterPresetDto migratedDto = new()
         {
             Name = dto.Name,
+            Description = dto.Description,
+            IsLocked = dto.IsLocked,
             Version = dto.Version,
             ParametersJson = dto.ParametersJson,
         };
