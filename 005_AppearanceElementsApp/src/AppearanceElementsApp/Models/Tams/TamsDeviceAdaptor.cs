@@ -166,10 +166,15 @@ public partial class TamsDeviceAdaptor : DeviceBase
             return -1;
         }
 
-        await CommsService.Instance.Calibration.ExecuteCalibration(CommsService.Instance.ConnectedDevice,
-            state);
-
-        DeviceBusy = false;
+        try
+        {
+            await CommsService.Instance.Calibration.ExecuteCalibration(CommsService.Instance.ConnectedDevice,
+                state);
+        }
+        finally
+        {
+            DeviceBusy = false;
+        }
 
         return 0;
     }
