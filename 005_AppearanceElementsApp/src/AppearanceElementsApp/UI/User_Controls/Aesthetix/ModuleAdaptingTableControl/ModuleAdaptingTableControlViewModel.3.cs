@@ -130,6 +130,7 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient,
                     if (total == 0) return;
                     processControl.Progress((double)current * 100 / total);
                 }));
+                exportSuccessful = !cancellationTokenSource.IsCancellationRequested;
                 IsSaving = false;
                 processControl.Close();
 
@@ -146,6 +147,7 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient,
                     if (total == 0) return;
                     processControl.Progress((double)current * 100 / total);
                 }));
+                exportSuccessful = !cancellationTokenSource.IsCancellationRequested;
                 IsSaving = false;
                 processControl.Close();
 
@@ -197,6 +199,7 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient,
 
 
                     await AsyncHelper.RunInThread(async () => await ExportMeasurement.ExportAsPdf(filePath, info, asyncMeasurementTuples, options, x => { processControl.Progress(x); }, cancellationTokenSource.Token));
+                    exportSuccessful = !cancellationTokenSource.IsCancellationRequested;
                 }
 
                 IsSaving = false;
