@@ -62,7 +62,7 @@ public partial class CrossCutAdhesionModulePage : UserControl
             }
             else
             {
-                if (vm.PickPoints != null && (vm.PickPoints.Count == 0 || vm.CurrentPointIndex < 0 || vm.CurrentPointIndex > vm.PickPoints.Count))
+                if (vm.PickPoints != null && (vm.PickPoints.Count == 0 || vm.CurrentPointIndex < 0 || vm.CurrentPointIndex >= vm.PickPoints.Count))
                 {
                     return;
                 }
