@@ -483,6 +483,7 @@ public partial class IdStandardMeasurementModuleViewModel : ObservableObject, ID
                                 catch (Exception ex)
                                 {
                                     RLog.Error("Failed to save imported measurements to vault", ex);
+                                    throw;
                                 }
 
 
