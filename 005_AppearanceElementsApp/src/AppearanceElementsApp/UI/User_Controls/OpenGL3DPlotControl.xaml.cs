@@ -92,7 +92,9 @@ namespace AppearanceElementsApp.UI.User_Controls
                     Profile = new _2DPlotData()
                     {
                         PlotData = GetProfile(PlotData, _pinA, _pinB),
-                        IsFreeOrientation = true
+                        IsFreeOrientation = true,
+                        StartPoint = new Point(_pinA.x, _pinA.y),
+                        EndPoint = new Point(_pinB.x, _pinB.y)
                     };
                 }
             }
