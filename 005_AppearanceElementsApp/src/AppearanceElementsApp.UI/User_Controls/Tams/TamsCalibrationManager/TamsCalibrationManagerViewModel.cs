@@ -441,8 +441,14 @@ public partial class TamsCalibrationManagerViewModel : ObservableRecipient, IDis
         if (CurrentStep is { HasOnEnterCommand: true })
         {
             IsBusy = true;
-            await ExecuteCommandAsync(CurrentStep.OnEnterCommand);
-            IsBusy = false;
+            try
+            {
+                await ExecuteCommandAsync(CurrentStep.OnEnterCommand);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
             if (IsErrorStep)
             {
                 IsErrorStep = false;
@@ -460,8 +466,14 @@ public partial class TamsCalibrationManagerViewModel : ObservableRecipient, IDis
         if (CurrentStep is { HasOnExitCommand: true })
         {
             IsBusy = true;
-            await ExecuteCommandAsync(CurrentStep.OnExitCommand);
-            IsBusy = false;
+            try
+            {
+                await ExecuteCommandAsync(CurrentStep.OnExitCommand);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 

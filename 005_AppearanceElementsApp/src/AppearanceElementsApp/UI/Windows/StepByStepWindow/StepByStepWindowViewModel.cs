@@ -147,16 +147,21 @@ namespace AppearanceElementsApp.UI.Windows.StepByStepWindow
             {
                 IsBusy = true;
 
-                await ExecuteCommandAsync(CurrentStep.OnEnterCommand);
-
-                IsBusy = false;
+                try
+                {
+                    await ExecuteCommandAsync(CurrentStep.OnEnterCommand);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
 
                 if (IsErrorStep)
                 {
                     IsErrorStep = false;
                     BackToPreviousStep();
                 }
-                else if (CurrentStep.OnCommandCompleteProceed)
+                else if (CurrentStep.OnCommandCompleteProceed && CurrentStepIndex < Steps.Count - 1)
                 {
                     await ProceedToNextStep();
                 }
@@ -170,9 +175,14 @@ namespace AppearanceElementsApp.UI.Windows.StepByStepWindow
             {
                 IsBusy = true;
 
-                await ExecuteCommandAsync(CurrentStep.OnExitCommand);
-
-                IsBusy = false;
+                try
+                {
+                    await ExecuteCommandAsync(CurrentStep.OnExitCommand);
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
             }
         }
 
