@@ -119,7 +119,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
             }
             finally
             {
-                if (ReferenceEquals(_detailsLoadCancellation, cancellationTokenSource))
+                if (_detailsLoadCancellation is null || ReferenceEquals(_detailsLoadCancellation, cancellationTokenSource))
                 {
                     ShowBusyIndicator = false;
                 }

@@ -55,6 +55,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
 
             try
             {
+                var previousStatus = aesthetixResult.PersistenceStatus;
                 aesthetixResult.PersistenceStatus = DataPersistenceStatus.InProgress;
                 var vaultService = Ioc.Resolve<IVaultService>();
                 var defaultVault = await vaultService.GetInternalVault();
@@ -70,12 +71,15 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
                         if (localVault?.Identifier != null)
                         {
                             await vaultService.AddComponentMeasurement(localVault.Identifier, meta, component);
-                        }
 
-                        aesthetixResult.PersistenceStatus = DataPersistenceStatus.Local;
-                        StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, aesthetixResult)));
+                            aesthetixResult.PersistenceStatus = DataPersistenceStatus.Local;
+                            StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, aesthetixResult)));
+                        }
                     }
                 }
+
+                if (aesthetixResult.PersistenceStatus == DataPersistenceStatus.InProgress)
+                    aesthetixResult.PersistenceStatus = previousStatus;
             }
             catch (Exception ex)
             {
@@ -185,9 +189,16 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.Shared.Module
         [LogCommand]
         private async void DeleteBatch(TableBatchLink batch)
         {
-            await ResultsService.DeleteBatch(batch.Name, CurrentUserConfiguredModule?.Module);
-            await ResultsService.RefreshDataCascade(CurrentUserConfiguredModule?.Module);
-            AsyncHelper.RunAndForget(AppService.Instance.SendLogFile());
+            try
+            {
+                await ResultsService.DeleteBatch(batch.Name, CurrentUserConfiguredModule?.Module);
+                await ResultsService.RefreshDataCascade(CurrentUserConfiguredModule?.Module);
+                AsyncHelper.RunAndForget(AppService.Instance.SendLogFile());
+            }
+            catch (Exception ex)
+            {
+                RLog.Error(ex, "Failed to delete batch.");
+            }
         }
 
         [RelayCommand]

@@ -1125,7 +1125,14 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdapt
             {
                 if (_dialogService.ShowYesNoMessageBox("LOC_Information", "LOC_Batch_Delete", new object[] { batch.Name }, MessageIcons.Warning))
                 {
-                    await ResultsService.DeleteBatch(batch.Name, ResultsService.CurrentModule);
+                    try
+                    {
+                        await ResultsService.DeleteBatch(batch.Name, ResultsService.CurrentModule);
+                    }
+                    catch (Exception ex)
+                    {
+                        RLog.Error(ex, "Failed to delete batch.");
+                    }
                 }
             }
         }
