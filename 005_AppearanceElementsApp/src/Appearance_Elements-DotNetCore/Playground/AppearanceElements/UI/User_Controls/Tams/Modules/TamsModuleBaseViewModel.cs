@@ -59,7 +59,7 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IRe
 
                 if (mainVault?.Identifier == null) continue;
                 var metas = await vaultService.GetMeasurementsMetas(
-                                vaultId: mainVault.Identifier,
+                                vaultId: vaultIdentifier,
                                 predicate: searchPredicate,
                                 orderPredicate: orderPredicate,
                                 ascending: false,
@@ -72,7 +72,7 @@ public abstract partial class TamsModuleBaseViewModel : ObservableRecipient, IRe
                     processed++;
                     if (meta.MeasurementIdentifier == null || string.IsNullOrWhiteSpace(meta.SourceIdentifier)) continue;
 
-                    var measurement = await vaultService.GetMeasurement(mainVault.Identifier!, meta.MeasurementIdentifier, true);
+                    var measurement = await vaultService.GetMeasurement(vaultIdentifier, meta.MeasurementIdentifier, true);
                     var tuple = new MeasurementComponentMetaTuple
                     {
                         Meta = meta,
