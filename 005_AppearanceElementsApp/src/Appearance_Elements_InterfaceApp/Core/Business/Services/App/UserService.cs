@@ -101,8 +101,12 @@ public partial class UserService : ObservableObject
 					{
 						AvailableUsers = users;
 						await SaveUsersAsync(); // Resave in the current format.
+						if (users.Count > 0) // an empty list is not saved, so a reload would read the old file again
+						{
 										  // Reload just to complete upgrade
-						LoadUsersAsync();
+							await LoadUsersAsync();
+							return;
+						}
 					}
 				}
 				catch (JsonException ex)
