@@ -220,9 +220,11 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
 
         public async Task AddStandaloneResult()
         {
+            IProcessProgressHandler? processControl = null;
+
             try
             {
-                var processControl = _dialogService.ShowProgressWindow("LOC_Opening_Ometrix");
+                processControl = _dialogService.ShowProgressWindow("LOC_Opening_Ometrix");
                 var bundlePath = await _ometrixSyncService.EnsureFamilySynced(OmetrixSyncFamily.Tams);
                 if (bundlePath is null)
                 {
@@ -243,6 +245,8 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules
             catch (Exception e)
             {
                 RLog.Error(e, "Unable to open Ometrix.");
+                processControl?.Close();
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Load_Error", e.Message, MessageIcons.Error);
             }
         }
     }

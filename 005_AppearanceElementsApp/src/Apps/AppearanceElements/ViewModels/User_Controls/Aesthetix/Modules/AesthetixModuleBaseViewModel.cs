@@ -483,14 +483,17 @@ public abstract partial class AesthetixModuleBaseViewModel : ObservableRecipient
 					if (localVault?.Identifier != null)
 					{
 						await vaultService.AddComponentMeasurement(localVault.Identifier, meta, component);
+
+						aesthetixResult.PersistenceStatus = DataPersistenceStatus.Local;
+
+						StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, aesthetixResult)));
 					}
-
-					aesthetixResult.PersistenceStatus = DataPersistenceStatus.Local;
-
-					StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, aesthetixResult)));
 
 				}
 			}
+
+			if (aesthetixResult.PersistenceStatus == DataPersistenceStatus.InProgress)
+				aesthetixResult.PersistenceStatus = DataPersistenceStatus.Error;
 		}
 		catch (Exception e)
 		{
@@ -670,9 +673,11 @@ public abstract partial class AesthetixModuleBaseViewModel : ObservableRecipient
 	[LogCommand]
 	private async Task OpenOmetrix(RoutedEventArgs e)
 	{
+		IProcessProgressHandler progressControl = null;
+
 		try
 		{
-			var progressControl = _dialogService.ShowProgressWindow("LOC_Opening_Ometrix");
+			progressControl = _dialogService.ShowProgressWindow("LOC_Opening_Ometrix");
 
 			var bundlePath = await _ometrixSyncService.EnsureFamilySynced(OmetrixSyncFamily.Aesthetix);
 
@@ -702,6 +707,8 @@ public abstract partial class AesthetixModuleBaseViewModel : ObservableRecipient
 		catch (Exception ex)
 		{
 			RLog.Error(ex, "Unable to open Ometrix.");
+			progressControl?.Close();
+			_dialogService.ShowMessageBox("LOC_Error", "LOC_Load_Error", ex.Message, MessageIcons.Error);
 		}
 	}
 
