@@ -256,7 +256,7 @@ namespace AppearanceElementsApp.Models.Aesthetix
         public override bool ShutdownCompleted => KernelClosed || KernelProcess?.HasExited == true;
 
         [JsonIgnore]
-        public override bool Connected => Communications.MainCommsThreadActive == CommsStatus.Stopped ||  Communications.ImageCommsThreadActive == CommsStatus.Running;
+        public override bool Connected => TestBackend.IsEnabled || Communications.MainCommsThreadActive == CommsStatus.Running ||  Communications.ImageCommsThreadActive == CommsStatus.Running;
 
         private void UpdateDeviceStatusFromAllParts()
         {
@@ -1214,11 +1214,13 @@ namespace AppearanceElementsApp.Models.Aesthetix
                 }
 
                 NetworkStatus = kernelError ? StatusMessage.Error : StatusMessage.Online;
+                return Task.FromResult(!kernelError);
             }
             catch (Exception ex)
             {
                 RLog.Error(ex, "Failed to start Aesthetix Kernel.");
                 NetworkStatus = StatusMessage.Error;
+                return Task.FromResult(false);
             }
 
             return Task.FromResult(true);
