@@ -131,7 +131,7 @@ namespace AppearanceElementsApp.Backend.Data_Management
                     else
                     {
                         Ioc.Resolve<IDialogService>().ShowMessageBox("LOC_Warning", "LOC_Numeric_Type_Not_Supported", MessageBoxImage.Warning);
-                        return new ResFileData();
+                        return null;
                     }
 
                     // Finalize and return Res File Data
@@ -199,6 +199,7 @@ namespace AppearanceElementsApp.Backend.Data_Management
                 // Copy header data to RAM
                 byte[] arrayForHeader = new byte[256];
                 var handle = GCHandle.Alloc(arrayForHeader, GCHandleType.Pinned);
+                resFileData.Header.NumericType = (int)NumericType.DBL;
                 Marshal.StructureToPtr(resFileData.Header, handle.AddrOfPinnedObject(), true);
                 handle.Free();
 
