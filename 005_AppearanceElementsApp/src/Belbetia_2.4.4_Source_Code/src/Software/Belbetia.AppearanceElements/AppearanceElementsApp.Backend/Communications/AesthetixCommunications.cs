@@ -84,6 +84,9 @@ public partial class AesthetixCommunications(AesthetixDevice? device) : Observab
 
             RLog.Info($"Starting Aesthetix kernel communication. IP: {Device.IPAddress}, main port: {KernelMainPort}, image port: {KernelImagePort}...");
 
+            _kernelMainSocketErrorStatus = null;
+            _kernelImageSocketErrorStatus = null;
+
             // Connect to main socket
             var kernelMainHost = new IPEndPoint(IPAddress.Parse(Device.IPAddress), KernelMainPort);
             var kernelImageHost = new IPEndPoint(IPAddress.Parse(Device.IPAddress), KernelImagePort);
