@@ -109,14 +109,15 @@ public partial class CNCService : ObservableObject
     {
         try
         {
+            _commCts?.Cancel();
             _commandQueue = new BlockingCollection<string>();
 
             _commCts = new CancellationTokenSource();
             var token = _commCts.Token;
 
-            _sendTask ??= Task.Run(() => CommandSenderLoop(token), token);
+            _sendTask = Task.Run(() => CommandSenderLoop(token), token);
 
-            _readTask ??= Task.Run(() => ResponseReaderLoop(token), token);
+            _readTask = Task.Run(() => ResponseReaderLoop(token), token);
 
             EnqueueCommand("M503");
         }
