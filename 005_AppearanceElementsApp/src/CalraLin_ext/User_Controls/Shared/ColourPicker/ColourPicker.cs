@@ -375,11 +375,20 @@ namespace AppearanceElementsApp.UI.User_Controls.Shared.ColourPicker
             }
             else if (ReferenceEquals(surface, _alpha))
             {
-                PublishArgb(
-                    SelectedColour.R,
-                    SelectedColour.G,
-                    SelectedColour.B,
-                    (byte)Math.Round(across * 255d));
+                _updating = true;
+                try
+                {
+                    PublishArgb(
+                        SelectedColour.R,
+                        SelectedColour.G,
+                        SelectedColour.B,
+                        (byte)Math.Round(across * 255d));
+                }
+                finally
+                {
+                    _updating = false;
+                }
+
                 return;
             }
             else
@@ -388,7 +397,17 @@ namespace AppearanceElementsApp.UI.User_Controls.Shared.ColourPicker
             }
 
             Color colour = FromHsb(_hueDegrees, _saturation, _brightness);
-            PublishArgb(colour.R, colour.G, colour.B, SelectedColour.A);
+            _updating = true;
+            try
+            {
+                PublishArgb(colour.R, colour.G, colour.B, SelectedColour.A);
+            }
+            finally
+            {
+                _updating = false;
+            }
+
+            Refresh();
         }
 
         private void OnPresetPressed(object sender, MouseButtonEventArgs args)
