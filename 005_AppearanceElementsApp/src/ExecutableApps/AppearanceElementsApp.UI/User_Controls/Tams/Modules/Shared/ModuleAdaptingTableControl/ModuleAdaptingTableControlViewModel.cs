@@ -518,7 +518,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdapt
             }
             finally
             {
-                if (ReferenceEquals(_detailsLoadCancellation, cts))
+                if (_detailsLoadCancellation is null || ReferenceEquals(_detailsLoadCancellation, cts))
                     ShowBusyIndicator = false;
             }
         }
@@ -982,6 +982,7 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdapt
 
             try
             {
+                var previousStatus = tamsResult.PersistenceStatus;
                 tamsResult.PersistenceStatus = DataPersistenceStatus.InProgress;
 
                 var vaultService = Ioc.Resolve<IVaultService>();
@@ -995,14 +996,19 @@ namespace AppearanceElementsApp.UI.User_Controls.Tams.Modules.Shared.ModuleAdapt
                     {
                         var vault = await vaultService.GetLocalVault();
                         if (vault?.Identifier != null)
+                        {
                             await vaultService.AddComponentMeasurement(vault.Identifier, meta, component);
 
-                        tamsResult.PersistenceStatus = DataPersistenceStatus.Local;
+                            tamsResult.PersistenceStatus = DataPersistenceStatus.Local;
 
-                        // Notify subscribers
-                        StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, tamsResult)));
+                            // Notify subscribers
+                            StrongReferenceMessenger.Default.Send(new DbUpdatedMessage(new DbAction(DbAction.DbActionType.Create, tamsResult)));
+                        }
                     }
                 }
+
+                if (tamsResult.PersistenceStatus == DataPersistenceStatus.InProgress)
+                    tamsResult.PersistenceStatus = previousStatus;
             }
             catch (Exception ex)
             {
