@@ -724,6 +724,9 @@ namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.Modules.BoringThickne
         [LogCommand]
         private void RemoveCircle(CircleModel circle)
         {
+            if (circle == SelectedCircle)
+                SelectedCircle = null;
+
             circle.PropertyChanged -= CircleModel_PropertyChanged;
 
             int index = Circles.IndexOf(circle);
