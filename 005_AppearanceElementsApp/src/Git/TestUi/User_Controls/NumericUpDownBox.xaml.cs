@@ -178,7 +178,7 @@ namespace AppearanceElementsApp.UI.User_Controls
 			System.Globalization.CultureInfo culture)
 		{
 			// Only convert back the double, ignore the format
-			if (double.TryParse(value as string, out double result))
+			if (double.TryParse(value as string, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, culture, out double result))
 				return new object[] { result, Binding.DoNothing };
 
 			return new object[] { Binding.DoNothing, Binding.DoNothing };
