@@ -36,6 +36,8 @@ public static class OptimapData
 
     public static async void GatherData()
     {
+        try
+        {
         // boilerplate
         var device = await _transferService.GetDatabase(_optimapHost);
 
@@ -57,10 +59,17 @@ public static class OptimapData
 
         // boilerplate
         var measurements = await _transferService.GetMeasurements(_optimapHost);
-        EntityMeasurement _1stMeasurement = measurements.First();
+        EntityMeasurement _1stMeasurement = measurements.FirstOrDefault();
+        if (_1stMeasurement == null)
+            return;
 
         // download a measurement
         await _transferService.DownloadMeasurement(_optimapHost, _1stMeasurement.Identifier, targetPath);
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"# {ex.Message}");
+        }
     }
 
     #endregion
