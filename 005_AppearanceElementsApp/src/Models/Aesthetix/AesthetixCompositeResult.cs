@@ -162,7 +162,8 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
         {
             const int histogramLed = 0;
             List<GraphCoord[]> result = [];
-            result.Add(LedBrightnessHistogramData[histogramLed]);
+            if (LedBrightnessHistogramData is { Count: > histogramLed })
+                result.Add(LedBrightnessHistogramData[histogramLed]);
             return result;
         }
     }
