@@ -797,5 +797,5 @@ public partial class CompositeResult : ObservableObject
     public double? SparkleBrightness45 => SparkleBrightnessMean?.Count > 7 ? SparkleBrightnessMean[7] : null;
     
     [Ignore]
-    public Module Module => ModuleFactory.GetModuleById(new Guid(ModuleId ?? string.Empty));
+    public Module Module => Guid.TryParse(ModuleId, out var moduleGuid) ? ModuleFactory.GetModuleById(moduleGuid) : null;
 }

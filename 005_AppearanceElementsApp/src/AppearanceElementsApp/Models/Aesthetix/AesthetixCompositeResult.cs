@@ -166,7 +166,7 @@ public partial class AesthetixCompositeResult : ObservableObject, ICompositeResu
         : null;
 
     [Ignore]
-    public AesthetixModule Module => _moduleService.GetModuleById(new Guid(ModuleId ?? Guid.Empty.ToString()));
+    public AesthetixModule Module => Guid.TryParse(ModuleId ?? Guid.Empty.ToString(), out var moduleGuid) ? _moduleService.GetModuleById(moduleGuid) : null;
 
     public static string FormatMapSize(CenterPointRectangleRoi crop)
         => crop != null ? $"{crop.Width:N2} x {crop.Height:N2}" : null;
