@@ -38,7 +38,7 @@ namespace AppearanceElementsApp.UI.Resources.Shared
       }
       if ((float)(value) > glm.radians(270) && glm.radians(float.Parse(parameter.ToString())) == glm.radians(0))
       {
-        parameter = glm.radians(360);
+        parameter = 360;
       }
       if ((float)value > glm.radians(360))
       {
