@@ -108,6 +108,12 @@ public class CompositeResultToKeyValuePairsConverter : IMultiValueConverter
 				return null;
 
 			currentObj = propertyInfo.GetValue(currentObj);
+
+			if (property.Contains('[') && currentObj is System.Collections.IList list)
+			{
+				var index = ExtractIndex(property);
+				currentObj = index >= 0 && index < list.Count ? list[index] : null;
+			}
 		}
 
 		return currentObj;
