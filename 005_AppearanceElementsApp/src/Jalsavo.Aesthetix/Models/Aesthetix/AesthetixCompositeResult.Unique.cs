@@ -31,23 +31,37 @@ namespace AppearanceElementsApp.Models.Aesthetix
         private GraphCoord[] _scratchVisibilityBellCurveData;
 
         [ObservableProperty]
+        [property: Newtonsoft.Json.JsonIgnore]
+        [property: CsvHelper.Configuration.Attributes.Ignore]
         private ImageSource _cellPlotImageData3D;
 
         [ObservableProperty]
+        [property: Newtonsoft.Json.JsonIgnore]
+        [property: CsvHelper.Configuration.Attributes.Ignore]
         private ImageSource _glossPlotImageData3D;
 
         [ObservableProperty]
+        [property: Newtonsoft.Json.JsonIgnore]
+        [property: CsvHelper.Configuration.Attributes.Ignore]
         private ImageSource _hdrImage;
 
         [ObservableProperty]
+        [property: Newtonsoft.Json.JsonIgnore]
+        [property: CsvHelper.Configuration.Attributes.Ignore]
         private BitmapSource _hdrImageOriginal;
 
         [ObservableProperty]
+        [property: Newtonsoft.Json.JsonIgnore]
+        [property: CsvHelper.Configuration.Attributes.Ignore]
         private ImageSource _hdrImageNormalised;
 
         [ObservableProperty]
+        [property: Newtonsoft.Json.JsonIgnore]
+        [property: CsvHelper.Configuration.Attributes.Ignore]
         private BitmapSource _shapeImageOriginal;
         [ObservableProperty]
+        [property: Newtonsoft.Json.JsonIgnore]
+        [property: CsvHelper.Configuration.Attributes.Ignore]
         private ImageSource _shapeImageNormalized;
 
         public AesthetixCompositeResult()

@@ -704,7 +704,7 @@ namespace AppearanceElementsApp.Models.Tams
         private _3DPlotData? _mapPlotData;
 
         [ObservableProperty]
-        [property: CsvHelper.Configuration.Attributes.Ignore]
+        [property: CsvHelper.Configuration.Attributes.Ignore, JsonIgnore]
         private ImageSource? _mapPlotImageData3D;
 
         [ObservableProperty]
