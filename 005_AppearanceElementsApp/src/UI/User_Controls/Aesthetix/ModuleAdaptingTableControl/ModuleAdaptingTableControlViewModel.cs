@@ -226,6 +226,14 @@ public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient, 
     private async Task<bool> ExtractEmbeddedRaaFromPdf(string pdfPath, Action<double> progressCallback, CancellationToken cancellationToken)
     {
         var filePath = pdfPath;
+        await foreach (var embeddedFile in ExtractEmbeddedFilesAsync(pdfPath))
+        {
+            if (embeddedFile.EndsWith(".raa", StringComparison.OrdinalIgnoreCase))
+            {
+                filePath = embeddedFile;
+                break;
+            }
+        }
         if (!filePath.EndsWith(".raa", StringComparison.OrdinalIgnoreCase))
         {
             _dialogService.ShowMessageBox("LOC_Information", $"No embedded RAA found for the selected report: [{Path.GetFileName(pdfPath)}]", MessageBoxImage.Warning);
