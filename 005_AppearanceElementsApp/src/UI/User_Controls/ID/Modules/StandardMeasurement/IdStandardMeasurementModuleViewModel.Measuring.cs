@@ -114,7 +114,14 @@ public partial class IdStandardMeasurementModuleViewModel
         while ((elapsed = (DateTime.UtcNow - started).TotalMilliseconds) < intervalMilliseconds)
         {
             TimerProgress = elapsed / intervalMilliseconds * 100;
-            await Task.Delay(IntervalTickMilliseconds, token);
+            try
+            {
+                await Task.Delay(IntervalTickMilliseconds, token);
+            }
+            catch (OperationCanceledException) when (token.IsCancellationRequested)
+            {
+                return;
+            }
         }
 
         TimerProgress = 100;
