@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
@@ -198,6 +199,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ImageUserInteraction
         public ImageUserInteraction()
         {
             InitializeComponent();
+            SetValue(MouseInputPointHistoryProperty, new ObservableCollection<MouseInputPoint>());
             MouseInputPointHistory?.Clear();
         }
 
@@ -264,16 +266,16 @@ namespace AppearanceElementsApp.UI.User_Controls.ImageUserInteraction
                 Y = (int)(MouseLocationShape.ImageSpaceCoord.Y - ((WriteableBitmap)ZoomPreviewImage).PixelHeight/2f)
             };
             
-            if (roiStartPoint.X < 0) roiStartPoint.X = 0;
-            if (roiStartPoint.Y < 0) roiStartPoint.Y = 0;
-            
             if (roiStartPoint.X >= ((WriteableBitmap)DisplayedImage).PixelWidth - ((WriteableBitmap)ZoomPreviewImage).PixelWidth)
                 roiStartPoint.X = ((WriteableBitmap)DisplayedImage).PixelWidth - ((WriteableBitmap)ZoomPreviewImage).PixelWidth;
             if (roiStartPoint.Y >= ((WriteableBitmap)DisplayedImage).PixelHeight - ((WriteableBitmap)ZoomPreviewImage).PixelHeight)
                 roiStartPoint.Y = ((WriteableBitmap)DisplayedImage).PixelHeight - ((WriteableBitmap)ZoomPreviewImage).PixelHeight;
             
+            if (roiStartPoint.X < 0) roiStartPoint.X = 0;
+            if (roiStartPoint.Y < 0) roiStartPoint.Y = 0;
+            
             ((WriteableBitmap)DisplayedImage).CopyPixels(
-                new Int32Rect((int)roiStartPoint.X, (int)roiStartPoint.Y, ((WriteableBitmap)ZoomPreviewImage).PixelWidth, ((WriteableBitmap)ZoomPreviewImage).PixelHeight), 
+                new Int32Rect((int)roiStartPoint.X, (int)roiStartPoint.Y, Math.Min(((WriteableBitmap)ZoomPreviewImage).PixelWidth, ((WriteableBitmap)DisplayedImage).PixelWidth), Math.Min(((WriteableBitmap)ZoomPreviewImage).PixelHeight, ((WriteableBitmap)DisplayedImage).PixelHeight)), 
                 ((WriteableBitmap)ZoomPreviewImage).BackBuffer, 
                 ((WriteableBitmap)ZoomPreviewImage).PixelHeight * ((WriteableBitmap)ZoomPreviewImage).BackBufferStride, 
                 ((WriteableBitmap)ZoomPreviewImage).BackBufferStride);
@@ -333,7 +335,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ImageUserInteraction
                 return;
             }
 
-            MouseInputPointHistory?.Add(placedPoint);
+            MouseInputPointHistory?.Insert(0, placedPoint);
         }
 
         private void BtnResetImageClick(object sender, RoutedEventArgs e)

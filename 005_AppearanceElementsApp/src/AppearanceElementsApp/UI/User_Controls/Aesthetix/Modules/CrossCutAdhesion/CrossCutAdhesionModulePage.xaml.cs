@@ -167,7 +167,7 @@ public partial class CrossCutAdhesionModulePage : UserControl
                     }
                     else
                     {
-                        vm.PickPoints?.Add(newPoint);
+                        vm.PickPoints?.Insert(0, newPoint);
                     }
                 }
 
