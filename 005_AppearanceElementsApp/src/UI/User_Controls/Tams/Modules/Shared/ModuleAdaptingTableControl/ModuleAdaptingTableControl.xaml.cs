@@ -53,11 +53,14 @@ public partial class ModuleAdaptingTableControl : UserControl
         dataGrid.GridColumnSizer.FontFamily = dataGrid.FontFamily;
         dataGrid.FontWeight = dataGrid.FontWeight;
 
+        dataGrid.RowDragDropController.Drop -= RowDragDropController_Drop;
         dataGrid.RowDragDropController.Drop += RowDragDropController_Drop;
 
+        dataGrid.CurrentCellEndEdit -= GridCurrentCellEndEdit;
         dataGrid.CurrentCellEndEdit += GridCurrentCellEndEdit;
 
 
+        dataGrid.CurrentCellBeginEdit -= SfDaGrdResultsList_OnCurrentCellBeginEdit;
         dataGrid.CurrentCellBeginEdit += SfDaGrdResultsList_OnCurrentCellBeginEdit;
 
         var scrollViewer =
@@ -65,6 +68,7 @@ public partial class ModuleAdaptingTableControl : UserControl
 
         if (scrollViewer != null)
         {
+            scrollViewer.ScrollChanged -= ScrollViewer_ScrollChanged;
             scrollViewer.ScrollChanged += ScrollViewer_ScrollChanged;
         }
 

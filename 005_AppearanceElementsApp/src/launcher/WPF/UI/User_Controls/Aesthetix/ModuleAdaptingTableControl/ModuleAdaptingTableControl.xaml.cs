@@ -44,8 +44,11 @@ public partial class ModuleAdaptingTableControl
         dataGrid.GridColumnSizer.FontFamily = dataGrid.FontFamily;
         dataGrid.FontWeight = dataGrid.FontWeight;
 
+        dataGrid.RowDragDropController.Drop -= RowDragDropController_Drop;
         dataGrid.RowDragDropController.Drop += RowDragDropController_Drop;
+        dataGrid.CurrentCellEndEdit -= GridCurrentCellEndEdit;
         dataGrid.CurrentCellEndEdit += GridCurrentCellEndEdit;
+        dataGrid.CurrentCellBeginEdit -= SfDaGrdResultsList_OnCurrentCellBeginEdit;
         dataGrid.CurrentCellBeginEdit += SfDaGrdResultsList_OnCurrentCellBeginEdit;
 
         // This spits to every child control, so we need to keep track if it actually changed first.
@@ -53,6 +56,7 @@ public partial class ModuleAdaptingTableControl
         var scrollViewer = VisualTreeHelperEx.FindDescendantByType(dataGrid, typeof(ScrollViewer)) as ScrollViewer;
         if (scrollViewer != null)
         {
+            scrollViewer.ScrollChanged -= ScrollViewer_ScrollChanged;
             scrollViewer.ScrollChanged += ScrollViewer_ScrollChanged;
         }
     }
