@@ -124,6 +124,7 @@ public partial class MainWindowViewModel : ObservableObject
         set
         {
             _taskBarProgressState = value;
+            OnPropertyChanged(nameof(TaskBarProgressState));
             switch (value)
             {
                 case TaskbarItemProgressState.Paused:
