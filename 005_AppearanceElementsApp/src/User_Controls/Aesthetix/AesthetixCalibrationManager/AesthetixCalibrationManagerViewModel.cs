@@ -489,8 +489,15 @@ public partial class AesthetixCalibrationManagerViewModel : ObservableRecipient,
                 IsBusy = true;
             }
 
-            await commandTask;
-            IsBusy = false;
+            try
+            {
+                await commandTask;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+
             if (IsErrorStep)
             {
                 IsErrorStep = false;
@@ -515,8 +522,14 @@ public partial class AesthetixCalibrationManagerViewModel : ObservableRecipient,
                 IsBusy = true;
             }
 
-            await commandTask;
-            IsBusy = false;
+            try
+            {
+                await commandTask;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 
