@@ -280,6 +280,9 @@ public partial class DbResultViewerControlViewModel : ObservableRecipient,
         double steps = SelectedMeasurementMetas.Count() * 1.0;
         var currentStep = 1;
 
+        try
+        {
+
         foreach (var meta in SelectedMeasurementMetas)
         {
             if (cancellationToken.IsCancellationRequested)
@@ -314,8 +317,15 @@ public partial class DbResultViewerControlViewModel : ObservableRecipient,
                 progressHandler.SetProgress(currentStep++ / steps, 0);
             }
         }
-
-        progressHandler.Close();
+        }
+        catch (Exception e)
+        {
+            RLog.Error(e, "Error importing measurements.");
+        }
+        finally
+        {
+            progressHandler.Close();
+        }
     }
 
     private Expression<Func<MeasurementMeta, bool>> BuildSearchPredicate()
