@@ -155,7 +155,8 @@ namespace AppearanceElementsApp.UI.Views.OptimapReader
                     [CurrentRoi.Name, CurrentRoi.X, CurrentRoi.Y, CurrentRoi.Width, CurrentRoi.Height])) return;
             var currentIndex = AvailableRoIs.IndexOf(CurrentRoi);
             AvailableRoIs.Remove(CurrentRoi);
-            CurrentRoi = AvailableRoIs.Count - 1 < currentIndex ? AvailableRoIs.Last() : AvailableRoIs[currentIndex];
+            if (AvailableRoIs.Count == 0) return;
+            CurrentRoi = AvailableRoIs.Count - 1 < currentIndex ? AvailableRoIs.Last() : AvailableRoIs[currentIndex < 0 ? 0 : currentIndex];
         }
 
         public void ProcessDirectory(string targetDirectory)
