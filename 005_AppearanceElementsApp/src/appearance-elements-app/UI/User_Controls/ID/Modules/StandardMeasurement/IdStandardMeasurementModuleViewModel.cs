@@ -123,7 +123,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
                 var added = await _resultsService.AddBatch(name);
                 if (added)
                 {
-                    await ApplyBatch(name, SelectedTableRows);
+                    await ApplyBatch(name, BatchActionRows());
                     if (SelectedTableRow != null) SelectedTableRow.Batch = name;
                 }
             }
