@@ -24,7 +24,8 @@ public static class ExpressionHelper
             }
 
             // Convert the filter value to the property type if needed
-            var constant = Expression.Constant(Convert.ChangeType(filterValue, propertyType), propertyType);
+            var targetType = Nullable.GetUnderlyingType(propertyType) ?? propertyType;
+            var constant = Expression.Constant(filterValue == null ? null : targetType.IsEnum ? Enum.ToObject(targetType, filterValue) : Convert.ChangeType(filterValue, targetType), propertyType);
 
             if (operation is ExpressionStringOperations.StartsWith or ExpressionStringOperations.NotStartsWith
                 or ExpressionStringOperations.EndsWith or ExpressionStringOperations.NotEndsWith
@@ -71,7 +72,7 @@ public static class ExpressionHelper
             return true;
         }
 
-        if (Nullable.GetUnderlyingType(propertyType) == filterValueType)
+        if (Nullable.GetUnderlyingType(propertyType) == filterValueType && (filterValueType != null || !propertyType.IsValueType))
         {
             return true;
         }
