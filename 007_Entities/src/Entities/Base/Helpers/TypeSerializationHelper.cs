@@ -105,14 +105,14 @@ namespace Jalsavo.DataVault.Entities.Base.Helpers
 
             // 1. Strip out assembly names, versions and Culture from type arguments.
             // 2. Remove accidental repeated Types in paths
-            string pattern = @"(\[\[.*?)(, [^,]+, Version=.+?)(, Culture=.+?)(, PublicKeyToken=.+?)?\]\]";
-            string cleaned = Regex.Replace(input, pattern, "$1]]");
+            string pattern = @", [^,\[\]]+, Version=[^,\]]+, Culture=[^,\]]+(, PublicKeyToken=[^,\]]+)?";
+            string cleaned = Regex.Replace(input, pattern, "");
 
             // Second pass over repeated type references
             string duplicatePattern = @"(\[\[.*?\]\])(, \[\[.*?\]\])";
             while (Regex.IsMatch(cleaned, duplicatePattern))
             {
-                cleaned = Regex.Replace(cleaned, duplicatePattern, "$1$2");
+                cleaned = Regex.Replace(cleaned, duplicatePattern, "$1");
             }
             return cleaned;
         }
