@@ -174,7 +174,20 @@ public static class GenericDictionaryConverters
 
                 foreach (var item in (List<object>)value)
                 {
-                    list?.Add(FromDictionary(item as Dictionary<string, object>, elementType));
+                    if (item is List<object> innerItems && elementType != null && typeof(IList).IsAssignableFrom(elementType))
+                    {
+                        var innerList = (IList?)Activator.CreateInstance(elementType);
+                        var innerType = elementType.IsGenericType
+                            ? elementType.GetGenericArguments()[0]
+                            : elementType.GetElementType();
+                        foreach (var inner in innerItems)
+                            innerList?.Add(FromDictionary(inner as Dictionary<string, object>, innerType));
+                        list?.Add(innerList);
+                    }
+                    else
+                    {
+                        list?.Add(FromDictionary(item as Dictionary<string, object>, elementType));
+                    }
                 }
 
                 property.SetValue(obj, list);
@@ -212,6 +225,10 @@ public static class GenericDictionaryConverters
                 property.SetValue(obj, TimeSpan.Parse(value.ToString()));
             }
 
+            else if (propertyType == typeof(object) && value is not Dictionary<string, object>)
+            {
+                property.SetValue(obj, value);
+            }
             else if (!propertyType.IsPrimitive && propertyType != typeof(string))
             {
                 var nestedObj = FromDictionary(value as Dictionary<string, object>, propertyType);
