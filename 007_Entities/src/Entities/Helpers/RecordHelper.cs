@@ -19,7 +19,7 @@ namespace Jalsavo.DataVault.Entities.Helpers
             {
                 var outputProperty = outputProperties
                     .FirstOrDefault(p => p.Name == inputProperty.Name);
-                if (outputProperty != null)
+                if (outputProperty != null && outputProperty.CanWrite)
                 {
                     outputProperty.SetValue(output, inputProperty.GetValue(input));
                 }
