@@ -25,7 +25,7 @@ public class DatabaseDataTransferServiceTests(TamsDevice device) : IClassFixture
         {
             Assert.True(await _service.DownloadMeasurement(device.Host, 1, target));
 
-            Assert.Equal(["height map.png", "scan.csv"], Directory.GetFiles(target).Select(Path.GetFileName).Order());
+            Assert.Equal(["height map.png", "notes.txt", "scan.csv"], Directory.GetFiles(target).Select(Path.GetFileName).Order());
             Assert.Equal("x;y\n1;2\n", File.ReadAllText(Path.Combine(target, "scan.csv")));
         }
         finally
@@ -48,5 +48,11 @@ public class DatabaseDataTransferServiceTests(TamsDevice device) : IClassFixture
         var error = await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => _service.GetDatabase(device.Host + "other/"));
 
         Assert.Equal("deviceType", error.ParamName);
+    }
+
+    [Fact]
+    public async Task GetDatabase_reports_a_database_the_device_does_not_send_as_a_transfer_error()
+    {
+        await Assert.ThrowsAsync<DataTransferException>(() => _service.GetDatabase(device.Host + "broken/"));
     }
 }

@@ -9,7 +9,8 @@ namespace Jalsavo.MeasurementDataTransferService.Tests;
 
 /// <summary>
 /// A TAMS device's web server on 127.0.0.1 with a free port: an index linking <c>master.db.sqlite3</c> (made through
-/// <see cref="TamsDbContext"/>), the batch folder listing of measurement 1, and under <c>other/</c> an index that links no known database.
+/// <see cref="TamsDbContext"/>), the batch folder listing of measurement 1, under <c>other/</c> an index that links no known database, and under
+/// <c>broken/</c> one that links a database the device does not send.
 /// </summary>
 public sealed class TamsDevice : IDisposable
 {
@@ -38,10 +39,12 @@ public sealed class TamsDevice : IDisposable
 
         _pages[""] = Html("<a href=\"http://jalsavo.example/\">home</a> <a href=\"/master.db.sqlite3\">database</a>");
         _pages["master.db.sqlite3"] = File.ReadAllBytes(databaseFile);
-        _pages["batch1"] = Html("<a href=\"../\">up</a> <a href=\"./scan.csv\">scan</a> <a href=\"/batch1/height%20map.png\">map</a>");
+        _pages["batch1"] = Html("<a href=\"../\">up</a> <a href=\"./scan.csv\">scan</a> <a href=\"/batch1/height%20map.png\">map</a> <a href=\"notes.txt\">notes</a>");
         _pages["batch1/scan.csv"] = Encoding.UTF8.GetBytes("x;y\n1;2\n");
         _pages["batch1/height map.png"] = [1, 2, 3];
+        _pages["batch1/notes.txt"] = [7];
         _pages["other"] = Html("<a href=\"/other/notes.txt\">notes</a>");
+        _pages["broken"] = Html("<a href=\"master.db.sqlite3\">database</a>");
         File.Delete(databaseFile);
 
         var probe = new TcpListener(IPAddress.Loopback, 0);

@@ -76,15 +76,15 @@ public class DatabaseDataTransferService : IDatabaseDataTransferService
         return host + ("/" + filename).Replace("//", "/");
     }
 
-    private static Task<bool> DownloadFile(string url, string filename)
+    private static async Task<bool> DownloadFile(string url, string filename)
     {
         try
         {
             var httpClient = new HttpClient();
 
-            return httpClient.GetByteArrayAsync(url).ContinueWith(task =>
+            return await httpClient.GetByteArrayAsync(url).ContinueWith(task =>
             {
-                var content = task.Result;
+                var content = task.GetAwaiter().GetResult();
                 using (var memoryStream = new FileStream(filename, System.IO.FileMode.Create))
                 {
                     memoryStream.Write(content, 0, content.Length);
@@ -105,7 +105,7 @@ public class DatabaseDataTransferService : IDatabaseDataTransferService
         Directory.CreateDirectory(targetPath);
 
         var links = (await ExtractUriFromHtml(rootUrl))
-                    .Select(uri => uri.StartsWith('/') ? CombineUri(host, uri) : uri.StartsWith("./") ? CombineUri(rootUrl, uri) : uri);
+                    .Select(uri => uri.StartsWith('/') ? CombineUri(host, uri) : CombineUri(rootUrl, uri));
 
         foreach (var url in links)
         {
