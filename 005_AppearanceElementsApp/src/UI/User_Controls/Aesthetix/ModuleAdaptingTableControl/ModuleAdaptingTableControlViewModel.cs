@@ -1,272 +1,243 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
+using System.Collections.ObjectModel;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using System.Windows;
-using AppearanceElementsApp.Models;
-using AppearanceElementsApp.UI.Stores;
+using System.Windows.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using Microsoft.Extensions.Logging;
-using Microsoft.Win32;
-using Jalsavo.AppearanceElements.Porters.Business;
-using Jalsavo.DataVault.Entities;
+using CommunityToolkit.Mvvm.Input;
+using AppearanceElementsApp.Core.Base.Services.Dialog;
+using Jalsavo.SeltaVex.Services.Dialog;
+using AppearanceElementsApp.Core.Business.Services.Localization;
+using Jalsavo.SeltaVex.Services.Localization;
+using AppearanceElementsApp.Business.Services.Aesthetix;
+using AppearanceElementsApp.Business.Services.App;
+using AppearanceElementsApp.Models;
+using AppearanceElementsApp.Models.Aesthetix;
+using System.Windows;
+using PdfExport;
+using System.Windows.Media.Imaging;
+using static AppearanceElementsApp.Backend.Data_Management.Graphing;
+using AppearanceElementsApp.Backend.Image_Manipulation;
+using Jalsavo.SeltaVex;
 using Jalsavo.SeltaVex.Helpers;
-using Jalsavo.SeltaVex.Logger;
-using Jalsavo.Sdk.Porter.Business;
-using static System.Threading.Tasks.Task;
-using iText.Kernel.Pdf;
+using Newtonsoft.Json;
+using AppearanceElementsApp.UI.Stores;
+using AppearanceElementsApp.Business.Services.Vault;
+using Syncfusion.UI.Xaml.Grid;
+using System.Diagnostics.CodeAnalysis;
+using System.Windows.Threading;
+using Syncfusion.Data.Extensions;
+using Syncfusion.Windows.PropertyGrid;
+using System.Windows.Media.Effects;
+using AppearanceElementsApp.Base.Aspects;
 
 namespace AppearanceElementsApp.UI.User_Controls.Aesthetix.ModuleAdaptingTableControl;
-
-/// <summary>
-/// Custom ViewModel for the Module Adapting Table control.
-/// </summary>
 public partial class ModuleAdaptingTableControlViewModel : ObservableRecipient, IRecipient<AesthetixDbResultAddedMessage>, IRecipient<AesthetixDbResultRemovedMessage>, IRecipient<ExternalDbResultUpdatedMessage>
 {
-    private async Task ImportFiles()
+    private readonly IDialogService _dialogService;
+    private readonly ILocalizationService _localizationService;
+    private readonly IVaultService _vaultService;
+    
+    #region Class Properties
+
+    [ObservableProperty] private AesthetixResultService _resultsService = AesthetixResultService.Instance;
+    [ObservableProperty] private ObservableCollection<GridSummaryRow> _sfGridGroupSummaryRows = new();
+    [ObservableProperty] private GroupColumnDescriptions _sfGridGroupColumnDescriptions = new();
+    public AesthetixDevice AesthetixDevice { get; }
+    [ObservableProperty] private UserConfiguredModule _currentUserConfiguredModule;
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(IsNotSaving))] [NotifyCanExecuteChangedFor(nameof(ExportResultsCommand))] private bool _isSaving;
+    public bool IsNotSaving => !IsSaving;
+    [ObservableProperty] [NotifyPropertyChangedFor(nameof(IsNotLoading))] [NotifyCanExecuteChangedFor(nameof(ImportResultsCommand))] private bool _isLoading;
+    public bool IsNotLoading => !IsLoading;
+    [ObservableProperty] [NotifyCanExecuteChangedFor(nameof(UploadAllCheckedResultsToDatabaseCommand))] private bool _hasSelectedResults;
+    [ObservableProperty] private ObservableCollection<object> _selectedResults = new();
+    [ObservableProperty] private bool _auxiliaryCameraFeedActive;
+    [ObservableProperty] private bool _isTablePageShown;
+    [ObservableProperty] private bool _isTableSettingsShown;
+    [ObservableProperty] private bool _isTableExternalDbImportShown;
+    [ObservableProperty] private double _hdrImageModifier = 1;
+    [ObservableProperty] private int _currentHdrModifier = 1;
+    [ObservableProperty] private Point _glossIndicatorCoord;
+    [ObservableProperty] private bool _glossIndicatorOrientation;
+    [ObservableProperty] private double _glossProfileGraphAxisMax;
+    [ObservableProperty] private _2DPlotData _glossProfileGraph = new();
+    [ObservableProperty] private Point _cellIndicatorCoord;
+    [ObservableProperty] private bool _cellIndicatorOrientation = true;
+    [ObservableProperty] private double _cellProfileGraphAxisMax;
+    [ObservableProperty] private _2DPlotData _cellProfileGraph = new();
+    
+    [ObservableProperty] private string _ledAnimationOn = nameof(MeasurementStatus.Stopped);
+    [ObservableProperty] private int _ledAnimationIndex;
+    [ObservableProperty] private int _ledAnimationDelay = 1000;
+    [ObservableProperty] private bool _histogramsVisible = true;
+    [ObservableProperty] private bool _led1AreaHistogramVisibleToggle = true;
+    [ObservableProperty] private bool _led2AreaHistogramVisibleToggle;
+    [ObservableProperty] private bool _led3AreaHistogramVisibleToggle;
+    [ObservableProperty] private bool _led4AreaHistogramVisibleToggle;
+    [ObservableProperty] private bool _led5AreaHistogramVisibleToggle;
+    [ObservableProperty] private bool _led6AreaHistogramVisibleToggle;
+    [ObservableProperty] private bool _ledSpotAreaHistogramVisibleToggle;
+    [ObservableProperty] private bool _led1VisibilityHistogramVisibleToggle = true;
+    [ObservableProperty] private bool _led2VisibilityHistogramVisibleToggle;
+    [ObservableProperty] private bool _led3VisibilityHistogramVisibleToggle;
+    [ObservableProperty] private bool _led4VisibilityHistogramVisibleToggle;
+    [ObservableProperty] private bool _led5VisibilityHistogramVisibleToggle;
+    [ObservableProperty] private bool _led6VisibilityHistogramVisibleToggle;
+    [ObservableProperty] private bool _ledSpotVisibilityHistogramVisibleToggle;
+    [ObservableProperty] private bool _led1HueHistogramVisibleToggle = true;
+    [ObservableProperty] private bool _led2HueHistogramVisibleToggle;
+    [ObservableProperty] private bool _led3HueHistogramVisibleToggle;
+    [ObservableProperty] private bool _led4HueHistogramVisibleToggle;
+    [ObservableProperty] private bool _led5HueHistogramVisibleToggle;
+    [ObservableProperty] private bool _led6HueHistogramVisibleToggle;
+    [ObservableProperty] private bool _ledSpotHueHistogramVisibleToggle;
+    [ObservableProperty] private bool _led1BrightnessHistogramVisibleToggle = true;
+    [ObservableProperty] private bool _led2BrightnessHistogramVisibleToggle;
+    [ObservableProperty] private bool _led3BrightnessHistogramVisibleToggle;
+    [ObservableProperty] private bool _led4BrightnessHistogramVisibleToggle;
+    [ObservableProperty] private bool _led5BrightnessHistogramVisibleToggle;
+    [ObservableProperty] private bool _led6BrightnessHistogramVisibleToggle;
+    [ObservableProperty] private bool _ledSpotBrightnessHistogramVisibleToggle;
+
+    #endregion
+    
+    #region Constructor
+    
+    public ModuleAdaptingTableControlViewModel(IDialogService dialogService, ILocalizationService localizationService, IVaultService vaultService)
     {
-        var process = "";
-        Action? closeProgressWindow = null;
-        try
+        _dialogService = dialogService;
+        _localizationService = localizationService;
+        _vaultService = vaultService;
+        AesthetixDevice = (AesthetixDevice)DeviceService.Instance.CurrentDevice;
+
+        ResultsService.MeasurementPages = new ObservableCollection<PagerLink>()
         {
-            var dialog = new OpenFileDialog()
+            new PagerLink("1", 0)
+        };
+        ResultsService.BatchLinks = new ObservableCollection<TableBatchLink>()
+        {
+            new TableBatchLink(ResultsService.DefaultBatchName)
             {
-                CheckFileExists = true,
-                Multiselect = false,
-                AddExtension = true,
-                Filter = "Jalsavo Appearance Elements Files (*.raa; *.rae)|*.raa;*.rae;*.pdf",
-                DefaultExt = ".raa"
-            };
-            if (dialog.ShowDialog() is true)
-            {
-                var filePath = dialog.FileName;
-                process = Path.GetExtension(dialog.FileName);
+                LastPagerLink = ResultsService.MeasurementPages.First(),
+            },
+        };
+        ResultsService.SelectedBatchLink = ResultsService.BatchLinks.First();
 
-                IsLoading = true;
-                var importSuccessful = true;
-
-                var processControl = _dialogService.ShowProgressWindow(_localizationService.GetStringFromKey("LOC_Importing"));
-                closeProgressWindow = () => processControl?.Close();
-                var cancellationTokenSource = new CancellationTokenSource();
-
-                processControl.CancellationTokenSource = cancellationTokenSource;
-
-                switch (process)
-                {
-                    case ".raa":
-                        importSuccessful = await AsyncHelper.RunInThread(async () => await ExtractRaaToInternalDb(filePath, value => { processControl.SetProgress((int)Math.Round(100 * value)); }, cancellationTokenSource.Token));
-                        IsLoading = false;
-
-                        processControl.Close();
-                        processControl = null;
-
-                        _dialogService.ShowMessageBox("LOC_Information", importSuccessful ? "LOC_Import_Complete" : "LOC_Import_Canceled", importSuccessful ? MessageBoxImage.Information : MessageBoxImage.Warning);
-                        break;
-                    
-                    case ".pdf":
-                        processControl.SetSteps(["LOC_Import_RAA_From_PDF"]);
-
-                        var importRaa = await AsyncHelper.RunInThread(async () =>
-                            await ExtractEmbeddedRaaFromPdf(filePath, value =>
-                            {
-                                processControl.SetProgress((int)Math.Round(100 * value));
-                            }, cancellationTokenSource.Token));
-
-                        IsLoading = false;
-
-                        if (importRaa)
-                        {
-                            processControl.Close();
-                            processControl = null;
-
-                            _dialogService.ShowMessageBox("LOC_Information", importSuccessful ? "LOC_Import_Complete" : "LOC_Import_Canceled", importSuccessful ? MessageBoxImage.Information : MessageBoxImage.Warning);
-                        }
-                        break;
-                    default:
-                        {
-                            var buffer = await File.ReadAllBytesAsync(filePath);
-                            if (cancellationTokenSource.IsCancellationRequested)
-                            {
-                                _dialogService.ShowMessageBox("LOC_Information", "LOC_Import_Canceled", MessageBoxImage.Warning);
-                                return;
-                            }
-                            var (_, measurementList) = await new RaeFileImporter().ImportMeasurementsFromByteArray(buffer);
-                            foreach (var metaComponentTuple in measurementList)
-                            {
-                                //remove identifiers to not factor in to record id generation 
-                                metaComponentTuple.Meta.Identifier = null;
-                                metaComponentTuple.Component.Identifier = null;
-                                await ResultsService.AddExternalResultToInternalDb(metaComponentTuple.Meta, metaComponentTuple.Component);
-                            }
-                            importSuccessful = true;
-                            IsLoading = false;
-                            _dialogService.ShowMessageBox("LOC_Information", importSuccessful ? "LOC_Import_Complete" : "LOC_Import_Canceled", importSuccessful ? MessageBoxImage.Information : MessageBoxImage.Warning);
-                        }
-                        break;
-                }
-            }
-        }
-        catch (Exception e)
+        var user = UserService.Instance.CurrentUser;
+        if (user is not null)
         {
-            RLog.Error(e, "Importing measurement components to binary failed.");
-            _dialogService.ShowMessageBox("LOC_Error", "LOC_Load_Error", e.Message, MessageBoxImage.Warning);
+            CurrentUserConfiguredModule = UserService.GetUserConfigModuleByModule(user, AesthetixService.Instance.CurrentSelectedModule);
         }
-        finally
+        
+        Create_Appropriate_Columns();
+    }
+
+    #endregion
+    
+    #region RelayCommands
+
+    [RelayCommand, LogCommand]
+    private void DeleteSampleImage()
+    {
+        if (ResultsService.ExpandedResult is not null)
         {
-            IsLoading = false;
-            closeProgressWindow?.Invoke();
+            ResultsService.ExpandedResult.SampleImage = null;
         }
     }
 
-    private async Task<bool> ExtractRaaToInternalDb(string filePath, Action<double> progressCallback, CancellationToken cancellationToken)
+    public void RefreshTableData()
     {
-        var tempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
-        try
-        {
-            RLog.Info($"Extracting RAA {filePath}...");
-
-            Directory.CreateDirectory(tempPath);
-
-            using var inputArchive = ZipFile.OpenRead(filePath);
-
-            var n = 0;
-            foreach (var entry in inputArchive.Entries)
-            {
-                var extractPath = GetPathInsideFolder(tempPath, entry.FullName);
-                entry.ExtractToFile(extractPath, overwrite: true);
-
-                var buffer = await File.ReadAllBytesAsync(extractPath);
-                File.Delete(extractPath);
-
-                if (cancellationToken.IsCancellationRequested)
-                    return false;
-
-                var (_, measurementList) = await new RaeFileImporter().ImportMeasurementsFromByteArray(buffer);
-
-                foreach (var metaComponentTuple in measurementList)
+        AsyncHelper.RunAndForget(
+            AsyncHelper.RunInThread(
+                async () =>
                 {
-                    //remove identifiers to not factor in to record id generation 
-                    metaComponentTuple.Meta.Identifier = null;
-                    metaComponentTuple.Component.Identifier = null;
-                    await ResultsService.AddExternalResultToInternalDb(metaComponentTuple.Meta, metaComponentTuple.Component);
+                    await ResultsService.RefreshBatches();
                 }
+            )
+        );
+    }
 
-                progressCallback((double)++n / inputArchive.Entries.Count);
-            }
-
-            RLog.Info("RAA extracted.");
-
-            return true;
-        }
-        finally
+    [RelayCommand, LogCommand]
+    private void ChangeHdrMode()
+    {
+        var hdrModifier = CurrentHdrModifier switch
         {
-            if (Path.Exists(tempPath))
-                Directory.Delete(tempPath, true);
+            0 => 0.1,
+            1 => 1,
+            2 => 10,
+            _ => 1,
+        };
+
+        HdrImageModifier = hdrModifier;
+        UpdateHdrImage();
+        UpdateGlossProfile();
+    }
+
+    private void UpdateHdrImage()
+    {
+        if (ResultsService.ExpandedResult?.HdrImageNormalised is not BitmapSource originalSource)
+        {
+                return;
         }
+
+        ResultsService.ExpandedResult.HdrImage = SharedImageManipulation.Multiply_Image_Pixel_Value_By_Double(originalSource, HdrImageModifier);
+        ResultsService.ExpandedResult.HdrImage?.Freeze();
+    }
+
+    [RelayCommand, LogCommand]
+    private void UpdateGlossIndicatorPosition(Point newPoint)
+    {
+        GlossIndicatorCoord = newPoint;
+        UpdateGlossProfile();
+    }
+
+    [RelayCommand, LogCommand]
+    private void ChangeGlossGraphOrientation()
+    {
+        GlossIndicatorOrientation = !GlossIndicatorOrientation;
+        UpdateGlossProfile();
+    }
+
+    private void UpdateGlossProfile()
+    {
+        GlossProfileGraphAxisMax = 100 / HdrImageModifier;
+
+        var comPoint = new Point();
+        
+        if (ResultsService.ExpandedResult?.ComPixelCoord is { } tmpNullablePoint)
+        {
+            comPoint = tmpNullablePoint;
+        }
+
+        GlossProfileGraph = Graphing.Render_2D_Gloss_Graph_From_3D_Graph(ResultsService.ExpandedResult?.Gloss3DPlotData, GlossIndicatorOrientation, comPoint, GlossIndicatorCoord, GlossProfileGraphAxisMax, ResultsService.ExpandedResult?.GlossValue);
+    }
+
+    [RelayCommand, LogCommand]
+    private void UpdateCellIndicatorPosition(Point newPoint)
+    {
+        CellIndicatorCoord = newPoint;
+        UpdateTextureProfile();
     }
     
-    public async IAsyncEnumerable<string> ExtractEmbeddedFilesAsync(string pdfPath)
+    [RelayCommand, LogCommand]
+    private void ChangeCellGraphOrientation()
     {
-        // Create a temporary folder
-        string tempFolder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-        if (!Directory.Exists(tempFolder))
-            Directory.CreateDirectory(tempFolder);
-
-        using var pdfReader = new PdfReader(pdfPath);
-        using var pdfDoc = new PdfDocument(pdfReader);
-
-        var namesTree = pdfDoc.GetCatalog().GetPdfObject().GetAsDictionary(PdfName.Names);
-        if (namesTree?.GetAsDictionary(PdfName.EmbeddedFiles) is PdfDictionary embeddedFilesDict)
-        {
-            PdfArray? namesArray = embeddedFilesDict.GetAsArray(PdfName.Names);
-            if (namesArray != null)
-            {
-                for (int i = 0; i < namesArray.Size(); i += 2)
-                {
-                    string fileName = namesArray.GetAsString(i)!.ToString();
-                    var fileSpec = namesArray.GetAsDictionary(i + 1);
-
-                    if (fileSpec.GetAsDictionary(PdfName.EF)?.GetAsStream(PdfName.F) is not { } embeddedFileStream)
-                        continue;
-
-                    byte[] fileBytes = embeddedFileStream.GetBytes();
-                    string outputFile = GetPathInsideFolder(tempFolder, fileName);
-
-                    await using (var outFile = new FileStream(outputFile, FileMode.Create, FileAccess.Write, FileShare.None, 4096, useAsync: true))
-                    {
-                        await outFile.WriteAsync(fileBytes);
-                    }
-
-                    // Yield the extracted file path
-                    yield return outputFile;
-                }
-            }
-        }
+        CellIndicatorOrientation = !CellIndicatorOrientation;
+        UpdateTextureProfile();
     }
-
-
-    private static string GetPathInsideFolder(string folder, string name)
+    
+    private void UpdateTextureProfile()
     {
-        var basePath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(folder));
-        var fullPath = Path.GetFullPath(Path.Combine(basePath, name));
-        if (!fullPath.StartsWith(basePath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
-            throw new InvalidDataException($"Entry '{name}' lies outside of the target folder.");
-        return fullPath;
-    }
-
-    /// <summary>
-    /// Import an RAA file that is embedded into a PDF
-    /// </summary>
-    private async Task<bool> ExtractEmbeddedRaaFromPdf(string pdfPath, Action<double> progressCallback, CancellationToken cancellationToken)
-    {
-        var filePath = pdfPath;
-        await foreach (var embeddedFile in ExtractEmbeddedFilesAsync(pdfPath))
-        {
-            if (embeddedFile.EndsWith(".raa", StringComparison.OrdinalIgnoreCase))
-            {
-                filePath = embeddedFile;
-                break;
-            }
-        }
-        if (!filePath.EndsWith(".raa", StringComparison.OrdinalIgnoreCase))
-        {
-            _dialogService.ShowMessageBox("LOC_Information", $"No embedded RAA found for the selected report: [{Path.GetFileName(pdfPath)}]", MessageBoxImage.Warning);
-            return false;
-        }
-
         try
         {
-            RLog.Info($"Extracting RAA {filePath}...");
-
-            var buffer = await File.ReadAllBytesAsync(filePath);
-
-            if (cancellationToken.IsCancellationRequested)
-                return false;
-
-            var (_, measurementList) = await new RaeFileImporter().ImportMeasurementsFromByteArray(buffer);
-
-            foreach (var metaComponentTuple in measurementList)
-            {
-                //remove identifiers to not factor in to record id generation 
-                metaComponentTuple.Meta.Identifier = null;
-                metaComponentTuple.Component.Identifier = null;
-                await ResultsService.AddExternalResultToInternalDb(metaComponentTuple.Meta, metaComponentTuple.Component);
-            }
-
-            RLog.Info("RAA extracted.");
-
+            CellProfileGraph = Graphing.Render_2D_Graph_From_3D_Graph(ResultsService.ExpandedResult?.Texture3DPlotData, CellIndicatorOrientation, CellIndicatorCoord, maxAxis: ResultsService.ExpandedResult?.Texture3DPlotData?.HeightData.Max());
         }
         catch (Exception e)
         {
-            RLog.Error(e, "Importing measurement components to binary failed.");
+            // sometimes the graph user selects is the 'empty' graph, which throws an invalid operation exception when we call Max()
+            _dialogService.ShowErrorMessage(22, "LOC_Error", "LOC_Extract_2D_Data_Error", e.Message);
         }
-
-        return true;
     }
+
+    #endregion
 }

@@ -1,199 +1,391 @@
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using AppearanceElementsApp.Base;
+using AppearanceElementsApp.Base.Aspects;
+using AppearanceElementsApp.Business.Services;
+using AppearanceElementsApp.Business.Services.App;
+using AppearanceElementsApp.Business.Services.DeviceServices.ID;
+using AppearanceElementsApp.Models;
 using AppearanceElementsApp.Models.ID;
-using AppearanceElementsApp.UI.User_Controls.ID;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
-using Jalsavo.Sdk.Devices.Id;
-using Jalsavo.Sdk.Devices.Id.Models;
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Linq;
-using System.Windows;
-using System.Windows.Media;
+using Jalsavo.SeltaVex.Helpers;
+using Jalsavo.SeltaVex.Logger;
+using Jalsavo.SeltaVex.Services.Dialog;
+using Jalsavo.SeltaVex.Services.Ioc;
+using Jalsavo.SeltaVex.Services.Localization;
+using Visibility = System.Windows.Visibility;
+using static AppearanceElementsApp.Business.Behaviors.MouseEventBehavior;
+
+using System.Diagnostics;
+using System.Text.Json;
+using System.Text.Encodings.Web;
+using System.IO;
+using System.Windows.Threading;
 using System.Windows.Shapes;
+using System.Windows.Controls;
+using Path = System.IO.Path;
+
 namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
 {
     public partial class IdStandardMeasurementModuleViewModel : ObservableObject, IDisposable
     {
-        private static bool TryGetTransmissionRoiRect(int[]? roi, OverlayGeometry geometry, out double x, out double y, out double width, out double height)
+        // Services and Devices
+        private readonly IDialogService _dialogService = Ioc.Resolve<IDialogService>();
+        private readonly ILocalizationService _localizationService = Ioc.Resolve<ILocalizationService>();
+        private readonly IExportService _exportService = Ioc.Resolve<IExportService>();
+        private readonly IdDeviceAdaptor _idDevice;
+        private readonly IdResultService _resultsService = IdResultService.Instance;
+        public ObservableCollection<IdDeviceColumn> AvailableColumns { get; } = new();
+        [ObservableProperty]
+        private ObservableCollection<IdDeviceColumn> _visibleColumns = [];
+
+
+        // Camera state
+        private CancellationTokenSource? _measurementCts;
+        private CancellationTokenSource? _liveViewCts;
+        private Task? _liveViewTask;
+        private Task? _measurementTask;
+
+        // Visual effects
+        private readonly SolidColorBrush _roiStroke = Brushes.LimeGreen;
+        private readonly SolidColorBrush _transmissionRoiStroke = Brushes.Orange;   
+        private readonly SolidColorBrush _measurementAreaStroke = Brushes.DeepSkyBlue;
+        private readonly SolidColorBrush _hazeRoiStroke = Brushes.Red;
+        private readonly SolidColorBrush _alignmentLineStroke = Brushes.Yellow;
+        private const string _roiRectPrefix = "RoiRect_";
+        private const string _transmissionRoiRectPrefix = "TransRoiRect_";
+        private const string _measurementAreaRectName = "MeasurementAreaRect";
+        private const string _alignmentLineName = "AlignmentLine";
+        private const string _hazeRoiRectPrefix = "HazeRoiRect_";
+        private const string _liveTextOverlayName = "LiveTextOverlay";
+        private DispatcherTimer? _liveTextFlashTimer;
+        private bool _isLiveTextVisible;
+        public bool DeveloperPresent => AppService.Instance.AppDeveloperPresent;
+
+        [ObservableProperty]
+        private bool _isBusy;
+        [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(IsMeasureButtonEnabled))]
+        private bool _isMeasureAvailable;
+        [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(IsMeasureButtonEnabled))]
+        private bool _isCancelling;
+        [ObservableProperty]
+        private int _userSetTimeInterval;
+        [ObservableProperty]
+        private string _isTimerActive = "Idle";
+        [ObservableProperty]
+        private int _userSetMeasurementCount = 1;
+        public bool IsMeasureButtonEnabled => IsMeasureAvailable && !IsCancelling;
+        [ObservableProperty]
+        private int _currentMeasureCount;
+        [ObservableProperty]
+        private double _timerProgress;
+        [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(IsNotSaving))]
+        [NotifyCanExecuteChangedFor(nameof(ExportResultsCommand))]
+        private bool _isSaving;
+        public bool IsNotSaving => !IsSaving;
+
+        // ---- Measurement settings -----------------------------
+        private readonly IdMeasurementSettingsService _measurementSettingsService = new();
+
+        [ObservableProperty]
+        private bool _isLoading;
+
+        // Prevents write-back loops while we're populating the fields from disk / capabilities.
+        private bool _suppressSettingsSave;
+
+        [ObservableProperty]
+        private bool _saveImages;
+
+        [ObservableProperty]
+        private bool _alignPerMeasurement;
+
+        [ObservableProperty]
+        private bool _autoExposePerMeasurement;
+
+        /// <summary>
+        /// The number of images to take for each measurement.
+        /// </summary>
+        [ObservableProperty]
+        private int _imagesPerSample;
+
+        public ObservableCollection<int> ImagesPerSampleOptions { get; } = new ObservableCollection<int>()
         {
-            x = y = width = height = 0;
-            if (roi == null || roi.Length < 2)
+            1, 2, 3, 4, 5, 6, 7, 8, 9, 10
+        };
+
+        // -------------------------------------------------------
+
+        [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(IsTableReturnShown))]
+        [NotifyPropertyChangedFor(nameof(IsTableViewActive))]
+        private int _selectedViewIndex = 1;
+        public List<IdCompositeResult> SelectedTableRows {get; set; } = [];
+        public bool IsTableReturnShown => SelectedViewIndex is 0 or 3;
+        public bool IsTableViewActive => !IsTableReturnShown;
+
+
+
+        [ObservableProperty]
+        private IdCompositeResult? _selectedTableRow;
+
+        //Controls
+        [ObservableProperty]
+        private bool _isLiveViewOn;
+        [ObservableProperty]
+        private bool _isRoiOverlaysShown;
+        public ObservableCollection<string> GraphRoiNames { get; } =
+            ["H1", "H2", "H3", "H4", "V1", "V2", "V3"];
+        [ObservableProperty]
+        private int _selectedGraphRoiIndex;
+        [ObservableProperty]
+        private bool _isImageViewOpen;
+
+        [ObservableProperty]
+        private ImageSource? _imageDisplaySource;
+
+        [ObservableProperty]
+        private double _drawingCanvasWidth;
+        [ObservableProperty]
+        private double _drawingCanvasHeight;
+
+        [ObservableProperty]
+        private double _drawingCanvasZoom;
+
+        // Graph
+        [ObservableProperty]
+        private ObservableCollection<GraphPoint> _esfPoints = [];
+        [ObservableProperty]
+        private ObservableCollection<GraphPoint> _lsfPoints = [];
+        [ObservableProperty]
+        private ObservableCollection<GraphPoint> _mtfPoints = [];
+
+        // Elements
+        [ObservableProperty]
+        private ObservableCollection<UIElement> _elements = [];
+
+
+        // Batches
+        [ObservableProperty]
+        private ObservableCollection<TableBatchLink> _visibleBatches = [];
+        [ObservableProperty]
+        private ObservableCollection<TableBatchLink> _overflowBatches = [];
+        [ObservableProperty]
+        private string _batchNameInput = string.Empty;
+        [ObservableProperty]
+        private bool _isBatchNameDialogOpen;
+        [ObservableProperty]
+        private bool _batchesLocked = true;
+        private bool _isEditingBatch;
+        private string _batchNameToEdit = string.Empty;
+
+        #region IdViewSettingsService
+
+        // Persistence
+        private readonly IdViewSettingsService _viewSettingsService = new();
+        private bool _suppressViewSettingsSave;
+
+        // ROI overlay visibility flags, synced to _viewSettingsService.Current.
+        [ObservableProperty]
+        private bool _showSharpnessRois = true;
+
+        [ObservableProperty]
+        private bool _showHazeRois = true;
+
+        [ObservableProperty]
+        private bool _showTransmissionRois = true;
+
+        [ObservableProperty]
+        private bool _showMeasurementArea = true;
+
+        [ObservableProperty]
+        private bool _showAlignmentLine = true;
+
+        #endregion
+
+
+
+        public AppearanceElementsApp.Business.Services.DeviceServices.ID.IdResultService ResultsService
+        {
+            get { return _resultsService; }
+        }
+        public IdStandardMeasurementModuleViewModel(DeviceBase device)
+        {
+            AppService.Instance.DeveloperPresentChanged += OnDeveloperPresentChanged;
+            _idDevice = device as IdDeviceAdaptor
+                        ?? throw new ArgumentException($"Expected an {nameof(IdDeviceAdaptor)} but got {device.GetType().Name}.", nameof(device));
+            IsMeasureAvailable = _idDevice.HasValidTare;
+            _resultsService.CachedCompositeResults.CollectionChanged += OnCachedResultsChanged;
+
+            InitialiseColumns();
+            LoadMeasurementSettings();
+            InitialRefresh();
+        }
+        private async Task InitialRefresh()
+        {
+            try
             {
-                return false;
+                await _resultsService.RefreshDataCascade(IdModule.Default, true);
             }
-            x = roi[0];
-            y = roi[1];
-            width = geometry.TransmissionRoiSize;
-            height = geometry.TransmissionRoiSize;
-            return width > 0 && height > 0;
+            catch (Exception e)
+            {
+                RLog.Error(e, "Initial ID results refresh failed.");
+            }
         }
 
-        private static bool TryGetRoiRect(RoiLocation? roi, OverlayGeometry geometry, out double x, out double y, out double width, out double height)
+        // Measurement settings
+        private void LoadMeasurementSettings()
         {
-            x = y = width = height = 0;
-            if (roi == null)
-            {
-                return false;
-            }
+            var current = _measurementSettingsService.Load();
 
-            int size = geometry.RoiWidth;
-            int length = geometry.RoiHeight;
-
-            switch (roi.Orientation)
-            {
-                case RoiOrientation.LeftRight:
-                    x = roi.X;
-                    y = roi.Y;
-                    width = size;
-                    height = length;
-                    break;
-                case RoiOrientation.RightLeft:
-                    x = roi.X - size;
-                    y = roi.Y;
-                    width = size;
-                    height = length;
-                    break;
-                case RoiOrientation.TopBottom:
-                    x = roi.X - length + 1;
-                    y = roi.Y;
-                    width = length;
-                    height = size;
-                    break;
-                case RoiOrientation.BottomTop:
-                    x = roi.X;
-                    y = roi.Y - size + 1;
-                    width = length;
-                    height = size;
-                    break;
-                default:
-                    return false;
-            }
-
-            return width > 0 && height > 0;
+            _suppressSettingsSave = true;
+            SaveImages = current.SaveImages;
+            AlignPerMeasurement = current.AlignPerMeasurement;
+            AutoExposePerMeasurement = current.AutoExposePerMeasurement;
+            ImagesPerSample = current.ImagesPerSample;
+            _suppressSettingsSave = false;
         }
 
-        private void RemoveRoiOverlays()
+        private void SaveMeasurementSettings()
         {
-            foreach (Shape rect in Elements.OfType<Shape>().Where(r =>
-                r.Name.StartsWith(_roiRectPrefix, StringComparison.Ordinal) ||
-                r.Name.StartsWith(_transmissionRoiRectPrefix, StringComparison.Ordinal) ||
-                r.Name.StartsWith(_hazeRoiRectPrefix, StringComparison.Ordinal) ||
-                r.Name == _measurementAreaRectName ||
-                r.Name == _alignmentLineName).ToList())
+            if (_suppressSettingsSave) return;
+            _measurementSettingsService.Save(CurrentMeasurementSettings());
+        }
+
+        private IdMeasurementSettings CurrentMeasurementSettings() => new()
+        {
+            SaveImages = SaveImages,
+            AlignPerMeasurement = AlignPerMeasurement,
+            AutoExposePerMeasurement = AutoExposePerMeasurement,
+            ImagesPerSample = ImagesPerSample
+        };
+        private void RedrawOverlayElements()
+        {
+            if (ImageDisplaySource is not BitmapSource baseImage)
             {
-                Elements.Remove(rect);
+                return;
+            }
+
+            if (IsRoiOverlaysShown)
+            {
+                DrawRoiOverlays(baseImage);
             }
         }
 
-        private void ClearMetricGraphs()
+        private void OnDeveloperPresentChanged(object? sender, EventArgs e)
         {
-            EsfPoints.Clear();
-            LsfPoints.Clear();
-            MtfPoints.Clear();
+            OnPropertyChanged(nameof(DeveloperPresent));
         }
 
-        private static ObservableCollection<GraphPoint> BuildEsfPoints(double[] flattenedEsf, int roiWidth)
+        [RelayCommand]
+        [LogCommand]
+        private async Task Tare()
         {
-            if (flattenedEsf.Length == 0 || roiWidth <= 0)
+            try
             {
-                return new ObservableCollection<GraphPoint>();
+                _idDevice.HasValidTare = false;
+                await _idDevice.Tare();
+                _idDevice.HasValidTare = _idDevice.Connected;
             }
-
-            int roiCount = flattenedEsf.Length / roiWidth;
-            if (roiCount <= 0 || (roiCount * roiWidth) != flattenedEsf.Length)
+            catch (Exception ex)
             {
-                return BuildPoints(flattenedEsf);
+                RLog.Warning(ex, "Taring the ID device failed.");
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Id_Tare_Failed", MessageIcons.Error);
             }
+            IsMeasureAvailable = _idDevice.HasValidTare;
+        }
 
-            double[] averagedEsf = new double[roiWidth];
-            for (int roiIndex = 0; roiIndex < roiCount; roiIndex++)
+        [RelayCommand(AllowConcurrentExecutions = true)]
+        [LogCommand]
+        private async Task Measure()
+        {
+            if (IsCancelling) return;
+            if (!_idDevice.HasValidTare)
             {
-                int offset = roiIndex * roiWidth;
-                for (int pixelIndex = 0; pixelIndex < roiWidth; pixelIndex++)
+                _dialogService.ShowMessageBox("LOC_Information", "LOC_Id_Tare_Required", MessageIcons.Information);
+                return;
+            }
+            try
+            {
+                if (UserSetMeasurementCount < 1)
                 {
-                    averagedEsf[pixelIndex] += flattenedEsf[offset + pixelIndex];
+                    UserSetMeasurementCount = 1;
                 }
-            }
 
-            for (int pixelIndex = 0; pixelIndex < roiWidth; pixelIndex++)
+                IsLiveViewOn = false;
+                OpenMeasurementView();
+
+                var snapshot = new IdMeasurementSettings
+                {
+                    SaveImages = SaveImages,
+                    AlignPerMeasurement = AlignPerMeasurement,
+                    AutoExposePerMeasurement = AutoExposePerMeasurement,
+                    ImagesPerSample = ImagesPerSample
+                };
+
+                await RunMeasurements(snapshot);
+            }
+            // Cancellation of the measurement can throw an OperationCanceledException, but this is not an error, so it is only logged.
+            catch (OperationCanceledException ocex)
             {
-                averagedEsf[pixelIndex] /= roiCount;
+                RLog.Warning($"{ocex.Message} – {ocex.StackTrace}");
             }
-
-            return BuildPoints(averagedEsf);
+            catch (Exception ex)
+            {
+                _dialogService.ShowMessageBox("LOC_Error", "LOC_Measurement_Error", ex.Message, MessageIcons.Error);
+                RLog.Warning($"{ex.Message} – {ex.StackTrace}");
+            }
         }
 
-        private static ObservableCollection<GraphPoint> BuildPoints(double[] values)
+        [RelayCommand]
+        [LogCommand]
+        private void IncrementPage()
         {
-            ObservableCollection<GraphPoint> points = new();
-            for (int index = 0; index < values.Length; index++)
-            {
-                points.Add(new GraphPoint { X = index, Y = values[index] });
-            }
+            Models.PagerLink? cur = _resultsService.CurrentPage;
+            if (cur is null || cur.Index + 1 >= _resultsService.MeasurementPageCount) return;
 
-            return points;
+            if (!_resultsService.MeasurementPages.Any(e => e.Index == cur.Index + 1))
+            {
+                if (_resultsService.CurrentPageButtonsOffset < _resultsService.MeasurementPageCount)
+                    ++_resultsService.CurrentPageButtonsOffset;
+            }
+            _resultsService.UpdatePageButtons(+1);
         }
 
-        private static double ClampPercent(double value)
+        [RelayCommand]
+        [LogCommand]
+        private void DecrementPage()
         {
-            if (double.IsNaN(value) || double.IsInfinity(value))
-            {
-                return 0;
-            }
+            Models.PagerLink? cur = _resultsService.CurrentPage;
+            if (cur is null || cur.Index - 1 < 0) return;
 
-            return Math.Clamp(value, 0, 100);
+            if (!_resultsService.MeasurementPages.Any(e => e.Index == cur.Index - 1))
+            {
+                if (_resultsService.CurrentPageButtonsOffset > 0)
+                    --_resultsService.CurrentPageButtonsOffset;
+            }
+            _resultsService.UpdatePageButtons(-1);
         }
 
-        private static void CapResultValues(IdCompositeResult result)
+        [RelayCommand]
+        [LogCommand]
+        private void IncrementByPageLimit()
         {
-            result.H = ClampPercent(result.H);
-            result.S = ClampPercent(result.S);
-            result.W = ClampPercent(result.W);
-            result.C = ClampPercent(result.C);
-            result.Vt = ClampPercent(result.Vt);
-            result.Dt = ClampPercent(result.Dt);
-            result.Tt = ClampPercent(result.Tt);
-            result.Hh = ClampPercent(result.Hh);
-            result.Hh1 = ClampPercent(result.Hh1);
-            result.Hh2 = ClampPercent(result.Hh2);
-            result.Hh3 = ClampPercent(result.Hh3);
-            result.Hh4 = ClampPercent(result.Hh4);
-            result.Hv = ClampPercent(result.Hv);
-            result.Hv1 = ClampPercent(result.Hv1);
-            result.Hv2 = ClampPercent(result.Hv2);
-            result.Hv3 = ClampPercent(result.Hv3);
-            result.Sh = ClampPercent(result.Sh);
-            result.Sh1 = ClampPercent(result.Sh1);
-            result.Sh2 = ClampPercent(result.Sh2);
-            result.Sh3 = ClampPercent(result.Sh3);
-            result.Sh4 = ClampPercent(result.Sh4);
-            result.Sv = ClampPercent(result.Sv);
-            result.Sv1 = ClampPercent(result.Sv1);
-            result.Sv2 = ClampPercent(result.Sv2);
-            result.Sv3 = ClampPercent(result.Sv3);
-            result.Wh = ClampPercent(result.Wh);
-            result.Wh1 = ClampPercent(result.Wh1);
-            result.Wh2 = ClampPercent(result.Wh2);
-            result.Wh3 = ClampPercent(result.Wh3);
-            result.Wh4 = ClampPercent(result.Wh4);
-            result.Wv = ClampPercent(result.Wv);
-            result.Wv1 = ClampPercent(result.Wv1);
-            result.Wv2 = ClampPercent(result.Wv2);
-            result.Wv3 = ClampPercent(result.Wv3);
-            result.Ch = ClampPercent(result.Ch);
-            result.Ch1 = ClampPercent(result.Ch1);
-            result.Ch2 = ClampPercent(result.Ch2);
-            result.Ch3 = ClampPercent(result.Ch3);
-            result.Ch4 = ClampPercent(result.Ch4);
-            result.Cv = ClampPercent(result.Cv);
-            result.Cv1 = ClampPercent(result.Cv1);
-            result.Cv2 = ClampPercent(result.Cv2);
-            result.Cv3 = ClampPercent(result.Cv3);
-            result.T1 = ClampPercent(result.T1);
-            result.T2 = ClampPercent(result.T2);
-            result.T3 = ClampPercent(result.T3);
+            int step = _resultsService.PagerButtonLimit
+                     - _resultsService.CurrentPageButtonsOffset % _resultsService.PagerButtonLimit;
+            if (_resultsService.CurrentPageButtonsOffset >= _resultsService.MeasurementPageCount - step) return;
+
+            _resultsService.CurrentPageButtonsOffset = Math.Min(
+                _resultsService.CurrentPageButtonsOffset + step,
+                _resultsService.MeasurementPageCount - _resultsService.PagerButtonLimit);
+
+            _resultsService.UpdatePageButtons(step);
         }
     }
 }
