@@ -2,10 +2,10 @@ using AppearanceElementsApp.Models.Enums;
 
 namespace AppearanceElementsApp.Models.Aesthetix
 {
-    public class AeshetixRecalculateScratchContainer
+    public class AesthetixRecalculateScratchContainer
     {
 
-        public AeshetixRecalculateScratchContainer(AesthetixCompositeResult aesthetix_Result, string deviceSn, double? scratchSelection)
+        public AesthetixRecalculateScratchContainer(AesthetixCompositeResult aesthetix_Result, string deviceSn, double? scratchSelection)
         {
             Aesthetix_Result = aesthetix_Result;
             ScratchSelection = scratchSelection;
@@ -17,10 +17,10 @@ namespace AppearanceElementsApp.Models.Aesthetix
         public string DeviceSn { get; set; }
     }
 
-    public class AeshetixRecalculateWatershedContainer
+    public class AesthetixRecalculateWatershedContainer
     {
 
-        public AeshetixRecalculateWatershedContainer(string deviceSn,  double? watershedMorphology, double? watershedSelectionPercent)
+        public AesthetixRecalculateWatershedContainer(string deviceSn,  double? watershedMorphology, double? watershedSelectionPercent)
         {
             WatershedMorphology = watershedMorphology;
             WatershedSelectionPercent = watershedSelectionPercent;
