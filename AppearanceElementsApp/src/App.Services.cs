@@ -76,7 +76,7 @@ public partial class App
     /// </summary>
     private static void RegisterServices(IServiceCollection services)
     {
-        // Shell and shared services (003, 006)
+        // Shell and shared services (AppearanceElementsApp.Core, Jalsavo.SeltaVex)
         services.AddSingleton<ILocalizationService, LocalizationService>();
         services.AddSingleton<IDialogService, DialogService>();
         services.AddSingleton<IFeatureFlagService>(_ => new FeatureFlagService(AppService.SettingsPath, AppService.AvailableFeatureFlags));
