@@ -38,33 +38,33 @@ public static class OptimapData
     {
         try
         {
-        // boilerplate
-        var device = await _transferService.GetDatabase(_optimapHost);
+            // boilerplate
+            var device = await _transferService.GetDatabase(_optimapHost);
 
-        Console.WriteLine($"# {device.DeviceType}");
+            Console.WriteLine($"# {device.DeviceType}");
 
-        // for each entity collection inside the device show the number of available entities
-        foreach (var collection in device.GetType().GetProperties())
-        {
-            if (collection.GetValue(device) is IEnumerable<object> entities)
+            // for each entity collection inside the device show the number of available entities
+            foreach (var collection in device.GetType().GetProperties())
             {
-                Console.WriteLine($"  - {collection.Name}: {entities.Count()}");
+                if (collection.GetValue(device) is IEnumerable<object> entities)
+                {
+                    Console.WriteLine($"  - {collection.Name}: {entities.Count()}");
+                }
             }
-        }
 
 
-        // saving a device
-        string targetPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp_OptimapImport");
+            // saving a device
+            string targetPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Temp_OptimapImport");
 
 
-        // boilerplate
-        var measurements = await _transferService.GetMeasurements(_optimapHost);
-        EntityMeasurement _1stMeasurement = measurements.FirstOrDefault();
-        if (_1stMeasurement == null)
-            return;
+            // boilerplate
+            var measurements = await _transferService.GetMeasurements(_optimapHost);
+            EntityMeasurement _1stMeasurement = measurements.FirstOrDefault();
+            if (_1stMeasurement == null)
+                return;
 
-        // download a measurement
-        await _transferService.DownloadMeasurement(_optimapHost, _1stMeasurement.Identifier, targetPath);
+            // download a measurement
+            await _transferService.DownloadMeasurement(_optimapHost, _1stMeasurement.Identifier, targetPath);
         }
         catch (Exception ex)
         {

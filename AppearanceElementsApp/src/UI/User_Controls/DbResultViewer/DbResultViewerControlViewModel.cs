@@ -282,41 +282,40 @@ public partial class DbResultViewerControlViewModel : ObservableRecipient,
 
         try
         {
-
-        foreach (var meta in SelectedMeasurementMetas)
-        {
-            if (cancellationToken.IsCancellationRequested)
+            foreach (var meta in SelectedMeasurementMetas)
             {
-                break;
-            }
-
-            var measurement =
-                await vaultService.GetMeasurement(SelectedVault.Identifier,
-                    meta.MeasurementIdentifier, true);
-
-            if (measurement != null)
-            {
-                if (DeviceService.Instance.CurrentDevice is AesthetixDevice)
+                if (cancellationToken.IsCancellationRequested)
                 {
-                    if (meta.ModuleIdentifier != null)
-                    {
-                        var module = _moduleService.GetModuleById(Guid.Parse(meta.ModuleIdentifier));
+                    break;
+                }
 
-                        if (module != null)
+                var measurement =
+                    await vaultService.GetMeasurement(SelectedVault.Identifier,
+                        meta.MeasurementIdentifier, true);
+
+                if (measurement != null)
+                {
+                    if (DeviceService.Instance.CurrentDevice is AesthetixDevice)
+                    {
+                        if (meta.ModuleIdentifier != null)
                         {
-                            await AesthetixResultService.Instance.AddExternalResultToInternalDb(meta, measurement,
-                                module);
+                            var module = _moduleService.GetModuleById(Guid.Parse(meta.ModuleIdentifier));
+
+                            if (module != null)
+                            {
+                                await AesthetixResultService.Instance.AddExternalResultToInternalDb(meta, measurement,
+                                    module);
+                            }
                         }
                     }
-                }
-                else if (DeviceService.Instance.CurrentDevice is TamsDeviceAdaptor)
-                {
-                    StrongReferenceMessenger.Default.Send(new TamsDbResultAddedMessage(new DbMeasurementContainer(meta, measurement)));
-                }
+                    else if (DeviceService.Instance.CurrentDevice is TamsDeviceAdaptor)
+                    {
+                        StrongReferenceMessenger.Default.Send(new TamsDbResultAddedMessage(new DbMeasurementContainer(meta, measurement)));
+                    }
 
-                progressHandler.SetProgress(currentStep++ / steps, 0);
+                    progressHandler.SetProgress(currentStep++ / steps, 0);
+                }
             }
-        }
         }
         catch (Exception e)
         {
