@@ -430,15 +430,15 @@ public class VaultService : IVaultService, IHostedService
     {
         await RequireInitializedVault();
 
-        await _localDatabase.DeleteMeasurements(_internalVault.Identifier, predicate);
+        await _localDatabase.DeleteMeasurements(vaultId, predicate);
 
         _componentMetricsOnlyCache.Clear();
 
-        RemoveAllVaultsDbLinks(_internalVault.Identifier);
+        RemoveAllVaultsDbLinks(vaultId);
 
         MeasurementsChanged?.Invoke(this, new VaultMeasurementsChangedEventArgs
         {
-            VaultId = _internalVault.Identifier,
+            VaultId = vaultId,
             Kind = VaultMeasurementChangeKind.Reset
         });
     }
