@@ -200,7 +200,6 @@ public partial class ModuleAdaptingTableControlViewModel
         progressUpdate((double)10 / 31 * 100, 10);
         var zipFileCreationDelaySeconds = (double)IocKernel.Get<IConfigurationService>().AppSettings!.zipFileCreationDelaySeconds;
 
-        var cancellableTask = Task.Run(() => raeArchiveControllerService.SaveAsync(raeArchive, meta, cancellationToken: cancellationToken), cancellationToken);
         var timeout = TimeSpan.FromSeconds(5); // Timeout duration
 
         var taskCompletionSource = new TaskCompletionSource<object>();
@@ -270,6 +269,7 @@ public partial class ModuleAdaptingTableControlViewModel
 
         #endregion
 
+        var cancellableTask = Task.Run(() => raeArchiveControllerService.SaveAsync(raeArchive, meta, cancellationToken: cancellationToken), cancellationToken);
         var completedTask = await ConcurrentTaskHelper.TaskWaitHelper([.. attachmentTasks, taskCompletionSource.Task]);
         if (!completedTask.Equals(true)) DialogService.ShowMessageBoxDialogAsync(new ViewModelMessageBoxDialogOptions
         {
