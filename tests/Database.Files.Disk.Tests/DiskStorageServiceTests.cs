@@ -1,3 +1,4 @@
+using Jalsavo.Vault.Database.Converters;
 using Jalsavo.Vault.Database.Exceptions;
 
 namespace Database.Files.Disk.Tests;
@@ -19,6 +20,16 @@ public sealed class DiskStorageServiceTests : IDisposable
 
         Assert.Equal((first.Identifier, first.Hash.Hash, false, true), (second.Identifier, first.Identifier, firstExisted, secondExisted));
         Assert.Equal([1, 2, 3], await storage.LoadFile("v", first.Identifier, first.Hash));
+    }
+
+    [Fact]
+    public async Task A_stored_file_info_converts_to_its_transport_form_and_back()
+    {
+        DiskStorageService storage = new();
+        await storage.Connect(DiskStorageConfiguration.Configure(_root));
+        var (info, _) = await storage.StoreFile("v", [1, 2, 3], "image/png");
+
+        Assert.Equal(info, info.ToGenericDto().ToGenericDto());
     }
 
     [Fact]

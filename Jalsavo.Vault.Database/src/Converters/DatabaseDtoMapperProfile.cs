@@ -1,4 +1,5 @@
 using AutoMapper;
+using Jalsavo.DataVault.Entities.Base;
 using Jalsavo.Vault.Database.Contracts;
 
 namespace Jalsavo.Vault.Database.Converters;
@@ -7,6 +8,8 @@ public class DatabaseDtoMapperProfile : Profile
 {
     public DatabaseDtoMapperProfile()
     {
+        CreateMap<HashData, HashDataGenericDto>().ReverseMap();
+
         CreateMap<PersistedFileInfo, PersistedFileInfoGenericDto>()
             .ForMember(dto => dto.Identifier,
                 member => member.MapFrom(entity => entity.Identifier))
