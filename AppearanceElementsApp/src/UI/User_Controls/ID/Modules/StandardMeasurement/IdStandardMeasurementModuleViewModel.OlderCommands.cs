@@ -117,6 +117,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
                 else
                 {
                     passedResultIds = ids;
+                    searchPredicate = meta => meta.SourceIdentifier != null && ids.Contains(meta.SourceIdentifier);
                 }
 
                 var cancellationTokenSource = new CancellationTokenSource();
@@ -190,6 +191,7 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
                 else
                 {
                     passedResultIds = string.Join(',', ids);
+                    searchPredicate = meta => meta.SourceIdentifier != null && ids.Contains(meta.SourceIdentifier);
                 }
 
                 var cancellationTokenSource = new CancellationTokenSource();
@@ -248,6 +250,8 @@ namespace AppearanceElementsApp.UI.User_Controls.ID.Modules.StandardMeasurement
                 _ = ResultsTableVaultProvider.TryGetOrderPredicate(out var orderPredicate);
 
                 _ = ResultsTableVaultProvider.TryGetVaultService(out var vaultService);
+                if (ids.Count > 0)
+                    searchPredicate = meta => meta.SourceIdentifier != null && ids.Contains(meta.SourceIdentifier);
                 var asyncMeasurementTuples =
                     await vaultService.GetMeasurementsWithComponentsMetaAsync(vaultIdentifier, searchPredicate,
                         orderPredicate);
