@@ -35,13 +35,26 @@ public class MeasurementComponentToResultConverter
             {
                 var originalResult = property.GetValue(result);
                 var compResult = property.GetValue(convertedCompResult);
-                if (originalResult == null || originalResult.Equals(compResult))
+                if (originalResult == null || originalResult.Equals(compResult) || StoresSameData(property, result, convertedCompResult))
                     testResult.Add("Passed: " + property?.Name);
                 else
                     testResult.Add("Failed: " + property?.Name);
             }
 
         return !testResult.Any(r => r.StartsWith("Failed"));
+    }
+
+    /// <summary>
+    /// Whether the property stores the same components in both results. An image, an image list or plot data comes
+    /// back from its file as a new object, so it is compared by what it stores.
+    /// </summary>
+    private static bool StoresSameData(PropertyInfo property, CompositeResult original, CompositeResult rebuilt)
+    {
+        var dbInfo = property.GetCustomAttribute<DbInfo>()!;
+        MeasurementComponent originalData = new(), rebuiltData = new();
+        AddValue(originalData, dbInfo, property, original);
+        AddValue(rebuiltData, dbInfo, property, rebuilt);
+        return JsonConvert.SerializeObject(originalData.Components) == JsonConvert.SerializeObject(rebuiltData.Components);
     }
 
     [Log]
