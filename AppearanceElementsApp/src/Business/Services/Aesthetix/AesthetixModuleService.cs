@@ -76,7 +76,7 @@ public class AesthetixModuleService : IAesthetixModuleService
                 nameof(Measurement.SurfaceRgbMean),
                 (DataTemplate)Application.Current.Resources["SurfaceRgbSquareHeaderIcon"],
                 (DataTemplate)Application.Current.Resources["RgbSquareIcon"],
-                true
+                hideColumn: true
             ),
             DataGridComponentFactory.GenerateNumericColumn(
                 localizationService.GetStringFromKey("LOC_Index_Column_Header"),
@@ -330,13 +330,13 @@ public class AesthetixModuleService : IAesthetixModuleService
                     nameof(Measurement.SparkleRgb10),
                     (DataTemplate)Application.Current.Resources["SparkleRgb10SquareHeaderIcon"],
                     (DataTemplate)Application.Current.Resources["RgbSquareIcon"],
-                    true
+                    hideColumn: true
                 ));
                 columns.Add(DataGridComponentFactory.GenerateTemplateColumn(
                     nameof(Measurement.SparkleRgb45),
                     (DataTemplate)Application.Current.Resources["SparkleRgb45SquareHeaderIcon"],
                     (DataTemplate)Application.Current.Resources["RgbSquareIcon"],
-                    true
+                    hideColumn: true
                 ));
                 columns.Add(DataGridComponentFactory.GenerateNumericColumn(_localizationService.GetStringFromKey("LOC_60_GU_Header"), "GlossValue", true, true, false));
                 columns.Add(DataGridComponentFactory.GenerateNumericColumn(_localizationService.GetStringFromKey("LOC_RSpec_Header"), "RSpec", true, true, false));
